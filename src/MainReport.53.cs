@@ -1,0 +1,26 @@
+using System.Security.Cryptography.X509Certificates;
+using LdCDSLwc;
+using Oracle.ManagedDataAccess.Client;
+using System.Data.Common;
+using System.Data.SqlClient;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using Microsoft.Practices.EnterpriseLibrary.Data.Oracle;
+using Ionic.Zip;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Data.OleDb;
+using System.IO.Compression;
+
+namespace TelraVio
+{
+    public partial class MainReport : ValidateConnection
+    {
+        struct lcQueryList
+        {
+            public string lcQuery;
+            public string lcTableName;
+        }
+
+        
+    }
+}

@@ -18,7 +18,7 @@ namespace TelraVio
    /// share no state. Query execution uses ExecuteDataTable, which is not declared here and so is
    /// inherited from ValidateConnection.
    /// </summary>
-   public  class MISReports : ValidateConnection
+   public  partial class MISReports : ValidateConnection
     {
        #region Functions
        #region ExceptionalReport

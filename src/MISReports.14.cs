@@ -20,7 +20,7 @@ namespace TelraVio
     /// class has no fields, so each call builds its own query text and shares no state with any
     /// other call.
     /// </summary>
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
         /// <summary>
         /// Returns the DataTable that ExecuteDataTable yields for the assembled text; every row has

@@ -17,7 +17,7 @@ namespace TelraVio
     /// Gets ExecuteDataTable from ValidateConnection and keeps no state of its own, so each call
     /// builds and runs its own query.
     /// </summary>
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
        
       /// <summary>
@@ -326,16 +326,6 @@ bool     vIsBranchlogin,                                            string      
                 throw;
             }
 
-        }
-
-        /// <summary>
-        /// Doubles each single quote so the value can sit inside an Oracle '...' literal; for
-        /// example, a'b becomes a''b. Null stays null, and AppendFormat then writes it as empty
-        /// text.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         /// <summary>

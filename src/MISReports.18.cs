@@ -6,7 +6,7 @@ using System.Text;
 
 namespace TelraVio
 {
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
         public DataTable GetDataForImportExport(long lnFirmnumber, DateTime vFromdate, DateTime vTodate, string lcImpExpCond, int lnSuccessflag, string coption, ref string lcErrorMessage, bool lbReturnError = false)
         {

@@ -29,7 +29,7 @@ namespace TelraVio
     /// declares no fields, so each call builds its query from its own arguments alone and two calls
     /// share no state.
     /// </summary>
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
         /// <summary>
         /// Returns one DataTable row per selected client account. vFromdate is the as-on day,

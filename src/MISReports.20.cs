@@ -7,11 +7,10 @@ using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Security.Cryptography;
 using System.Net.Mail;
 using System.Net.Mime;
-using TelraVio.OracleConn;
 
 namespace TelraVio
 {
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
 
         public System.Data.DataTable GetDataForModifyClient(long vFirmnumber, bool vIsEnterdate, System.DateTime vFromdate, System.DateTime vTodate, bool vIsPeriod, System.DateTime vPeriodDate, Nullable<int> vPeriodno, string vcBranchcode, string vcFamilyFrom, string vcFamilyTo, string vcClientCodeFrom, string vcClientCodeTo, Nullable<int> vnBatch, string vcStatus, bool vIsbranchlogin, string vUsername, string vFinancialyear, string vOption, ref string lcErrorMessage, bool lbReturnError = false)

@@ -209,11 +209,6 @@ namespace TelraVio
         throw;
       }
     }
-
-    private static string EscapeSqlLiteral(string vValue)
-    {
-      return vValue == null ? null : vValue.Replace("'", "''");
-    }
   }
 
 }

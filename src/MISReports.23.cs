@@ -17,15 +17,6 @@ namespace TelraVio
 {
     public partial class MISReports : ValidateConnection
     {
-        /// <summary>
-        /// Doubles every apostrophe so the value can sit inside a single-quoted Oracle literal, for
-        /// example O'Neil becomes O''Neil. Null passes through as null. Callers still add the
-        /// surrounding quotes themselves.
-        /// </summary>
-        private static string EscapeSqlLiteral(string lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
 
         /// <summary>
         /// Accepts codes separated by commas. The whole list may be wrapped in parentheses and each

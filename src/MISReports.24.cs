@@ -7,10 +7,6 @@ namespace TelraVio
 {
     public partial class MISReports : ValidateConnection
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         public DataTable GetDataForEMAILSTATUS(long vFirmnumber, string vBranchcode, string vFamilyFromcode, string vFamilyTocode, bool Iscode, string vClientCodeFrom
     , string vClientCodeTo, bool IsAlpha, string vClientNameFrom, string vClientNameTo, bool IsNone, string vClientUds, DateTime vFromdate, DateTime vTodate, string vCLIENTSTATUS, int vSortorder , bool vIsBranchlogin, string vFinancialyear, string vUsername, ref string lcErrorMessage, bool lbReturnError = false)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using NorviRex.DataAccess;
-using NorviRex.Entity.BLEntity;
 
 namespace TelraVio
 {

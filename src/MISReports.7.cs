@@ -2,7 +2,7 @@ using System;
 
 namespace TelraVio
 {
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
         public System.Data.DataTable GetDirectCDSLData(long lnFirmnumber, DateTime ldFromdate, DateTime ldTodate, int nModeOption, string cTranoption, int nSortorder, ref string lcErrorMessage, bool lbReturnError = false)
         {

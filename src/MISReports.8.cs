@@ -16,15 +16,6 @@ namespace TelraVio
 {
     public partial class MISReports : ValidateConnection
     {
-        /// <summary>
-        /// Doubles every single quote so the value stays inside one quoted Oracle literal; for
-        /// example, O'Neil becomes O''Neil. A null value is returned as null, which String.Format
-        /// renders as an empty string.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         /// <summary>
         /// Turns a comma-separated list, with or without surrounding parentheses and quotes, into a

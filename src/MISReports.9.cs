@@ -22,7 +22,7 @@ namespace TelraVio
     /// Gets its query execution from ValidateConnection through base.ExecuteDataTable and keeps no
     /// state of its own, so every call builds a fresh statement.
     /// </summary>
-    public class MISReports : ValidateConnection
+    public partial class MISReports : ValidateConnection
     {
         /// <summary>
         /// vOption is matched by exact, case-sensitive string equality. The three account options

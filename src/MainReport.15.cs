@@ -19,7 +19,7 @@ namespace TelraVio
     /// <summary>
     /// Gets ExecuteDataTable from ValidateConnection, which runs the text that this class builds.
     /// </summary>
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
 
         /// <summary>
@@ -244,16 +244,6 @@ namespace TelraVio
             }
 
 
-        }
-
-        /// <summary>
-        /// Doubles each single quote so the value cannot end its surrounding literal early, so
-        /// O'Neil becomes O''Neil. A null passes through as null, which AppendFormat writes as
-        /// nothing.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
     }

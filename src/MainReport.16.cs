@@ -138,11 +138,6 @@ namespace TelraVio
                 throw;
             }
         }
-
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
         #endregion
 
     }

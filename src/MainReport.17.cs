@@ -619,15 +619,6 @@ namespace TelraVio
         }
 
         /// <summary>
-        /// Doubles every single quote so a value can sit inside a '...' SQL literal: O'Brien
-        /// becomes O''Brien. Null is returned as null.
-        /// </summary>
-        private static string EscapeSqlText(string vValue)
-        {
-            return vValue == null ? null : vValue.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Rebuilds a comma-separated list as a quoted Oracle IN list. The caller calls it only
         /// with non-blank text, since Trim runs on the value directly.
         /// </summary>

@@ -4,7 +4,7 @@
  * GetCombBillReport first builds a sort clause and one shared selection filter. It then splices
  * that filter into every SELECT branch of the client-address, bill-line, ledger and
  * holding-movement queries. Each of those branches joins TBLCDSLCLMAST, so the filter's column
- * references resolve. BuildInList turns a user-supplied client list into the quoted IN list the
+ * references resolve. ToSqlStringList turns a user-supplied client list into the quoted IN list the
  * filter uses. The firm number, dates and quote-doubled strings are written into the SQL as
  * literals, not as bound parameters.
  */
@@ -13,7 +13,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using TelraVio.BAL;
 using System.Text;
 
 namespace TelraVio
@@ -159,12 +158,12 @@ namespace TelraVio
                     lcSqlStatement += string.Format(" And (TBLCDSLCLMAST.Cclientboid >= '{0}' ", vFROMCLIENTID.Replace("'", "''"));
                     lcSqlStatement += string.Format(" And TBLCDSLCLMAST.Cclientboid <= '{0}' )", vTOCLIENTID.Replace("'", "''"));
                 }
-                // A user-defined list of clients goes through BuildInList, so "A, B" or
+                // A user-defined list of clients goes through ToSqlStringList, so "A, B" or
                 // "('A','B')" both become ('A','B'). This condition is ANDed with any ranges
                 // above, so a client must satisfy all of them.
                 if (!string.IsNullOrWhiteSpace(vUDSClients))
                 {
-                    lcSqlStatement += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildInList(vUDSClients));
+                    lcSqlStatement += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", ToSqlStringList(vUDSClients));
                 }
                 #endregion Selection end
 
@@ -919,76 +918,6 @@ namespace TelraVio
                 throw;
             }
             return loDataset;
-        }
-
-        /// <summary>
-        /// Splits a comma-separated client list and rebuilds it as a parenthesised list of quoted
-        /// SQL literals. It is called only after the input has been checked as non-blank. A
-        /// single-quoted item may contain commas, spaces and doubled quotes; unquoted text loses
-        /// its whitespace. For example, ('A','B''C', D E) becomes ('A','B''C','DE').
-        /// </summary>
-        private static string BuildInList(string vList)
-        {
-            // Trimming first lets surrounding spaces still reveal an outer pair of parentheses.
-            string lcList = vList.Trim();
-            // Strips exactly one outer pair of parentheses, and only when both are present, so
-            // "(A,B" keeps its opening bracket as part of the first item.
-            if (lcList.StartsWith("(") && lcList.EndsWith(")"))
-            {
-                lcList = lcList.Substring(1, lcList.Length - 2);
-            }
-            var laItems = new System.Collections.Generic.List<string>();
-            var lsbItem = new StringBuilder();
-            // True while the scan is between an opening and closing quote. With an unmatched quote
-            // it stays true to the end, so "'A,B" yields the single item A,B.
-            bool lbQuoted = false;
-            for (int i = 0; i < lcList.Length; i++)
-            {
-                char c = lcList[i];
-                // A quote is never copied as it stands: it opens a quoted part, closes one, or is
-                // half of an escaped pair.
-                if (c == '\'')
-                {
-                    // Inside quotes, two quotes in a row stand for one literal quote, and the
-                    // index skips the second. For example, 'B''C' collects B'C.
-                    if (lbQuoted && i + 1 < lcList.Length && lcList[i + 1] == '\'')
-                    {
-                        lsbItem.Append('\'');
-                        i++;
-                    }
-                    else
-                    {
-                        // Toggling rather than setting lets an item mix quoted and unquoted parts.
-                        // For example, A'x y'B collects Ax yB.
-                        lbQuoted = !lbQuoted;
-                    }
-                }
-                else if (!lbQuoted && c == ',')
-                {
-                    // A comma outside quotes ends the current item, even when that item is empty.
-                    // So "A,,B" yields A, an empty item and B.
-                    laItems.Add(lsbItem.ToString());
-                    lsbItem.Clear();
-                }
-                else if (!lbQuoted && char.IsWhiteSpace(c))
-                {
-                    // Whitespace outside quotes is dropped, not used as a separator. So "A B"
-                    // becomes the single item AB.
-                    continue;
-                }
-                else
-                {
-                    // Any other character, and any comma or space inside quotes, becomes part of
-                    // the current item.
-                    lsbItem.Append(c);
-                }
-            }
-            // The last item is always added, so a trailing comma as in "A," produces a final empty
-            // item.
-            laItems.Add(lsbItem.ToString());
-            // Each item is re-quoted with its single quotes doubled, so B'C is written back as
-            // 'B''C' and the list as ('A','B''C').
-            return "(" + string.Join(",", laItems.Select(x => "'" + x.Replace("'", "''") + "'")) + ")";
         }
 
         #endregion Comb-Bills Reports

@@ -54,14 +54,14 @@ namespace TelraVio
                 // carries its own parentheses.
                 if (!string.IsNullOrWhiteSpace(vIsinUds))
                 {
-                    vIsinUds = ToSqlStringList(vIsinUds);
+                    vIsinUds = ToTrimmedSqlStringList(vIsinUds);
                 }
                 // The text "0" means all holding types. Anything else must be a comma list of
                 // integers, and a non-number makes long.Parse throw, which the catch below logs
                 // and rethrows.
                 if (vType != "0")
                 {
-                    vType = ToSqlNumberList(vType);
+                    vType = ToInvariantNumberList(vType);
                 }
                 // Reads the firm's two rate flags. If TBLCDSLPARAMETER has no row for the firm,
                 // Rows[0] throws and the whole report fails.
@@ -567,21 +567,12 @@ namespace TelraVio
         }
 
         /// <summary>
-        /// Doubles each single quote so the text can sit inside a SQL string literal. Null passes
-        /// through as null, and all other characters are left unchanged.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Turns a comma list into a parenthesised list of quoted literals. It strips outer spaces,
         /// leading ( and trailing ) characters, then trims each item of spaces and surrounding
         /// quotes before escaping and requoting it. For example, (AB1, 'AB2') gives ('AB1','AB2'),
         /// and an empty item between two commas becomes ''.
         /// </summary>
-        private static string ToSqlStringList(string value)
+        private static string ToTrimmedSqlStringList(string value)
         {
             var items = value.Trim().TrimStart('(').TrimEnd(')').Split(',')
                 .Select(item => "'" + EscapeSqlLiteral(item.Trim().Trim('\'')) + "'");
@@ -593,7 +584,7 @@ namespace TelraVio
         /// input is returned unchanged. An item that is not a whole number within long range makes
         /// long.Parse throw FormatException or OverflowException.
         /// </summary>
-        private static string ToSqlNumberList(string value)
+        private static string ToInvariantNumberList(string value)
         {
             if (string.IsNullOrWhiteSpace(value))
             {

@@ -20,17 +20,8 @@ namespace TelraVio
     /// Depends on the base class for ExecuteDataTable and IsinTranstquery. The class declares no
     /// fields, so each call builds its SQL from its own arguments alone.
     /// </summary>
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
-        /// <summary>
-        /// Doubles every single quote so the value can sit inside a quoted SQL literal: O'Neil
-        /// becomes O''Neil. A null input returns null through the null-conditional call instead of
-        /// throwing.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return value?.Replace("'", "''");
-        }
 
         /// <summary>
         /// Turns a comma-separated code list into a parenthesised list of quoted, escaped literals
@@ -485,7 +476,7 @@ namespace TelraVio
                 }
                 // The same fragment is passed for both filter arguments, and the dates go in as
                 // dd/MM/yyyy strings rather than DateTime values.
-                base.IsinTranstquery(stringBuilder2, stringBuilder3, text3, text3, vFirmnumber, vStartTrandate.ToString("dd/MM/yyyy"), vEndTrandate.ToString("dd/MM/yyyy"), IsAllHold, IsIPO);
+                IsinTranstquery(stringBuilder2, stringBuilder3, text3, text3, vFirmnumber, vStartTrandate.ToString("dd/MM/yyyy"), vEndTrandate.ToString("dd/MM/yyyy"), IsAllHold, IsIPO);
                 lcErrorMessage = "OK";
                 if (lbReturnError)
                 {

@@ -252,19 +252,5 @@ namespace TelraVio
                 throw;
             }
         }
-
-        /// <summary>
-        /// Doubles each single quote so the value stays inside one quoted SQL literal; for example,
-        /// O'Neil becomes O''Neil. Null is returned unchanged, and AppendFormat writes it as
-        /// nothing.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            if (value == null)
-            {
-                return value;
-            }
-            return value.Replace("'", "''");
-        }
     }
 }

@@ -8,32 +8,8 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
-        private static string BuildInList(string value)
-        {
-            string list = value.Trim();
-            if (list.Length >= 2 && list.StartsWith("(") && list.EndsWith(")"))
-            {
-                list = list.Substring(1, list.Length - 2);
-            }
-            var items = new System.Collections.Generic.List<string>();
-            foreach (string part in list.Split(','))
-            {
-                string item = part.Trim();
-                if (item.Length >= 2 && item.StartsWith("'") && item.EndsWith("'"))
-                {
-                    item = item.Substring(1, item.Length - 2).Replace("''", "'");
-                }
-                items.Add("'" + EscapeSql(item) + "'");
-            }
-            return "(" + string.Join(",", items) + ")";
-        }
 
         public System.Data.DataTable GetNomineeMinor(long vFirmnumber, string vCBRANCHCODE, DateTime vdteFromDate, DateTime vdteToDate, string vCFROMCLIENTNAME, string vCTOCLIENTNAME, bool vALPHA, string vCFROMCLIENTID, string vCTOCLIENTID
                                              , bool vCODE, string vUDSClients, bool vNONE, bool vIsPeriaod, int vPendingPeriod, int vNSORTORDER, string vIsBranch, string vFinancialyear, string vUsername, ref string lcErrorMessage, bool lbReturnError = false)

@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         public DataSet ReportBankReconcilationData(long vFirmnumber,
             DateTime vRECONCILATIONASON,

@@ -547,11 +547,6 @@ namespace TelraVio
 
         #endregion
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
-
         private static string BuildSqlInList(string list)
         {
             string inner = list.Trim();

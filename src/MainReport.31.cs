@@ -3,7 +3,7 @@ using System.Data;
 using Oracle.ManagedDataAccess.Client;
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         #region GetData
 

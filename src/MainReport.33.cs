@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Net.Http;
 using Oracle.ManagedDataAccess.Client;
-using Microsoft.Practices.EnterpriseLibrary.Data.Oracle;
 
 namespace TelraVio
 {

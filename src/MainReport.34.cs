@@ -6,12 +6,8 @@ using Microsoft.Practices.EnterpriseLibrary.Data;
 using Oracle.ManagedDataAccess.Client;
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         public DataTable GetRptCheqBookIssueInfo(long vFirmnumber, DateTime vFromDate, DateTime vTodate, string vCFROMCLIENTNAME, string vCTOCLIENTNAME, bool vALPHA, string vCFROMCLIENTID, string vCTOCLIENTID, bool vCODE, string vUDSClients, bool vUDS, int vNSORTORDER, string vIsBranchLogin, string vCFINANCIALYEAR, string vLoginName, ref string lcErrorMessage, bool lbReturnError = false)
         {

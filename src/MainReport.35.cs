@@ -17,7 +17,7 @@ using NUnrar = Ionic.Zlib;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
 
         #region Client
@@ -144,12 +144,7 @@ namespace TelraVio
 
         #endregion
 
-        private static string EscapeSql(string vValue)
-        {
-            return vValue == null ? null : vValue.Replace("'", "''");
-        }
-
-        private static string BuildInList(string vList)
+        private static string BuildCodeInList(string vList)
         {
             string lcList = vList.Trim();
             if (lcList.Length < 2 || lcList[0] != '(' || lcList[lcList.Length - 1] != ')')
@@ -292,7 +287,7 @@ trim(decode(trim(nvl(ccourierphone1,' ')),'','',''||trim(nvl(ccourierphone1,' ')
                     {
                         lcWhere += " And  ";
                     }
-                    lcWhere += $"  a.ccouriercode  in {BuildInList(vUDSOTHERS)} ";
+                    lcWhere += $"  a.ccouriercode  in {BuildCodeInList(vUDSOTHERS)} ";
                 }
 
                 if (!string.IsNullOrWhiteSpace(lcWhere))

@@ -6,7 +6,7 @@ using System.Data;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         #region MAIN REPORT FUNCTIONS
         public DataTable GetDataForDematReconDetails(Int64 vFirmnumber, DateTime vFromdate, DateTime vTodate, DateTime vMarketdate, string vBranchCode, int nInstoption, ref string lcErrorMessage, bool lbReturnError = false)

@@ -359,11 +359,6 @@ namespace TelraVio
             }
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         private static string QuoteInList(string value)
         {
             string lcList = value.Trim();

@@ -676,11 +676,6 @@ namespace TelraVio
 
         }
         #endregion
-
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 
     #endregion

@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using TelraVio.CdslUtils;
-using TelraVio.UtilityClass;
 using Oracle.ManagedDataAccess.Types;
 
 namespace TelraVio

@@ -227,27 +227,6 @@ namespace TelraVio
             }
         }
 
-        private static string EscapeSqlLiteral(string vcValue)
-        {
-            return vcValue == null ? null : vcValue.Replace("'", "''");
-        }
-
-        private static string BuildSqlInList(string vcList)
-        {
-            string lcList = vcList.Trim();
-            if (lcList.StartsWith("(") && lcList.EndsWith(")"))
-            {
-                lcList = lcList.Substring(1, lcList.Length - 2);
-            }
-            IEnumerable<string> loItems = lcList.Split(',')
-                .Select(lcItem => lcItem.Trim())
-                .Select(lcItem => lcItem.Length >= 2 && lcItem.StartsWith("'") && lcItem.EndsWith("'")
-                    ? lcItem.Substring(1, lcItem.Length - 2).Replace("''", "'")
-                    : lcItem)
-                .Select(lcItem => "'" + EscapeSqlLiteral(lcItem) + "'");
-            return "(" + string.Join(",", loItems) + ")";
-        }
-
         #endregion
     }
 }

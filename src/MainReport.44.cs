@@ -13,7 +13,7 @@ using System.Xml.Serialization;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         public void ExceptionalClientholdingquery(StringBuilder vStringHold, StringBuilder vStringNoHold, string vOption, bool vShowValue, string vDigitalBouncemailFile, long vFirmNumber, string vClosingDate, string vHoldingdate, int vExchangeId, string vReportDestination, bool vShowPledgeeHolding, bool vNohold, bool vPermAddr, string vStringCond, string vAddrQuery, string vFormName, string vFinancialyear, bool vIsledger, string vLedgerDate, string vStartTranDate, string vEndTranDate, string vAcOpenFromDate, string vAcOpenToDate,string vGetfaceValue,string vcGetlastclrate)
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         public void GetClosongACDataForLetter(System.Text.StringBuilder mCloseACDetailsQuery, System.Text.StringBuilder lcAuthQuery, System.Text.StringBuilder lcAuthSignQuery, long lnFirmNumber, string lcQueryCondition, string vBranchLogin, string vLoginName, string vFINANCIALYEAR)
         {

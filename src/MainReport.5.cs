@@ -12,13 +12,12 @@ using Oracle.ManagedDataAccess.Client;
 using Oracle.ManagedDataAccess.Types;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using static TelraVio.ValidateInfo;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.Policy;
 
 namespace TelraVio
 {
-    public class MainReport : ValidateConnection
+    public partial class MainReport : ValidateConnection
     {
         public DataTable ClientFreezeUnFreezeData(long vFirmnumber, string vBranchcode, DateTime vFromdate, DateTime vTodate, bool vIsBranch, string vFinancialyear, string vUsername, ref string lcErrorMessage, bool lbReturnError = false)
         {

@@ -16,17 +16,8 @@ namespace TelraVio
 	/// MainReport inherits ValidateConnection, which supplies ExecuteDataTable. It holds no state
 	/// of its own, so each call builds and runs its own query.
 	/// </summary>
-	public class MainReport : ValidateConnection
+	public partial class MainReport : ValidateConnection
 	{
-		/// <summary>
-		/// Doubles each single quote so the value can sit inside the '...' literals of the query
-		/// text; for example O'Neil becomes O''Neil. Null passes through as null, which
-		/// AppendFormat then writes as an empty string.
-		/// </summary>
-		private static string EscapeLiteral(string value)
-		{
-			return value == null ? null : value.Replace("'", "''");
-		}
 
 		/// <summary>
 		/// Returns one row per charge on the bill. Each row has the firm's ndpid, the caller's bill

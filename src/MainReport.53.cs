@@ -1,10 +1,8 @@
 using System.Security.Cryptography.X509Certificates;
-using LdCDSLwc;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Common;
 using System.Data.SqlClient;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data.Oracle;
 using Ionic.Zip;
 using System.Net.Http;
 using System.Security.Cryptography;

@@ -539,20 +539,6 @@ namespace TelraVio
         }
 
         /// <summary>
-        /// Doubles each single quote so the value stays inside one quoted SQL literal; for example,
-        /// O'Neil becomes O''Neil. Null is returned as null, and string.Format writes a null
-        /// argument as nothing.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            if (value == null)
-            {
-                return null;
-            }
-            return value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Parses a user-typed list of codes and rebuilds it as a parenthesised SQL string list.
         /// Example: "( 'A1', 'O''B' , C 2 )" gives ('A1','O''B','C2'). The caller only passes
         /// non-blank text, so the Trim call never sees null.

@@ -17,10 +17,6 @@ namespace TelraVio
     /// </summary>
     public partial class MainReport : ValidateConnection
     {
-        /// <summary>
-        /// This is Private variable for DataSet it is used to hold the records of the GlobMarketdate query.
-        /// </summary>
-        System.Data.DataSet loDataSet;
 
         /// <summary>This method is used to get DataTable of Shareholder Report.</summary>
         /// <param name="vFirmnumber">It is used to firm no.</param>
@@ -292,15 +288,6 @@ namespace TelraVio
                 }
                 throw;
             }
-        }
-
-        /// <summary>Doubles single quotes so a text value can be placed inside a quoted SQL literal.</summary>
-        private static string EscapeSqlText(string lcValue)
-        {
-            // This doubles each single quote so the value stays inside its quoted literal; for
-            // example, AB'C becomes AB''C. A null stays null, and String.Format then writes it as
-            // empty text, giving ''.
-            return lcValue == null ? null : lcValue.Replace("'", "''");
         }
     }
 }

@@ -8,7 +8,7 @@ namespace TelraVio
 	using System.Net.Mail;
 	using System.Text;
 	
-	public class MainReport : TelraVio.ValidateConnection
+	public partial class MainReport : TelraVio.ValidateConnection
 	{
 		#region Client Transaction Query
 		
@@ -844,11 +844,6 @@ namespace TelraVio
 				vAllTran2B.AppendFormat(" tbldata.nfirmnumber,  tbldata.cclientboid, tbldata.mainflag, tbldata.cisinshortname,  tbldata.cisincode, tbldata.cfreeorder, tbldata.ctransactiontype, ");
 				vAllTran2B.AppendFormat(" tbldata.dtransactiondate, tbldata.nflag, tbldata.cdrcr, tbldata.NCDSLTRANSACTIONNO ), 0) AS NBALQTY   from    tbldata,showdetails where tbldata.nfirmnumber=showdetails.nfirmnumber ");
 			} //end of mobile api
-		}
-
-		private static string EscapeLiteral(string value)
-		{
-			return value == null ? null : value.Replace("'", "''");
 		}
 
 

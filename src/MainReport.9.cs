@@ -17,7 +17,7 @@ using System.Runtime.ConstrainedExecution;
 
 namespace TelraVio
 {
-    public class MainReport:ValidateConnection
+    public partial class MainReport:ValidateConnection
     {
         public void Clientholdingquery(StringBuilder vStringHold, StringBuilder vStringNoHold , bool vShowValue,
 			string vDigitalBouncemailFile, int vFirmNumber, string vClosingDate, string vHoldingdate,int vExchangeId, string vReportDestination,

@@ -338,11 +338,6 @@ namespace TelraVio
             return ldt_Result;
         }
 
-        private static string EscapeSqlText(string vValue)
-        {
-            return vValue == null ? null : vValue.Replace("'", "''");
-        }
-
         #region Stamp Duty New Check Query
 
         /// <summary>

@@ -1,4 +1,3 @@
-using TelraVio.DB;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,12 +7,8 @@ namespace TelraVio
 {
     public partial class MainReport : ValidateConnection
     {
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
-        private static string SqlTextList(string value)
+        private static string SqlQuotedTextList(string value)
         {
             if (value == null) return null;
             string[] items = value.Split(new[] { "','" }, StringSplitOptions.None);
@@ -143,7 +139,7 @@ namespace TelraVio
                 st.AppendFormat("    and tblcdslboholdingnew.dholdingdate = to_date('{0}', 'dd/MM/yyyy')     ", vHoldingdate.ToString("dd/MM/yyyy"));
                 st.AppendLine("      and tblcdslboholdingnew.nfirmnumber = tblcdslcldetails.nfirmnumber                                 ");
                 st.AppendLine("      and tblcdslboholdingnew.cclientboid = tblcdslcldetails.cclientboid                               ");
-                st.AppendFormat("  and tblcdslcldetails.ccustomerproductno in ('{0}') ", SqlTextList(vccustomerproductno));
+                st.AppendFormat("  and tblcdslcldetails.ccustomerproductno in ('{0}') ", SqlQuotedTextList(vccustomerproductno));
                 if (vBranchLogin == "Y")
                   {
                     st.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", SqlText(vFinancialyear), vFirmNumber, SqlText(vUsername));
@@ -239,7 +235,7 @@ namespace TelraVio
                 st.AppendLine(" and tblcdslclmast.cclientstatus ='A'                                                                                      ");
                 st.AppendLine(" and tblcdslclmast.nfirmnumber = tblcdslcldetails.nfirmnumber                                                              ");
                 st.AppendLine(" and tblcdslclmast.cclientboid = tblcdslcldetails.cclientboid                                                              ");
-                st.AppendFormat("  and tblcdslcldetails.ncustomerproductno in ('{0}') ", SqlTextList(vccustomerproductno));
+                st.AppendFormat("  and tblcdslcldetails.ncustomerproductno in ('{0}') ", SqlQuotedTextList(vccustomerproductno));
                 st.AppendLine("   )                                                                             ");
 
                 st.AppendLine(" select tblcdslboholdingnew.nfirmnumber, tblcdslboholdingnew.cclientboid,                                                  ");

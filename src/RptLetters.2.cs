@@ -68,7 +68,7 @@ namespace TelraVio
                 }
                 if (!(string.IsNullOrWhiteSpace(lcUdsRtas.ToString())) && lbRtaNone)
                 {
-                    string lcRtaIdList = BuildRtaIdInList(lcUdsRtas.ToString());
+                    string lcRtaIdList = TryBuildRtaIdInList(lcUdsRtas.ToString());
                     if (lcRtaIdList == null)
                     {
                         lcErrorMessage = "Invalid RTA Id list";
@@ -211,7 +211,7 @@ namespace TelraVio
                 return null;
             }
         }
-        private static string BuildRtaIdInList(string lcIds)
+        private static string TryBuildRtaIdInList(string lcIds)
         {
             string lcList = lcIds.Trim();
             if (lcList.StartsWith("(") && lcList.EndsWith(")"))

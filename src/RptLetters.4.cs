@@ -4,7 +4,7 @@ using System.Text;
 
 namespace TelraVio
 {
-	public class RptLetters : ValidateConnection
+	public partial class RptLetters : ValidateConnection
 	{
 		public DataTable GetClientListForWelcomeLetter(int lnFirmNumber, DateTime ldFromDate, DateTime ldToDate, bool vIsBranchlogin, string vFinancialyear, string vUsername, ref string lcErrorMessage)
 		{

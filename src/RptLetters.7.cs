@@ -301,10 +301,5 @@ namespace TelraVio
                 return null;
             }
         }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

@@ -214,14 +214,6 @@ namespace TelraVio
 
         }
 
-        
-
-        private static string BuildRtaIdInList(string lcRtaIds)
-        {
-            string[] laParts = lcRtaIds.Trim().TrimStart('(').TrimEnd(')').Split(',');
-            return "(" + string.Join(",", laParts.Select(p => long.Parse(p.Trim().Trim('\'').Trim()).ToString())) + ")";
-        }
-
         public DataTable GetRTAListForRTARematRejectionLetter(
         long lnFirmNumber,DateTime ldDateFrom, DateTime ldToDate, ref string lcErrorMessage)
         {

@@ -278,11 +278,6 @@ namespace TelraVio
                 return null;
             }
         }
-
-        private static String EscapeSqlLiteral(String lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
        
     }
 }

@@ -6,7 +6,7 @@ using System.Data;
 
 namespace TelraVio
 {
-    public class RptLetters : ValidateConnection
+    public partial class RptLetters : ValidateConnection
     {
         private static string EscapeSql(string value)
         {

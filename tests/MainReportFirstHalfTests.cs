@@ -9,9 +9,6 @@ namespace TelraVio.Tests
     /// <summary>The jobs of MainReport.cs to MainReport.26.cs, MainReport.PledgeReport.cs, MainReporting.cs and MainReport_ClientFinancialStNew.cs.</summary>
     public class MainReportFirstHalfTests : StandInTest
     {
-        private static readonly DateTime From = new DateTime(2026, 4, 1);
-        private static readonly DateTime To = new DateTime(2026, 9, 30);
-
         [Fact]
         public void GetClientListForClientWiseNillSummary_RunsItsQueryThroughExecuteDataTable()
         {
@@ -51,6 +48,614 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("INE002A01018", loData.Tables["TBLCDSLISIN"].Rows[0]["CISINCODE"]);
             Assert.Contains("where cisincode = 'INE002A01018'", Last.CommandText);
+        }
+
+        [Fact]
+        public void MainReport_GetAnnualIncomeTranValueData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetAnnualIncomeTranValueData(4711, From, To, "QvBranc", "QvFamil", "QvFamil", "QvGroup", "1201090000000011", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "QvGroup", "1201090000000011");
+        }
+
+        [Fact]
+        public void MainReport_BankReconcilationRegisterData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().BankReconcilationRegisterData(4711, From, To, "QvFROMC", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "BANKMAINDATA", "CBMAINDATA", "MAINDATA" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["MAINDATA"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvFROMC");
+        }
+
+        [Fact]
+        public void MainReport_GetDataForBranchBillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForBranchBillSummary(4711, "QvBranc", From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport_GetListForClientBillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForClientBillSummary(4711, From, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MainReportPledgeReport_GetDataForClientPledge()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForClientPledge(4711, "1201090000000011", "QvBranc", "QvFamil", "QvFamil", "QvGrpuo", "INE002A01018", "INE999Z01019", From, To, null, false, "Y", "2026-2027", "Qvuser", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "QvBranc", "QvFamil", "QvGrpuo", "INE002A01018", "INE999Z01019", "01/04/2026", "30/09/2026", "2026-2027", "Qvuser");
+        }
+
+        [Fact]
+        public void MainReportPledgeReport_GetDataForStampDutyReg()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForStampDutyReg(4711, From, To, "QvBranc", 1, 1, false, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport2_GetDataForFeeBillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForFeeBillSummary(4711, "QvFeeco", From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvFeeco", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport2_GetDataForClientBillFeeTranDet()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForClientBillFeeTranDet(4711, "QvBranc", From, To, "1201090000000011", "QvFeess", 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "01/04/2026", "30/09/2026", "1201090000000011", "QvFeess");
+        }
+
+        [Fact]
+        public void MainReport2_GetListForBranch()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForBranch(4711, From, "QvBranc", "Y", "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvBranc", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport3_GetDataForBranchClientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForBranchClientholdingquery(4711, From, "QvBranc", "QA1,QB2", false, false, From, 1, 1, "Y", "QvUsern", "2026-2027", false, "1,2", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLREPORTNote", "TblBranchHold" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblBranchHold"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvBranc", "'QA1','QB2'", "QvUsern", "2026-2027", "'1','2'");
+        }
+
+        [Fact]
+        public void MainReport3_GetDataForBranchClientholdingZoomquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForBranchClientholdingZoomquery(4711, From, "QvBranc", "QvFamil", "INE002A01018", "QvHoldi", From, "Y", "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvBranc", "QvFamil", "INE002A01018", "QvHoldi", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport4_GetData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetData(4711, From, To, From, From, From, "QvBranc", "QvFamil", 1, "2026-2027", false, "QvIsBra", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLSMSPROVIDER", "TblClFinance" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_data.sp_getdataforclfinsummary");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "2026-2027", "QvIsBra");
+        }
+
+        [Fact]
+        public void MainReport5_ClientFreezeUnFreezeData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().ClientFreezeUnFreezeData(4711, "QvBranc", From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport6_GetClientBillFeesChgData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientBillFeesChgData(4711, From, To, "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QUserNa", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport6_GetDataForClientRisk()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForClientRisk(4711, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MainReport6_GetDataForFamilyClientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForFamilyClientholdingquery(4711, From, false, "QvFromF", "QvToFam", false, "QvFromF", "QvToFam", false, "QA1,QB2", false, false, From, 1, 1, "Y", "QvUsern", "2026-2027", false, "1,2", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLFAMILYHold", "TBLCDSLREPORTNote" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLFAMILYHold"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvUsern", "2026-2027", "1,2");
+        }
+
+        [Fact]
+        public void MainReport7_GetListForFamily()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForFamily(4711, From, "QvFamil", "Y", "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvFamil", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport7_GetBoGlobSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBoGlobSingle(4711, "QvUsern", "2026-2027", "Y", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport7_GetGlobMarketdate()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetGlobMarketdate(4711, "01/04/2026", "30/09/2026", "QvFormn", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLMARKETdate" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLMARKETdate"].Rows[0]["ANSWERCOL"]);
+            AssertSql("30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport8_ClientTranstquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().ClientTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvAllCo", "QvCondQ", "QvDigit", 4711, "30/09/2026", "01/04/2026", false, "INE002A01018", "INE002A01018", false, "2026-2027", false, 1, "01/04/2026", "30/09/2026", "Screen", "TranNew", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport9_Clientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "Digital", false, false, false, "QvStrin", "QvAddrQ", "HoldingNew", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 1, "01/04/2026", "30/09/2026", "QvCGETF", "Qvcgetl", false);
+        }
+
+        [Fact]
+        public void MainReport10_ClientFinancialStquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().ClientFinancialStquery(new System.Text.StringBuilder(), "QvDigit", "QvCond", "Qvledge", "01/04/2026", "30/09/2026", "2026-2027", 4711, 1, false, 1, "FinancialSTNew", "QvLogin", "QvRepor");
+        }
+
+        [Fact]
+        public void MainReport11_GetBoHoldingSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBoHoldingSingle("01/04/2026", "1201090000000011", 4711, false, "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("01/04/2026", "1201090000000011", "4711");
+        }
+
+        [Fact]
+        public void MainReport11_GetGlobBoHolding()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetGlobBoHolding(4711, From, From, "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport12_GetISIN()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetISIN("INE002A01018", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLISIN" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLISIN"].Rows[0]["ANSWERCOL"]);
+            AssertSql("INE002A01018");
+        }
+
+        [Fact]
+        public void MainReport13_GetClientHoldingReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientHoldingReport(4711, From, From, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "QvUserN", "HoldingNew", false, false, 1, 1, "Digital", false, "Qvcgetl", "Qvcgetf", false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblClientHolding", "TblClientList" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
+            AssertSql("4711", "01/04/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "2026-2027", "QvUserN", "Digital");
+        }
+
+        [Fact]
+        public void MainReport14_GetClientTranStReportZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientTranStReportZoom(4711, From, To, "QvBRANC", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", "QA1,QB2", false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, "2026-2027", 1, "Preview", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblAllTran", "TblClientList" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "INE002A01018", "INE999Z01019", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport15_GetClientFinancialStSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientFinancialStSingle(4711, "2026-2027", "1201090000000011", "1201090000000011", "*", "Y", "QvLogIn", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "2026-2027", "1201090000000011", "QvLogIn");
+        }
+
+        [Fact]
+        public void MainReport16_GetBoTranSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBoTranSingle(4711, "01/04/2026", "30/09/2026", "2026-2027", "1201090000000011", "Y", "QvLogin", "QA1,QB2", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "1201090000000011", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport17_GetClientTranStReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Digital", "Y", "QvLogin", " ", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblAllTran", "TblClientList" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "INE002A01018", "INE999Z01019", "Digital", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport18_GetCombBillReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetCombBillReport(4711, "QvSortO", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBranc", "2026-2027", "QvLogin", "Preview", "QvFormn", From, To, From, To, From, To, To, false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblBillFirst", "TblClient", "TblHold" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "2026-2027", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport19_GetClientFinancialStSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientFinancialStSingle(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport20_HoldingTypeWiseReportData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().HoldingTypeWiseReportData(4711, "A", From, From, false, "QvFROMC", "1201090000000011", "QvBranc", "QvFamil", "QvFamil", "QvGroup", "QvHOLDI", "QA1,QB2", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvFROMC", "1201090000000011", "QvBranc", "QvFamil", "QvGroup", "QvHOLDI", "QA1,QB2");
+        }
+
+        [Fact]
+        public void MainReport21_GetDataForIsinClientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForIsinClientholdingquery(4711, From, false, "QvBranc", "QvGroup", "QvFamil", "QvFamil", false, "INE002A01018", "INE999Z01019", false, "INE002A01018", "INE999Z01019", false, "QA1,QB2", false, From, 1, 1, "Y", "QUserNa", "2026-2027", false, false, "1,2", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLISINHold", "TBLCDSLREPORTNote" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLISINHold"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvBranc", "QvGroup", "QvFamil", "QUserNa", "2026-2027", "1,2");
+        }
+
+        [Fact]
+        public void MainReport21_GetListForIsin()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForIsin(4711, From, "INE002A01018", "QvBranc", "QvFamil", "QvFamil", "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "INE002A01018", "QvBranc", "QvFamil", "QUserNa", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport22_GetListForIsinIPO()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForIsinIPO(4711, From, "INE002A01018", "QvBranc", "QvFamil", "QvFamil", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "INE002A01018", "QvBranc", "QvFamil");
+        }
+
+        [Fact]
+        public void MainReport22_GetDataForIsinPledge()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForIsinPledge(4711, From, To, false, From, "QvBranc", "QvGroup", "QvFamil", "QvFamil", "INE002A01018", "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvGroup", "QvFamil", "INE002A01018");
+        }
+
+        [Fact]
+        public void MainReport22_GetListForIsinPledge()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForIsinPledge(4711, From, To, "INE002A01018", "QvBranc", "QvFamil", "QvFamil", 1, "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "INE002A01018", "QvBranc", "QvFamil", "QUserNa", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport22_GetListForIsinTran()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForIsinTran(4711, From, To, "INE002A01018", "QvBranc", "QvFamil", "QvFamil", "Y", "QUserNa", "2026-2027", false, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "INE002A01018", "QvBranc", "QvFamil", "QUserNa", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport22_GetDataForIsinTransaction()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForIsinTransaction(4711, From, To, "QvBranc", "QvFamil", "QvFamil", false, "INE002A01018", "INE999Z01019", false, "INE002A01018", "INE999Z01019", false, "QA1,QB2", false, false, "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "QUserNa", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport23_IsinTranstquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().IsinTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), "QvAllCo", "QvCondQ", 4711, "01/04/2026", "30/09/2026", false, false);
+        }
+
+        [Fact]
+        public void MainReport23_GetClientListForClientWiseNillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientListForClientWiseNillSummary(4711, "1201090000000011", From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport24_GetReportDataForClientWiseBillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetReportDataForClientWiseBillSummary(4711, "1201090000000011", From, To, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "Table2", "TblClBill", "TblClBillSum" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientbillquery");
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport24_GetObligationbillClList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetObligationbillClList(4711, "QvUsern", "2026-2027", "Y", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport24_GetObligationbillMain()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetObligationbillMain(4711, "01/04/2026", "30/09/2026", "1201090000000011", "QvUsern", "2026-2027", "Y", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport25_GetObligationBillData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetObligationBillData(4711, "01/04/2026", "30/09/2026", "1201090000000011", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "MainData", "ReportNote" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["MainData"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport26_OffmktBuyersData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().OffmktBuyersData(4711, "1201090000000011", "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblDPU9", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport26_DPU9Data()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().DPU9Data(4711, From, To, "1201090000000011", "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport26_OffmktBuyersRegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().OffmktBuyersRegData(4711, "1201090000000011", "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReportClientFinancialStNew_GetClientFinancialStReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientFinancialStReport(4711, From, To, "2026-2027", false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, 1, "Preview", "Y", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLLEDGER", "TblAdress" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReporting_GetListForBranchClientTranZoomquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForBranchClientTranZoomquery(4711, From, "INE002A01018", "1201090000000011", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "INE002A01018", "1201090000000011");
+        }
+
+        [Fact]
+        public void MainReporting_GetCatagoryTypeDetails()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetCatagoryTypeDetails(ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MainReporting_GetDataForCatagorywiseHoldingSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForCatagorywiseHoldingSummary(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", false, false, 1, "Y", "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "Qvccust", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReporting_GetDataForCatagorywiseHolding()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForCatagorywiseHolding(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", false, false, 1, "Y", "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "Qvccust", "QvUsern", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReporting_GetListForCBCODE()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForCBCODE(4711, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using OracleStandIn;
@@ -30,6 +31,25 @@ namespace TelraVio.Tests
             }
             loTable.Rows.Add(Enumerable.Range(0, laPairs.Length / 2).Select(i => laPairs[2 * i + 1]).ToArray());
             return loTable;
+        }
+
+        protected static readonly DateTime From = new DateTime(2026, 4, 1);
+        protected static readonly DateTime To = new DateTime(2026, 9, 30);
+
+        /// <summary>The names of a DataSet's tables, in ordinal order (the threads fill them in any order).</summary>
+        protected static string[] TableNames(DataSet loData)
+        {
+            return loData.Tables.Cast<DataTable>().Select(t => t.TableName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
+
+        /// <summary>Asserts that each fragment reached the stand-in, in a command's text or a parameter's value.</summary>
+        protected static void AssertSql(params string[] laFragments)
+        {
+            string lcAll = string.Join("\n", StandInServer.Commands.Select(c => c.CommandText + "\n" + string.Join("\n", c.Parameters.Select(p => Convert.ToString(p.Value)))));
+            foreach (string lcFragment in laFragments)
+            {
+                Assert.Contains(lcFragment, lcAll);
+            }
         }
 
         /// <summary>The text of every query that reached the stand-in, joined.</summary>

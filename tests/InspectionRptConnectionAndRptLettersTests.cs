@@ -1,0 +1,430 @@
+using System;
+using System.Data;
+using System.Linq;
+using OracleStandIn;
+using Xunit;
+
+namespace TelraVio.Tests
+{
+    /// <summary>The jobs of InspectionRptConnection.cs, RptLetters.cs to RptLetters.13.cs and rptletters.6.cs.</summary>
+    public class InspectionRptConnectionAndRptLettersTests : StandInTest
+    {
+        [Fact]
+        public void InspectionRptConnection_GetFIUAlertData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new InspectionRptConnection().GetFIUAlertData(4711, From, To, "Alertparametrs", 1m, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void InspectionRptConnection_GetDataForFiudata()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new InspectionRptConnection().GetDataForFiudata(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM");
+        }
+
+        [Fact]
+        public void InspectionRptConnection_GeneratedAMCReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new InspectionRptConnection().GeneratedAMCReport(4711, From, To, 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void InspectionRptConnection_GetDataForIncomeTransaction()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new InspectionRptConnection().GetDataForIncomeTransaction(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", 1, 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM");
+        }
+
+        [Fact]
+        public void InspectionRptConnection_GetDataForBSDAHolding()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new InspectionRptConnection().GetDataForBSDAHolding(4711, From, To, 1, false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", 1, 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM");
+        }
+
+        [Fact]
+        public void RptLetters_GetRTADematSetupDataset()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematSetupDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters_GetRTADematRejectionListSingleData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionListSingleData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters_GetRTADematRejectionListSingleDrnData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionListSingleDrnData(4711, From, To, null, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters2_GetRTADematRejectionDataset()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters2_GetRTADematRejectionFollowListSingleData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionFollowListSingleData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters2_GetRTADematRejectionFollowListSingleDrnData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionFollowListSingleDrnData(4711, From, To, null, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters3_GetRTADematRejectionFollowDataset()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters3_GetReportDataForWelcomeLetterData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetReportDataForWelcomeLetterData(4711, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, From, To, 1, false, "QvFianc", "QvUser", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM");
+        }
+
+        [Fact]
+        public void RptLetters4_GetClientListForWelcomeLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetClientListForWelcomeLetter(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters5_GetReportDataForAccountOpeningLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetReportDataForAccountOpeningLetter(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "C", "N", "Y", "QvLogin", "2026-2027", false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLBOPOA", "TBLCDSLCOMPANYAuthSign", "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "QvLogin", "2026-2027");
+        }
+
+        [Fact]
+        public void Rptletters6_GetClientListForAccountOpeningLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetClientListForAccountOpeningLetter(4711, From, To, "C", "2026-2027", "Y", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvLogin");
+        }
+
+        [Fact]
+        public void Rptletters6_GetClientListForNoticeForCLoseLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetClientListForNoticeForCLoseLetter(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters7_GetClientListForCommonLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetClientListForCommonLetter(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters7_GetDataForCommonLetterData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDataForCommonLetterData(4711, From, To, false, null, "2026-2027", 1, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA", 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA");
+        }
+
+        [Fact]
+        public void RptLetters7_GetClientListForDISLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetClientListForDISLetter(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters8_GetDataForRTARematSetupLetterdata()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", false, From, To, "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters8_GetRTAListForRTARematRejectionLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTAListForRTARematRejectionLetter(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters8_GetRRNForRTARematRejectionLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRRNForRTARematRejectionLetter(4711, From, To, null, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters9_GetDataForClientRematCloseLetterData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDataForClientRematCloseLetterData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "1001", "1099", 1, From, To, false, "2026-2027", "QvUsern", "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
+        }
+
+        [Fact]
+        public void RptLetters9_GetBoSingleClientDestatRejection()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetBoSingleClientDestatRejection(4711, From, To, false, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters9_GetSingleDrnClientDestatRejection()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetSingleDrnClientDestatRejection(4711, From, To, null, false, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters10_GetDataClientDestatRejectionData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDataClientDestatRejectionData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "1001", "1099", 1, From, To, "QvDrfNo", false, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "QvDrfNo");
+        }
+
+        [Fact]
+        public void RptLetters10_GetBoSingleClientDestatSetup()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetBoSingleClientDestatSetup(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters10_GetSingleDrnClientDestatSetup()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetSingleDrnClientDestatSetup(4711, From, To, null, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters11_GetDataRTADestateRejectLetterdata()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", "QlcPrin", false, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters11_GetRTADestatPendingListSingleData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADestatPendingListSingleData(4711, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void RptLetters11_GetRTADestatPendListSingleDrnData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetRTADestatPendListSingleDrnData(1, null, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void RptLetters12_GetReportDestatRTAPendingdataset()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "QA1,QB2", false, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters12_GetBoSingleForDematClientRejection()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetBoSingleForDematClientRejection(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters12_GetDRNDetailsForDematClientRejection()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDRNDetailsForDematClientRejection(4711, From, To, null, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void RptLetters13_GetDematClientRejectionData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetDematClientRejectionData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "('1201090000000011','1201090000000012')", From, To, "1001", "1099", 1, "'D1','D2'", false, false, false, "2026-2027", "QvUsern", "Digital", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1001", "1099", "'D1','D2'", "Digital");
+        }
+
+        [Fact]
+        public void RptLetters13_GetBoSingleClientDematSetupLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new RptLetters().GetBoSingleClientDematSetupLetter(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+    }
+}

@@ -1,0 +1,629 @@
+using System;
+using System.Data;
+using System.Linq;
+using OracleStandIn;
+using Xunit;
+
+namespace TelraVio.Tests
+{
+    /// <summary>The jobs of MISReports.cs to MISReports.25.cs and MISReportsClass.cs.</summary>
+    public class MISReportsTests : StandInTest
+    {
+        [Fact]
+        public void MISReports_GetDataForExtrachg()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForExtrachg(4711, From, To, "QvBranc", "QvFamil", "1201090000000011", false, false, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports_GetDataForCourier()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForCourier(4711, From, To, false, "QvCouri", "QvCouri", false, "QvCouri", "QvCouri", false, "QA1,QB2", "QvDrfno", "QvDrfno", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvDrfno");
+        }
+
+        [Fact]
+        public void MISReports_GetListForDrf()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetListForDrf(4711, From, To, "Qvdrfno", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "Qvdrfno");
+        }
+
+        [Fact]
+        public void MISReports2_GetDataForDebitCreditAging()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDebitCreditAging(4711, From, "2026-2027", 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, "QvBranc", "QvFamil", "QvDebit", "QvSelec", "QvAmoun", null, false, false, "QvPrevi", From, From, false, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "2026-2027", "QvPrevi");
+        }
+
+        [Fact]
+        public void MISReports3_GetDataForDebitCreditAgingFOR3year()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDebitCreditAgingFOR3year(4711, From, "Debitors", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports3_GetListForDematRequesttype()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetListForDematRequesttype(4711, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MISReports4_GetDataForMainDematList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForMainDematList(4711, From, "Closed", 1, "Y", false, "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "Closed");
+        }
+
+        [Fact]
+        public void MISReports4_GetDataForDRFDematDetail()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDRFDematDetail(4711, "QvDrfnu", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvDrfnu");
+        }
+
+        [Fact]
+        public void MISReports5_GetDataForMainDeStatList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForMainDeStatList(4711, From, "Closed", 1, "QvExcel", false, "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports5_GetDataForMainRematList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForMainRematList(4711, From, "Closed", 1, "QvExcel", false, "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports5_GetDataForMainRestatList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForMainRestatList(4711, From, "Closed", 1, "QvExcel", false, "QvUsern", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports6_GetDataForDematDestatReg()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDematDestatReg(4711, "DEMAT", From, To, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "QvBranc", "QvFamil", "QvFamil", false, false, false, false, false, "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "DEMAT", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil");
+        }
+
+        [Fact]
+        public void MISReports6_GetCertificateImageData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetCertificateImageData(4711, From, 1, "QvFilen", ref lcError);
+            Assert.Null(lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvFilen");
+        }
+
+        [Fact]
+        public void MISReports6_GetDataForDigitalSTATUS()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDigitalSTATUS(4711, 1, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports7_GetDirectCDSLData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDirectCDSLData(4711, From, To, 1, "S", 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports8_GetDataForDPC2()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDPC2(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBoSta", 1, "Screen", "Y", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'");
+        }
+
+        [Fact]
+        public void MISReports8_GetBoDPC2Single()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetBoDPC2Single(4711, "2026-2027", "1201090000000011", "Y", "QvLogin", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "2026-2027", "1201090000000011", "QvLogin");
+        }
+
+        [Fact]
+        public void MISReports8_GetDataForDPF()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDPF(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports8_GetDataForDPG1()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDPG1(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports9_GetDataForDpperformenceZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDpperformenceZoom(4711, From, To, "QvBranc", "QvFamil", "QvFamil", "Accounts Opened", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil");
+        }
+
+        [Fact]
+        public void MISReports9_GetDataForDPT1()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForDPT1(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports10_GetDataForExceptionalreport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForExceptionalreport(4711, "2026-2027", From, To, "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP", To, "Ledger Debit Greater than", false, false, 1, false, "QUserNa", ref lcError, false);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "2026-2027", "30/09/2026", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP");
+        }
+
+        [Fact]
+        public void MISReports11_GetDataForSuspendedIsinHoldreport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSuspendedIsinHoldreport(4711, From, "1201090000000011", ref lcError, false);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports12_GstTaxpayable()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GstTaxpayable(4711, 1, From, To, "2026-2027", false, false, "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TblEINVGST", "TblGST", "TblJVINCOME" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblGST"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports13_GetClientListForHighValue()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetClientListForHighValue(4711, "1201090000000011", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports14_GetDataForHighValue()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHighValue(4711, 1, false, 1, From, To, "QvBranc", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "INE002A01018", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports15_GetDataForHighValueold()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHighValueold(4711, 1, false, 1, From, To, "QvBranc", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "INE002A01018", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports16_GetDataForHoldingPatterClient()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHoldingPatterClient(4711, "QvHoldT", From, From, false, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports16_GetDataForHoldingPatterClientZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHoldingPatterClientZoom(4711, "1201090000000011", 1, From, From, 1, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports17_GetDataForHoldingPatterIsinZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHoldingPatterIsinZoom(4711, "INE002A01018", From, From, 1, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "INE002A01018", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports17_GetDataForHoldingPatterIsin()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForHoldingPatterIsin(4711, "QvHoldT", From, From, false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports17_GetDataForImportBatch()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForImportBatch(4711, 1, null, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MISReports17_GetListForImportExport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetListForImportExport(4711, From, To, "QlcImpE", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QlcImpE");
+        }
+
+        [Fact]
+        public void MISReports18_GetDataForImportExport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForImportExport(4711, From, To, "QlcImpE", 1, "Qcoptio", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QlcImpE");
+        }
+
+        [Fact]
+        public void MISReports18_GetDataForImportExportErrorDet()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForImportExportErrorDet(4711, From, "QlcImpE", "QvCfile", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QlcImpE", "QvCfile");
+        }
+
+        [Fact]
+        public void MISReports18_GetInstscanImageData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetInstscanImageData(4711, From, To, false, 1, ref lcError);
+            Assert.Null(lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MISReports19_GetDataForSummaryMakercheckerZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSummaryMakercheckerZoom(4711, From, To, 1, From, 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MISReports20_GetDataForModifyClient()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForModifyClient(4711, false, From, To, false, From, null, "QvcBran", "QvcFami", "QvcFami", "1201090000000011", "1201090000000099", null, "QvcStat", false, "QvUsern", "2026-2027", "E", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvcBran", "QvcFami", "1201090000000011", "1201090000000099", "QvcStat");
+        }
+
+        [Fact]
+        public void MISReports21_GetDataForOnLineOffLine()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForOnLineOffLine(4711, From, To, 1, "S", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "EarlyPayTable", "InterdepoTable", "MainTable", "NscclTable", "OffMrkTable", "OnMrkTable" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["OnMrkTable"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP");
+        }
+
+        [Fact]
+        public void MISReports22_GetDataForPledge()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForPledge(4711, "QvBranc", "QvFamil", "QvFamil", From, To, false, From, "UnPledge", false, "QvUsern", "2026-2027", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "QvFamil", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports22_GetDataForPledgeZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForPledgeZoom(4711, "1201090000000011", From, To, false, From, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports23_GetClientListForAmcRefund()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetClientListForAmcRefund(4711, From, To, "1201090000000011", false, "2026-2027", "QvUsern", ref lcError, false);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports23_GetDataForNetworth()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForNetworth(4711, From, 1, 1, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MISReports23_GetListForDPSMSEmailSTATUS()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetListForDPSMSEmailSTATUS(4711, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "DPTable", "SMSTable" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["DPTable"].Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MISReports23_GetDataForSMSSTATUS()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSMSSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "01/04/2026", "30/09/2026", "Qvnsmso");
+        }
+
+        [Fact]
+        public void MISReports23_GetClientListForSMSLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetClientListForSMSLetter(4711, From, To, "1201090000000011", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports23_GetDataForEmailTranSTATUS()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForEmailTranSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "01/04/2026", "30/09/2026", "Qvnsmso");
+        }
+
+        [Fact]
+        public void MISReports24_GetDataForEMAILSTATUS()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports24_GetClientListForEmailLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetClientListForEmailLetter(4711, From, To, "Branch", "1201090000000011", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "Branch", "1201090000000011");
+        }
+
+        [Fact]
+        public void MISReports24_GetDataForSubbrokertracker()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSubbrokertracker(4711, "QvBranc", "QvFamil", "QvFamil", From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBranc", "QvFamil", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports25_GetDataForSubbrokertrackerZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSubbrokertrackerZoom(4711, "1201090000000011", From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "CreditTable", "DebitTable" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["DebitTable"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports25_GetDataForSubbrokertrackerSubZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForSubbrokertrackerSubZoom(4711, "1201090000000011", "Qvccoun", "Qvccoun", "C", From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "Qvccoun", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReports25_GetDataForTranBreakupSubZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().GetDataForTranBreakupSubZoom(4711, From, To, "1201090000000011", 1, "QvBillN", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "QvBillN");
+        }
+
+        [Fact]
+        public void MISReportsClass_getDestatDetails()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().getDestatDetails(4711, "01/04/2026", "30/09/2026", ref lcError);
+            Assert.Equal("", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReportsClass_getRematDetails()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().getRematDetails(4711, "01/04/2026", "30/09/2026", ref lcError);
+            Assert.Equal("", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MISReportsClass_getRestatDetails()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MISReports().getRestatDetails(4711, "01/04/2026", "30/09/2026", ref lcError);
+            Assert.Equal("", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+    }
+}

@@ -1,0 +1,533 @@
+using System;
+using System.Data;
+using System.Linq;
+using OracleStandIn;
+using Xunit;
+
+namespace TelraVio.Tests
+{
+    /// <summary>The jobs of MainReport.27.cs to MainReport.53.cs.</summary>
+    public class MainReportSecondHalfTests : StandInTest
+    {
+        [Fact]
+        public void MainReport27_PoaNormalReportData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetlastclrate", "Y", "cgetfacevalue", "Y"));
+            string lcError = null;
+            var loResult = new MainReport().PoaNormalReportData(4711, From, To, 1, "QvSLIPF", "QvSLIPT", "6", "QvSETTL", "QvCMID", false, false, false, false, false, "POA-MARKET RESPONSE", "QvREPOR", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MainReport28_GetNomineeMinor()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetNomineeMinor(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, 1, 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport28_GetMinorclient()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetMinorclient(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, 1, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport29_ReportBankReconcilationData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().ReportBankReconcilationData(4711, From, "2026-2027", "QvFROMC", 1, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TblCredit", "TblDebit", "TblMain", "TblPay", "TblRecp" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
+            AssertSql("4711", "01/04/2026", "2026-2027", "QvFROMC");
+        }
+
+        [Fact]
+        public void MainReport30_GetBoSetup()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBoSetup(4711, From, To, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCBRAN", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport30_GetNomineeMinor()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetNomineeMinor(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvCBRAN", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport30_GetMinorclient()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetMinorclient(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "QvCBRAN", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport30_GetBranchData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBranchData(4711, "QvCFROM", "QvCTOBR", "QvCFROM", "QvCTOBR", false, false, "QA1,QB2", false, "Preview", "Alphabet", "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport31_GetData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetData(4711, "QvCFROM", "QvCTOCH", "QvCFROM", "QvCTOCH", false, false, "QA1,QB2", false, "CODE", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MainReport31_GetRptAllInventMaintainData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptAllInventMaintainData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport31_GetRptAllInventMaintainDataZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptAllInventMaintainDataZoom(4711, 1, From, 1, 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026");
+        }
+
+        [Fact]
+        public void MainReport32_GetRptLotWiseInventMaintainData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptLotWiseInventMaintainData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport32_GetRptChqBookIssueToPoaData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptChqBookIssueToPoaData(4711, From, To, "QvCFROM", "QvCTOCO", false, "QvCFROM", "QvCTODE", false, "QA1,QB2", false, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport32_GetPOAListData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetPOAListData(4711, From, To, "QvMaste", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvMaste");
+        }
+
+        [Fact]
+        public void MainReport33_GetPoaIssueZoomData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetPoaIssueZoomData(4711, "QvPoama", 1, 1, "OnMarket", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvPoama");
+        }
+
+        [Fact]
+        public void MainReport33_GetRptChqBookStopRegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptChqBookStopRegData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport33_GetRptPoaChqBookStopRegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptPoaChqBookStopRegData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport33_GetRptSlipBookPendingSummaryData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptSlipBookPendingSummaryData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport33_GetRptChqNotAllotedData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptChqNotAllotedData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport33_GetRptSlipBookSummaryData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptSlipBookSummaryData(4711, From, To, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport34_GetRptCheqBookIssueInfo()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetRptCheqBookIssueInfo(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, 1, "Y", "2026-2027", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport34_GetChqIssueZoomData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetChqIssueZoomData(4711, "1201090000000011", 1, 1, "OnMarket", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011");
+        }
+
+        [Fact]
+        public void MainReport34_GetClientListForClientWiseNillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetClientListForClientWiseNillSummary(4711, "1201090000000011", From, To, "Y", "2026-2027", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026", "2026-2027", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport35_GetReportDataForClientWiseBillSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetReportDataForClientWiseBillSummary(4711, "1201090000000011", From, To, "Y", "2026-2027", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "Table2", "TblClBill", "TblClBillSum" }, TableNames(loResult));
+            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientbillquery");
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026", "2026-2027", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport35_GetCourierList()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetCourierList("QvCode", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("QvCode");
+        }
+
+        [Fact]
+        public void MainReport35_GetDataForCourierMaster()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForCourierMaster("QvCFROM", "QvCTODE", false, "QvCFROM", "QvCTOCO", false, "QA1,QB2", false, 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MainReport36_GetDataForDematReconSummary()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForDematReconSummary(4711, From, To, "QvBranc", 1, 1, false, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc");
+        }
+
+        [Fact]
+        public void MainReport37_GetDataForDematReconDetails()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForDematReconDetails(4711, From, To, From, "QvBranc", 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+        }
+
+        [Fact]
+        public void MainReport38_ReportNomineeRegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().ReportNomineeRegData(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport39_ReportPOARegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().ReportPOARegData(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+        }
+
+        [Fact]
+        public void MainReport39_GetBoSingle()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetBoSingle(4711, From, To, "QvCode", "Y", "2026-2027", "QvLogin", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCode", "2026-2027", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport39_ReportUCCRegData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().ReportUCCRegData(4711, From, To, "Y", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvCMID", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711");
+        }
+
+        [Fact]
+        public void MainReport39_GetSingleClientListForClPledge()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetSingleClientListForClPledge(4711, "1201090000000011", From, To, "Y", "2026-2027", "Qvuser", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026", "2026-2027", "Qvuser");
+        }
+
+        [Fact]
+        public void MainReport40_GetDataForClientTranStReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLREPORTNoteHold", "TBLCDSLREPORTNoteTran", "TblClientList", "TblHold", "TblMain", "TblTran" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "QvPanId");
+        }
+
+        [Fact]
+        public void MainReport41_ClientTranstquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().ClientTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), "QvAllCo", "QvCondQ", "QvDigit", 4711, "01/04/2026", "01/04/2026", "30/09/2026", false, "INE002A01018", "INE002A01018", false, false, "INE002A01018", "2026-2027", false, 1, "01/04/2026", "30/09/2026", "QvRepor", "TranNew");
+        }
+
+        [Fact]
+        public void MainReport42_Clientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "QvRepor", false, false, false, "QvStrin", "QvAddrQ", "HoldingNew", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 1, "01/04/2026", "30/09/2026", "QvGetfa", "QvcGetl");
+        }
+
+        [Fact]
+        public void MainReport43_GetDataForExceptionalHoldReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cgetlastclrate", "Y"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForExceptionalHoldReport(4711, "QvcDest", "ExcNoHoldWithNoTran", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "QvFormN", false, "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TBLCDSLREPORTNote", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami");
+        }
+
+        [Fact]
+        public void MainReport44_ExceptionalClientholdingquery()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().ExceptionalClientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), "ExcHoldWithAcOpen", false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "QvRepor", false, false, false, "QvStrin", "QvAddrQ", "QvFormN", "2026-2027", false, "01/04/2026", "01/04/2026", "30/09/2026", "01/04/2026", "30/09/2026", "QvGetfa", "QvcGetl");
+        }
+
+        [Fact]
+        public void MainReport45_GetClosongACDataForLetter()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            new MainReport().GetClosongACDataForLetter(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), 4711, "QlcQuer", "Y", "QvLogin", "2026-2027");
+        }
+
+        [Fact]
+        public void MainReport46_GetListForTranHoldReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetListForTranHoldReport(4711, "QvcDest", "C", "AccountClosedTranHolding", From, To, From, From, To, "1201090000000011", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport46_TransactionTypeData()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().TransactionTypeData(4711, "QvCTRAN", From, To, "QvCFROM", "1201090000000011", "QvBranc", "QvFamil", "QvFamil", "QvGroup", "QvCDRCR", false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal(new[] { "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvCTRAN", "QvCFROM", "1201090000000011", "QvBranc", "QvFamil", "QvGroup", "QvCDRCR");
+        }
+
+        [Fact]
+        public void MainReport47_GetDataForProfitAndLoss()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDataForProfitAndLoss(4711, "2026-2027", From, To, "QvBranc", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TblCredit", "TblDebit" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblCredit"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "2026-2027", "01/04/2026", "30/09/2026", "QvBranc");
+        }
+
+        [Fact]
+        public void MainReport48_GetCombineDataForTrialBalanceReport()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetCombineDataForTrialBalanceReport(4711, From, To, From, "2026-2027", "QvBranc", false, 1, "1201090000000011", "QvLogin", "Y", false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBranc", "QvLogin");
+        }
+
+        [Fact]
+        public void MainReport49_GetDatadorrotroI()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDatadorrotroI(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport49_GetDatadorrotroII()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().GetDatadorrotroII(4711, From, To, false, "2026-2027", "QvUsern", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport50_BillMainZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().BillMainZoom(4711, "QvBilln", "01/04/2026", "01/04/2026", "30/09/2026", "1201090000000011", "CLLVL", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QvBilln", "01/04/2026", "30/09/2026", "1201090000000011");
+        }
+
+        [Fact]
+        public void MainReport51_BillDetZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().BillDetZoom(4711, "1201090000000011", 1, 1, "01/04/2026", "30/09/2026", "CLLVL", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+        }
+
+        [Fact]
+        public void MainReport52_JVCBMainZoom()
+        {
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            string lcError = null;
+            var loResult = new MainReport().JVCBMainZoom(4711, "JV", "QvVouch", "QVCurre", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.Equal(new[] { "TblDet", "TblMain" }, TableNames(loResult));
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "JV", "QvVouch", "QVCurre");
+        }
+    }
+}

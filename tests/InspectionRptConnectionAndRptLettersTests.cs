@@ -69,11 +69,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematSetupDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetRTADematSetupDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematRejectionListSingleDrnData(4711, From, To, null, ref lcError);
+            var loResult = new RptLetters().GetRTADematRejectionListSingleDrnData(4711, From, To, 1001L, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -103,11 +103,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematRejectionDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetRTADematRejectionDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -126,7 +126,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematRejectionFollowListSingleDrnData(4711, From, To, null, ref lcError);
+            var loResult = new RptLetters().GetRTADematRejectionFollowListSingleDrnData(4711, From, To, 1001L, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -137,11 +137,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "QA1,QB2", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -149,11 +149,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetReportDataForWelcomeLetterData(4711, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, From, To, 1, false, "QvFianc", "QvUser", ref lcError);
+            var loResult = new RptLetters().GetReportDataForWelcomeLetterData(4711, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", false, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, From, To, 1, false, "QvFianc", "QvUser", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", "1201090000000011", "1201090000000099");
         }
 
         [Fact]
@@ -172,11 +172,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetReportDataForAccountOpeningLetter(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "C", "N", "Y", "QvLogin", "2026-2027", false, ref lcError);
+            var loResult = new RptLetters().GetReportDataForAccountOpeningLetter(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "C", "N", "Y", "QvLogin", "2026-2027", false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLBOPOA", "TBLCDSLCOMPANYAuthSign", "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "QvLogin", "2026-2027");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "QvLogin", "2026-2027");
         }
 
         [Fact]
@@ -217,11 +217,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataForCommonLetterData(4711, From, To, false, null, "2026-2027", 1, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA", 1, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new RptLetters().GetDataForCommonLetterData(4711, From, To, false, null, "2026-2027", 1, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "QA1,QB2", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA");
         }
 
         [Fact]
@@ -240,11 +240,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", false, From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", false, From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -263,7 +263,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRRNForRTARematRejectionLetter(4711, From, To, null, ref lcError);
+            var loResult = new RptLetters().GetRRNForRTARematRejectionLetter(4711, From, To, 1001L, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -274,11 +274,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataForClientRematCloseLetterData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "1001", "1099", 1, From, To, false, "2026-2027", "QvUsern", "Digital", ref lcError);
+            var loResult = new RptLetters().GetDataForClientRematCloseLetterData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "1001", "1099", 1, From, To, false, "2026-2027", "QvUsern", "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
+            AssertSql("4711", "1201090000000011", "1201090000000099", "QA1,QB2", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
         }
 
         [Fact]
@@ -297,7 +297,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetSingleDrnClientDestatRejection(4711, From, To, null, false, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new RptLetters().GetSingleDrnClientDestatRejection(4711, From, To, 1001L, false, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -308,11 +308,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataClientDestatRejectionData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "1001", "1099", 1, From, To, "QvDrfNo", false, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new RptLetters().GetDataClientDestatRejectionData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "1001", "1099", 1, From, To, "QvDrfNo", false, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "QvDrfNo");
+            AssertSql("4711", "1201090000000011", "1201090000000099", "'QA1','QB2'", "1001", "1099", "QvDrfNo");
         }
 
         [Fact]
@@ -331,7 +331,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetSingleDrnClientDestatSetup(4711, From, To, null, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new RptLetters().GetSingleDrnClientDestatSetup(4711, From, To, 1001L, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -342,11 +342,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", "QlcPrin", false, From, To, ref lcError);
+            var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", "QlcPrin", false, From, To, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -365,9 +365,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADestatPendListSingleDrnData(1, null, ref lcError);
+            var loResult = new RptLetters().GetRTADestatPendListSingleDrnData(4711, 1001L, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("tblcdslphysicaltodestatdet.nfirmnumber = 4711", "tblcdslphysicaltodestatdet.ndrnnumber =  1001");
         }
 
         [Fact]
@@ -375,11 +376,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, false, null, null, false, "QlcRtaN", "QlcRtaN", "QA1,QB2", false, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
+            var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "QA1,QB2", false, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "30/09/2026");
         }
 
         [Fact]
@@ -398,7 +399,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDRNDetailsForDematClientRejection(4711, From, To, null, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new RptLetters().GetDRNDetailsForDematClientRejection(4711, From, To, 1001L, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -409,11 +410,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDematClientRejectionData(4711, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "('1201090000000011','1201090000000012')", From, To, "1001", "1099", 1, "'D1','D2'", false, false, false, "2026-2027", "QvUsern", "Digital", ref lcError);
+            var loResult = new RptLetters().GetDematClientRejectionData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "1001", "1099", 1, "'D1','D2'", false, false, false, "2026-2027", "QvUsern", "Digital", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1001", "1099", "'D1','D2'", "Digital");
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "1001", "1099", "'D1','D2'", "Digital");
         }
 
         [Fact]

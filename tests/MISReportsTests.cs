@@ -25,10 +25,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForCourier(4711, From, To, false, "QvCouri", "QvCouri", false, "QvCouri", "QvCouri", false, "QA1,QB2", "QvDrfno", "QvDrfno", ref lcError);
+            var loResult = new MISReports().GetDataForCourier(4711, From, To, true, "QvCouri", "QvCouri", true, "QvCouri", "QvCouri", true, "('C1','C2')", "QvDrfno", "QvDrfno", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvDrfno");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCouri", "'C1','C2'", "QvDrfno");
         }
 
         [Fact]
@@ -47,7 +47,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForDebitCreditAging(4711, From, "2026-2027", 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, "QvBranc", "QvFamil", "QvDebit", "QvSelec", "QvAmoun", null, false, false, "QvPrevi", From, From, false, ref lcError);
+            var loResult = new MISReports().GetDataForDebitCreditAging(4711, From, "2026-2027", 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, "QvBranc", "QvFamil", "QvDebit", "QvSelec", "QvAmoun", 1001, false, false, "QvPrevi", From, From, false, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "2026-2027", "QvPrevi");
@@ -72,6 +72,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetListForDematRequesttype(4711, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("from TBLCDSLGENCAT where NCATCD  = 25");
         }
 
         [Fact]
@@ -134,10 +135,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForDematDestatReg(4711, "DEMAT", From, To, false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "QvBranc", "QvFamil", "QvFamil", false, false, false, false, false, "QvUsern", "2026-2027", ref lcError);
+            var loResult = new MISReports().GetDataForDematDestatReg(4711, "DEMAT", From, To, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "QvBranc", "QvFamil", "QvFamil", false, false, false, false, false, "QvUsern", "2026-2027", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "DEMAT", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil");
+            AssertSql("4711", "DEMAT", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'QA1','QB2'", "QvBranc", "QvFamil");
         }
 
         [Fact]
@@ -178,10 +179,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForDPC2(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBoSta", 1, "Screen", "Y", "QvLogin", ref lcError);
+            var loResult = new MISReports().GetDataForDPC2(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBoSta", 1, "Screen", "Y", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'");
         }
 
         [Fact]
@@ -289,7 +290,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForHighValue(4711, 1, false, 1, From, To, "QvBranc", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "INE002A01018", ref lcError);
+            var loResult = new MISReports().GetDataForHighValue(4711, 1, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -300,7 +301,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForHighValueold(4711, 1, false, 1, From, To, "QvBranc", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", "INE002A01018", ref lcError);
+            var loResult = new MISReports().GetDataForHighValueold(4711, 1, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
@@ -410,9 +411,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForSummaryMakercheckerZoom(4711, From, To, 1, From, 1, ref lcError);
+            var loResult = new MISReports().GetDataForSummaryMakercheckerZoom(4711, From, To, 4, From, 1, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -420,7 +422,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForModifyClient(4711, false, From, To, false, From, null, "QvcBran", "QvcFami", "QvcFami", "1201090000000011", "1201090000000099", null, "QvcStat", false, "QvUsern", "2026-2027", "E", ref lcError);
+            var loResult = new MISReports().GetDataForModifyClient(4711, false, From, To, false, From, 1001, "QvcBran", "QvcFami", "QvcFami", "1201090000000011", "1201090000000099", 1001, "QvcStat", false, "QvUsern", "2026-2027", "E", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QvcBran", "QvcFami", "1201090000000011", "1201090000000099", "QvcStat");
@@ -491,6 +493,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "DPTable", "SMSTable" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["DPTable"].Rows[0]["ANSWERCOL"]);
+            AssertSql("FROM TBLCDSLSMSTYPE");
         }
 
         [Fact]
@@ -498,10 +501,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForSMSSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForSMSSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "01/04/2026", "30/09/2026", "Qvnsmso");
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "1201090000000099", "'QA1','QB2'", "01/04/2026", "30/09/2026", "Qvnsmso");
         }
 
         [Fact]
@@ -520,10 +523,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForEmailTranSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForEmailTranSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, To, "1201090000000011", "Qvnsmso", false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "01/04/2026", "30/09/2026", "Qvnsmso");
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "1201090000000099", "'QA1','QB2'", "01/04/2026", "30/09/2026", "Qvnsmso");
         }
 
         [Fact]
@@ -531,7 +534,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");

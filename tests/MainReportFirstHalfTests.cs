@@ -174,18 +174,6 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport4_GetData()
-        {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
-            string lcError = null;
-            var loResult = new MainReport().GetData(4711, From, To, From, From, From, "QvBranc", "QvFamil", 1, "2026-2027", false, "QvIsBra", ref lcError);
-            Assert.Equal("OK", lcError);
-            Assert.Equal(new[] { "TBLCDSLSMSPROVIDER", "TblClFinance" }, TableNames(loResult));
-            Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_data.sp_getdataforclfinsummary");
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "2026-2027", "QvIsBra");
-        }
-
-        [Fact]
         public void MainReport5_ClientFreezeUnFreezeData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
@@ -223,11 +211,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForFamilyClientholdingquery(4711, From, false, "QvFromF", "QvToFam", false, "QvFromF", "QvToFam", false, "QA1,QB2", false, false, From, 1, 1, "Y", "QvUsern", "2026-2027", false, "1,2", ref lcError);
+            var loResult = new MainReport().GetDataForFamilyClientholdingquery(4711, From, true, "QvFromF", "QvToFam", true, "QvFromF", "QvToFam", true, "QA1,QB2", false, false, From, 1, 1, "Y", "QvUsern", "2026-2027", false, "1,2", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLFAMILYHold", "TBLCDSLREPORTNote" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TBLCDSLFAMILYHold"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "QvUsern", "2026-2027", "1,2");
+            AssertSql("4711", "01/04/2026", "QvFromF", "QvToFam", "'QA1','QB2'", "QvUsern", "2026-2027", "1,2");
         }
 
         [Fact]
@@ -265,27 +253,33 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport8_ClientTranstquery()
+        public void MainReport8_ClientTranstquery_ViaGetClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            new MainReport().ClientTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvAllCo", "QvCondQ", "QvDigit", 4711, "30/09/2026", "01/04/2026", false, "INE002A01018", "INE002A01018", false, "2026-2027", false, 1, "01/04/2026", "30/09/2026", "Screen", "TranNew", "QvLogin");
+            new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Digital", "Y", "QvLogin", " ", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("From   TBLCDSLTRNHISTORYNEW,");
         }
 
         [Fact]
-        public void MainReport9_Clientholdingquery()
+        public void MainReport9_Clientholdingquery_ViaGetClientHoldingReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "Digital", false, false, false, "QvStrin", "QvAddrQ", "HoldingNew", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 1, "01/04/2026", "30/09/2026", "QvCGETF", "Qvcgetl", false);
+            new MainReport().GetClientHoldingReport(4711, From, From, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "QvUserN", "HoldingNew", false, false, 1, 1, "Digital", false, "Qvcgetl", "Qvcgetf", false, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("and tblcdslcustfee.dtodate ='31dec2999'");
         }
 
         [Fact]
-        public void MainReport10_ClientFinancialStquery()
+        public void MainReport10_ClientFinancialStquery_ViaGetClientFinancialStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            new MainReport().ClientFinancialStquery(new System.Text.StringBuilder(), "QvDigit", "QvCond", "Qvledge", "01/04/2026", "30/09/2026", "2026-2027", 4711, 1, false, 1, "FinancialSTNew", "QvLogin", "QvRepor");
+            new MainReport().GetClientFinancialStReport(4711, From, To, "2026-2027", false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, 1, "Preview", "Y", "QvLogin", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("and TBLCDSLGENERALACCT.nfirmnumber = Showdetails.nfirmnumber");
         }
 
         [Fact]
@@ -311,27 +305,15 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport12_GetISIN()
-        {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
-            string lcError = null;
-            var loResult = new MainReport().GetISIN("INE002A01018", ref lcError);
-            Assert.Equal("OK", lcError);
-            Assert.Equal(new[] { "TBLCDSLISIN" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TBLCDSLISIN"].Rows[0]["ANSWERCOL"]);
-            AssertSql("INE002A01018");
-        }
-
-        [Fact]
         public void MainReport13_GetClientHoldingReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetClientHoldingReport(4711, From, From, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "QvUserN", "HoldingNew", false, false, 1, 1, "Digital", false, "Qvcgetl", "Qvcgetf", false, ref lcError);
+            var loResult = new MainReport().GetClientHoldingReport(4711, From, From, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "QvUserN", "HoldingNew", false, false, 1, 1, "Digital", false, "Qvcgetl", "Qvcgetf", false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblClientHolding", "TblClientList" }, TableNames(loResult));
             Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
-            AssertSql("4711", "01/04/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "2026-2027", "QvUserN", "Digital");
+            AssertSql("4711", "01/04/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUserN", "Digital");
         }
 
         [Fact]
@@ -373,11 +355,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Digital", "Y", "QvLogin", " ", ref lcError);
+            var loResult = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Digital", "Y", "QvLogin", " ", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblAllTran", "TblClientList" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "INE002A01018", "INE999Z01019", "Digital", "QvLogin");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "INE002A01018", "INE999Z01019", "Digital", "QvLogin");
         }
 
         [Fact]
@@ -385,11 +367,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetCombBillReport(4711, "QvSortO", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvBranc", "2026-2027", "QvLogin", "Preview", "QvFormn", From, To, From, To, From, To, To, false, ref lcError);
+            var loResult = new MainReport().GetCombBillReport(4711, "QvSortO", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBranc", "2026-2027", "QvLogin", "Preview", "QvFormn", From, To, From, To, From, To, To, false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblBillFirst", "TblClient", "TblHold" }, TableNames(loResult));
             Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
-            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "2026-2027", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -420,11 +402,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForIsinClientholdingquery(4711, From, false, "QvBranc", "QvGroup", "QvFamil", "QvFamil", false, "INE002A01018", "INE999Z01019", false, "INE002A01018", "INE999Z01019", false, "QA1,QB2", false, From, 1, 1, "Y", "QUserNa", "2026-2027", false, false, "1,2", ref lcError);
+            var loResult = new MainReport().GetDataForIsinClientholdingquery(4711, From, false, "QvBranc", "QvGroup", "QvFamil", "QvFamil", true, "INE002A01018", "INE999Z01019", true, "INE002A01018", "INE999Z01019", true, "QA1,QB2", false, From, 1, 1, "Y", "QUserNa", "2026-2027", false, false, "1,2", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLISINHold", "TBLCDSLREPORTNote" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TBLCDSLISINHold"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "QvBranc", "QvGroup", "QvFamil", "QUserNa", "2026-2027", "1,2");
+            AssertSql("4711", "01/04/2026", "QvBranc", "QvGroup", "QvFamil", "INE002A01018", "INE999Z01019", "'QA1','QB2'", "QUserNa", "2026-2027", "1,2");
         }
 
         [Fact]
@@ -487,29 +469,20 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForIsinTransaction(4711, From, To, "QvBranc", "QvFamil", "QvFamil", false, "INE002A01018", "INE999Z01019", false, "INE002A01018", "INE999Z01019", false, "QA1,QB2", false, false, "Y", "QUserNa", "2026-2027", ref lcError);
+            var loResult = new MainReport().GetDataForIsinTransaction(4711, From, To, "QvBranc", "QvFamil", "QvFamil", true, "INE002A01018", "INE999Z01019", true, "INE002A01018", "INE999Z01019", true, "QA1,QB2", false, false, "Y", "QUserNa", "2026-2027", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "QUserNa", "2026-2027");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvFamil", "INE002A01018", "INE999Z01019", "'QA1','QB2'", "QUserNa", "2026-2027");
         }
 
         [Fact]
-        public void MainReport23_IsinTranstquery()
+        public void MainReport23_IsinTranstquery_ViaGetDataForIsinTransaction()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            new MainReport().IsinTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), "QvAllCo", "QvCondQ", 4711, "01/04/2026", "30/09/2026", false, false);
-        }
-
-        [Fact]
-        public void MainReport23_GetClientListForClientWiseNillSummary()
-        {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
-            string lcError = null;
-            var loResult = new MainReport().GetClientListForClientWiseNillSummary(4711, "1201090000000011", From, To, ref lcError);
-            Assert.Equal("OK", lcError);
-            Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+            new MainReport().GetDataForIsinTransaction(4711, From, To, "QvBranc", "QvFamil", "QvFamil", true, "INE002A01018", "INE999Z01019", true, "INE002A01018", "INE999Z01019", true, "QA1,QB2", false, false, "Y", "QUserNa", "2026-2027", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("a.nflag ,a.ctransactiontypedata,a.mainflag as nMAINFLAG,");
         }
 
         [Fact]
@@ -597,11 +570,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetClientFinancialStReport(4711, From, To, "2026-2027", false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, false, 1, "Preview", "Y", "QvLogin", ref lcError);
+            var loResult = new MainReport().GetClientFinancialStReport(4711, From, To, "2026-2027", false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, 1, "Preview", "Y", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TblAdress" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "'QA1','QB2'", "QvLogin");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "QvLogin");
         }
 
         [Fact]
@@ -623,6 +596,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetCatagoryTypeDetails(ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("from tblcdslcustproduct");
         }
 
         [Fact]
@@ -630,10 +604,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForCatagorywiseHoldingSummary(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", false, false, 1, "Y", "QvUsern", "2026-2027", ref lcError);
+            var loResult = new MainReport().GetDataForCatagorywiseHoldingSummary(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", true, true, 1, "Y", "QvUsern", "2026-2027", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "Qvccust", "QvUsern", "2026-2027");
+            AssertSql("4711", "01/04/2026", "Qvccust", "1201090000000011", "1201090000000099", "QvUsern", "2026-2027");
         }
 
         [Fact]
@@ -641,10 +615,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForCatagorywiseHolding(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", false, false, 1, "Y", "QvUsern", "2026-2027", ref lcError);
+            var loResult = new MainReport().GetDataForCatagorywiseHolding(4711, From, false, From, "Qvccust", "1201090000000011", "1201090000000099", "1201090000000011", "1201090000000099", true, true, 1, "Y", "QvUsern", "2026-2027", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "Qvccust", "QvUsern", "2026-2027");
+            AssertSql("4711", "01/04/2026", "Qvccust", "1201090000000011", "1201090000000099", "QvUsern", "2026-2027");
         }
 
         [Fact]

@@ -25,10 +25,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetNomineeMinor(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, 1, 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetNomineeMinor(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, 1, 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -36,10 +36,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetMinorclient(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, 1, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetMinorclient(4711, "QvCBRAN", From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, 1, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+            AssertSql("4711", "QvCBRAN", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -59,10 +59,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetBoSetup(4711, From, To, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetBoSetup(4711, From, To, "QvCBRAN", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCBRAN", "2026-2027", "QvUsern");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCBRAN", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -70,10 +70,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetNomineeMinor(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetNomineeMinor(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "QvCBRAN", "2026-2027", "QvUsern");
+            AssertSql("4711", "01/04/2026", "QvCBRAN", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -81,10 +81,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetMinorclient(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetMinorclient(4711, From, "QvCBRAN", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "6", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "QvCBRAN", "2026-2027", "QvUsern");
+            AssertSql("4711", "01/04/2026", "QvCBRAN", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -92,10 +92,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetBranchData(4711, "QvCFROM", "QvCTOBR", "QvCFROM", "QvCTOBR", false, false, "QA1,QB2", false, "Preview", "Alphabet", "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().GetBranchData(4711, "QvCFROM", "QvCTOBR", "QvCFROM", "QvCTOBR", true, true, "QA1,QB2", true, "Preview", "Alphabet", "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "2026-2027", "QvUsern");
+            AssertSql("4711", "QvCFROM", "QvCTOBR", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -103,10 +103,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetData(4711, "QvCFROM", "QvCTOCH", "QvCFROM", "QvCTOCH", false, false, "QA1,QB2", false, "CODE", ref lcError);
+            var loResult = new MainReport().GetData(4711, "QvCFROM", "QvCTOCH", "QvCFROM", "QvCTOCH", true, true, "QA1,QB2", true, "CODE", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711");
+            AssertSql("4711", "QvCFROM", "QvCTOCH", "QA1,QB2");
         }
 
         [Fact]
@@ -147,10 +147,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetRptChqBookIssueToPoaData(4711, From, To, "QvCFROM", "QvCTOCO", false, "QvCFROM", "QvCTODE", false, "QA1,QB2", false, ref lcError);
+            var loResult = new MainReport().GetRptChqBookIssueToPoaData(4711, From, To, "QvCFROM", "QvCTOCO", true, "QvCFROM", "QvCTODE", true, "QA1,QB2", true, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCFROM", "QvCTOCO", "QvCTODE", "QA1,QB2");
         }
 
         [Fact]
@@ -235,10 +235,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetRptCheqBookIssueInfo(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, 1, "Y", "2026-2027", "QvLogin", ref lcError);
+            var loResult = new MainReport().GetRptCheqBookIssueInfo(4711, From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, 1, "Y", "2026-2027", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvLogin");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "QA1,QB2", "2026-2027", "QvLogin");
         }
 
         [Fact]
@@ -291,9 +291,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForCourierMaster("QvCFROM", "QvCTODE", false, "QvCFROM", "QvCTOCO", false, "QA1,QB2", false, 1, ref lcError);
+            var loResult = new MainReport().GetDataForCourierMaster("QvCFROM", "QvCTODE", true, "QvCFROM", "QvCTOCO", true, "('C1','C2')", true, 1, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("QvCFROM", "QvCTODE", "QvCTOCO", "'C1','C2'");
         }
 
         [Fact]
@@ -312,9 +313,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForDematReconDetails(4711, From, To, From, "QvBranc", 1, ref lcError);
+            var loResult = new MainReport().GetDataForDematReconDetails(4711, From, To, From, "QvBranc", 3, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc");
         }
 
         [Fact]
@@ -322,10 +324,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().ReportNomineeRegData(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().ReportNomineeRegData(4711, From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -333,10 +335,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().ReportPOARegData(4711, From, To, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().ReportPOARegData(4711, From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", true, 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvUsern");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "2026-2027", "QvUsern");
         }
 
         [Fact]
@@ -355,7 +357,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().ReportUCCRegData(4711, From, To, "Y", "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", false, "QvCMID", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().ReportUCCRegData(4711, From, To, "Y", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvCMID", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711");
@@ -377,27 +379,31 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
+            var loResult = new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNoteHold", "TBLCDSLREPORTNoteTran", "TblClientList", "TblHold", "TblMain", "TblTran" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "QvPanId");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "QA1,QB2", "QvPanId");
         }
 
         [Fact]
-        public void MainReport41_ClientTranstquery()
+        public void MainReport41_ClientTranstquery_ViaGetDataForClientTranStReport()
         {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            new MainReport().ClientTranstquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), "QvAllCo", "QvCondQ", "QvDigit", 4711, "01/04/2026", "01/04/2026", "30/09/2026", false, "INE002A01018", "INE002A01018", false, false, "INE002A01018", "2026-2027", false, 1, "01/04/2026", "30/09/2026", "QvRepor", "TranNew");
+            new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("a.nflag ,a.ctransactiontypedata,a.ndrnnumber,a.mainflag as nmainflag,");
         }
 
         [Fact]
-        public void MainReport42_Clientholdingquery()
+        public void MainReport42_Clientholdingquery_ViaGetDataForClientTranStReport()
         {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "QvRepor", false, false, false, "QvStrin", "QvAddrQ", "HoldingNew", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 1, "01/04/2026", "30/09/2026", "QvGetfa", "QvcGetl");
+            new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("tblcdslbrmast,TBLCDSLFAMILY,tblclosingrate ,");
         }
 
         [Fact]
@@ -405,27 +411,31 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cgetlastclrate", "Y"));
             string lcError = null;
-            var loResult = new MainReport().GetDataForExceptionalHoldReport(4711, "QvcDest", "ExcNoHoldWithNoTran", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", false, "1201090000000011", "1201090000000099", false, "1201090000000011", "1201090000000099", false, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "QvFormN", false, "QvUsern", ref lcError);
+            var loResult = new MainReport().GetDataForExceptionalHoldReport(4711, "QvcDest", "ExcNoHoldWithNoTran", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "QvFormN", false, "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNote", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "'QA1','QB2'");
         }
 
         [Fact]
-        public void MainReport44_ExceptionalClientholdingquery()
+        public void MainReport44_ExceptionalClientholdingquery_ViaGetDataForExceptionalHoldReport()
         {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cgetlastclrate", "Y"));
             string lcError = null;
-            new MainReport().ExceptionalClientholdingquery(new System.Text.StringBuilder(), new System.Text.StringBuilder(), "ExcHoldWithAcOpen", false, "QvDigit", 4711, "01/04/2026", "01/04/2026", 1, "QvRepor", false, false, false, "QvStrin", "QvAddrQ", "QvFormN", "2026-2027", false, "01/04/2026", "01/04/2026", "30/09/2026", "01/04/2026", "30/09/2026", "QvGetfa", "QvcGetl");
+            new MainReport().GetDataForExceptionalHoldReport(4711, "QvcDest", "ExcHoldWithAcOpen", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "QvFormN", false, "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("and TBLCDSLBOHOLDINGNEW.nfirmnumber = TBLCDSLCLBACKOFFDETAILS.nfirmnumber (+)");
         }
 
         [Fact]
-        public void MainReport45_GetClosongACDataForLetter()
+        public void MainReport45_GetClosongACDataForLetter_ViaGetDataForClientTranStReport()
         {
-            StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
-            new MainReport().GetClosongACDataForLetter(new System.Text.StringBuilder(), new System.Text.StringBuilder(), new System.Text.StringBuilder(), 4711, "QlcQuer", "Y", "QvLogin", "2026-2027");
+            new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "C", "AccountClosedTranHolding", false, "QvUsern", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("and TBLCDSLCLMAST.cclientboid = TBLCDSLBOPOAHOLDER.cclientboid(+)");
         }
 
         [Fact]

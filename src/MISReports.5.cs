@@ -100,6 +100,7 @@ namespace TelraVio
                 // Pending keeps only detail rows still in setup status 'S'.
                 if (vStatus == "Pending") {
                     if (vPendingdays != 0) {
+                        pendingdate = vFromdate.AddDays(-vPendingdays);
                         lcQuery.AppendLine("   And (TBLCDSLPHYSICALTODESTATDET.cdrnstatus = 'S' ) ");
                         lcQuery.AppendFormat(" And TBLCDSLPHYSICALTODESTAT.dentrydate >=  TO_DATE('{0}','DD/MM/YYYY') ", pendingdate.Value.ToString("dd/MM/yyyy"));
                     }
@@ -219,6 +220,7 @@ namespace TelraVio
                 }
                 if (vStatus == "Pending") {
                     if (vPendingdays != 0) {
+                        pendingdate = vFromdate.AddDays(-vPendingdays);
                         // Pending includes both 'S' and blank status, which are the values that
                         // show as Setup above.
                         lcQuery.AppendLine("   And (TBLCDSLREMAT.crrnstatus  in ( 'S',' ') ) ");

@@ -1,0 +1,128 @@
+using System;
+using System.Data;
+using System.Linq;
+using OracleStandIn;
+using Xunit;
+
+namespace TelraVio.Tests
+{
+    /// <summary>The rules, branches and error paths under the jobs of MainReport.cs to MainReport.26.cs and the pieces beside them.</summary>
+    public class MainReportFirstHalfRuleTests : StandInTest
+    {
+        private static DataSet FamilyHolding(string vFamilyUds, bool vShowValue, string vType, ref string lcError)
+        {
+            return new MainReport().GetDataForFamilyClientholdingquery(4711, From, false, "", "", false, "", "", true, vFamilyUds, false, vShowValue, To, 1, 1, "N", "OPR", "2026-2027", false, vType, ref lcError);
+        }
+
+        private static DataSet IsinHolding(string vIsinUds, string vType, ref string lcError)
+        {
+            return new MainReport().GetDataForIsinClientholdingquery(4711, From, false, "", "", "", "", false, "", "", false, "", "", true, vIsinUds, true, To, 1, 1, "N", "OPR", "2026-2027", false, false, vType, ref lcError);
+        }
+
+        [Fact]
+        public void CodeLists_AcceptQuotesAndParentheses_AndDoubleAQuoteInside()
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            FamilyHolding("( 'F1', 'O''B' , F 2 )", false, "1, '2' ,3", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("Cfamilycode in ('F1','O''B','F2')", "nholdingtype in (1,2,3)");
+
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            IsinHolding("(AB1, 'AB2', C D)", " 1, 13", ref lcError);
+            AssertSql("cisincode in ('AB1','AB2','C D')", "nholdingtype in (1,13)");
+
+            StandInServer.Reset();
+            new MainReport().GetDataForIsinTransaction(4711, From, To, "", "", "", false, "", "", false, "", "", true, "A1, 'O''N'", false, false, "N", "OPR", "2026-2027", ref lcError);
+            AssertSql("cisincode in ('A1','O''N')");
+
+            StandInServer.Reset();
+            new MainReport().GetCombBillReport(4711, "", "", "", "", "", "", "", false, "", "", false, "('A', 'B''C', D E)", true, "", "2026-2027", "OPR", "Preview", "", From, To, From, To, From, To, To, false, ref lcError);
+            AssertSql("Cclientboid in ('A','B''C','DE')");
+        }
+
+        [Fact]
+        public void HoldingTypeList_ZeroMeansEveryType_AndAnythingButNumbersFailsTheReport()
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            string lcError = null;
+            IsinHolding("", "0", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.DoesNotContain("nholdingtype in", Sql);
+
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            Assert.Throws<FormatException>(() => FamilyHolding("", false, "1,x", ref lcError));
+            Assert.StartsWith("Error : ", lcError);
+            Assert.Throws<FormatException>(() => IsinHolding("", "1,'2'", ref lcError));
+        }
+
+        [Fact]
+        public void ParameterRowFlags_ReachTheValuation_AndAMissingRowFailsTheReport()
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cGetlastclrate", "L"));
+            string lcError = null;
+            FamilyHolding("", true, "0", ref lcError);
+            Assert.Contains("nfirmnumber= 4711", StandInServer.Commands[0].CommandText);
+            AssertSql("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'30/09/2026','F','L').getrate() as nrate");
+
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "N", "cGetlastclrate", "Y"));
+            IsinHolding("", "0", ref lcError);
+            AssertSql("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'30/09/2026','N','Y').getrate() as nrate");
+
+            StandInServer.Reset();
+            Assert.Throws<IndexOutOfRangeException>(() => FamilyHolding("", true, "0", ref lcError));
+            Assert.Single(StandInServer.Commands);
+        }
+
+        [Fact]
+        public void AReportThatClearsOraConnection_LeavesTheObjectReadyForTheNextReport()
+        {
+            MainReport loReport = new MainReport();
+            for (int i = 0; i < 2; i++)
+            {
+                string lcError = null;
+                DataSet loData = loReport.GetClientHoldingReport(4711, From, To, "", "", "", "", "", "", false, "", "", false, "", false, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "OPR", "HoldingNew", false, false, 1, 1, "Preview", false, "Y", "Y", false, ref lcError);
+                Assert.StartsWith("OK", lcError);
+                Assert.Equal(5, loData.Tables.Count);
+            }
+            Assert.Equal(2, StandInServer.Commands.Count(c => c.CommandType == CommandType.StoredProcedure));
+        }
+
+        [Fact]
+        public void OutputType_ChoosesTheAddressAndClientListQueries()
+        {
+            string lcError = null;
+            DataSet loPreview = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "", "", "", "", "", "", false, "", "", false, "", false, false, false, false, false, "", "", false, false, false, false, null, null, 1, "Preview", "N", "OPR", " ", ref lcError);
+            int lnPreviewBlankLists = BlankClientLists();
+            StandInServer.Reset();
+            DataSet loScreen = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "", "", "", "", "", "", false, "", "", false, "", false, false, false, false, false, "", "", false, false, false, false, null, null, 1, "Screen", "N", "OPR", " ", ref lcError);
+            Assert.Equal(TableNames(loPreview), TableNames(loScreen));
+            Assert.Equal(2, lnPreviewBlankLists);
+            Assert.Equal(1, BlankClientLists());
+        }
+
+        private static int BlankClientLists()
+        {
+            return StandInServer.Commands.Count(c => c.CommandText.StartsWith("select 0 as nfirmnumber, ' ' as cclientboid"));
+        }
+
+        [Fact]
+        public void DatabaseFailure_InAQueryOrAProcedure_IsRethrownWithTheError()
+        {
+            StandInServer.Fail("tblcdsltrnhistorynew", "ORA-01555: snapshot too old");
+            string lcError = null;
+            var loError = Assert.Throws<StandInException>(() => new MainReport().GetAnnualIncomeTranValueData(4711, From, To, "", "", "", "", "", false, "2026-2027", "OPR", ref lcError, true));
+            Assert.Contains("ORA-01555", loError.Message);
+            Assert.StartsWith("Error : ", lcError);
+            Assert.Contains("Query : ", lcError);
+
+            StandInServer.Fail("sp_getdataforclfinsummary", "ORA-06550: procedure is not valid");
+            loError = Assert.Throws<StandInException>(() => new MainReport().GetData(4711, From, To, To, To, From, "", "", 1, "2026-2027", false, "N", ref lcError));
+            Assert.Contains("ORA-06550", loError.Message);
+            Assert.StartsWith("Error : ", lcError);
+        }
+    }
+}

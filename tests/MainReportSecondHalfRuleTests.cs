@@ -1,0 +1,114 @@
+using System;
+using System.Data;
+using System.Linq;
+using OracleStandIn;
+using Xunit;
+
+namespace TelraVio.Tests
+{
+    /// <summary>The rules, branches and error paths under the jobs of MainReport.27.cs to MainReport.53.cs.</summary>
+    public class MainReportSecondHalfRuleTests : StandInTest
+    {
+        [Fact]
+        public void ClientLists_AcceptQuotesAndParentheses_AndDoubleAQuoteInside()
+        {
+            string lcError = null;
+            new MainReport().GetBoSetup(4711, From, To, "", "", "", false, "", "", false, "( 'A1',, O'B )", true, "Y", 1, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("cclientboid  in ('A1','O''B')");
+
+            StandInServer.Reset();
+            new MainReport().ReportNomineeRegData(4711, From, To, "", "", false, "", "", false, "A1,'O''B',", true, false, "Y", 1, "N", "2026-2027", "OPR", ref lcError);
+            AssertSql("cclientboid  in ('A1','O''B','')");
+
+            StandInServer.Reset();
+            new MainReport().TransactionTypeData(4711, " 1, 'X1',-9 ", From, To, "", "", "", "", "", "", "", false, "2026-2027", "OPR", ref lcError);
+            AssertSql("ctransactiontype) in  (1,'X1',-9)");
+        }
+
+        [Fact]
+        public void StrictLists_TakeQuotedCodesAndNumbersOnly()
+        {
+            string lcError = null;
+            new MainReport().GetDataForCourierMaster("", "", false, "", "", false, "('C1', 'O''K', 12)", true, 1, ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("a.ccouriercode  in ('C1','O''K',12)");
+            StandInServer.Reset();
+            Assert.Null(new MainReport().GetDataForCourierMaster("", "", false, "", "", false, "C1,C2", true, 1, ref lcError));
+            Assert.Contains("BuildCodeInList", lcError);
+            Assert.Empty(StandInServer.Commands);
+
+            StandInServer.Reset();
+            new MainReport().ReportPOARegData(4711, From, To, "", "", false, "", "", false, "('A1', 'O''B')", true, 1, "N", "2026-2027", "OPR", ref lcError);
+            AssertSql("('A1','O''B')");
+            StandInServer.Reset();
+            Assert.Null(new MainReport().ReportPOARegData(4711, From, To, "", "", false, "", "", false, "('A1', B2", true, 1, "N", "2026-2027", "OPR", ref lcError));
+            Assert.Contains("QuoteInList", lcError);
+            Assert.Empty(StandInServer.Commands);
+        }
+
+        [Fact]
+        public void PoaFilters_PutANumberBare_AndQuoteAnyOtherExchange()
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "N", "cgetfacevalue", "N"));
+            string lcError = null;
+            new MainReport().PoaNormalReportData(4711, From, To, 3, "S1", "S'9", "6", "NR", "CM1", false, false, false, false, false, "POA-MARKET RESPONSE", "Preview", false, "2026-2027", "OPR", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("(TBLCDSLONMARKET.cexchangeid) = 6 ", "<= 'S''9'", "csettlementtype = 'NR'");
+
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "N", "cgetfacevalue", "N"));
+            new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "B'S", "", "", false, false, false, false, false, "POA-MARKET RESPONSE", "Preview", false, "2026-2027", "OPR", ref lcError);
+            AssertSql("(TBLCDSLONMARKET.cexchangeid) = 'B''S' ");
+        }
+
+        [Fact]
+        public void ParameterRowFlags_ReachTheValuation_WhenAsked()
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "L", "cgetfacevalue", "F"));
+            string lcError = null;
+            new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "", "", "", false, false, false, false, true, "POA-MARKET", "Preview", false, "2026-2027", "OPR", ref lcError);
+            Assert.Contains("nfirmnumber= 4711", StandInServer.Commands[0].CommandText);
+            AssertSql("'dd/mm/yyyy'),'F','L').getrate())  as nvalue");
+
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "L", "cgetfacevalue", "F"));
+            new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "", "", "", false, false, false, false, false, "POA-MARKET", "Preview", false, "2026-2027", "OPR", ref lcError);
+            AssertSql("0 as nvalue");
+            Assert.DoesNotContain("'F','L').getrate()", Sql);
+
+            StandInServer.Reset();
+            Assert.Throws<IndexOutOfRangeException>(() => new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "", "", "", false, false, false, false, true, "POA-MARKET", "Preview", false, "2026-2027", "OPR", ref lcError));
+            Assert.StartsWith("Error : ", lcError);
+            Assert.Single(StandInServer.Commands);
+        }
+
+        [Fact]
+        public void MonthCount_MustBeANumber()
+        {
+            string lcError = null;
+            new MainReport().GetNomineeMinor(4711, From, "", "", "", false, "", "", false, "", false, "6", 1, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("add_months(trunc(to_date('01/04/2026','dd/mm/yyyy')), 6 )");
+
+            StandInServer.Reset();
+            Assert.Null(new MainReport().GetNomineeMinor(4711, From, "", "", "", false, "", "", false, "", false, "6) or (1=1", 1, "N", "2026-2027", "OPR", ref lcError));
+            Assert.Contains("FormatMonthCount", lcError);
+            Assert.Empty(StandInServer.Commands);
+        }
+
+        [Fact]
+        public void DatabaseFailure_ReturnsNullWithTheQuery_OrIsRethrown()
+        {
+            StandInServer.Fail("TBLCDSLPOAASSIGNMENT", "ORA-12541: no listener");
+            string lcError = null;
+            Assert.Null(new MainReport().ReportPOARegData(4711, From, To, "", "", false, "", "", false, "", false, 1, "N", "2026-2027", "OPR", ref lcError));
+            Assert.Contains("nfirmnumber", lcError);
+
+            StandInServer.Fail("tblcdslclflagdetails", "ORA-12541: no listener");
+            var loError = Assert.Throws<StandInException>(() => new MainReport().GetDatadorrotroI(4711, From, To, false, "2026-2027", "OPR", ref lcError, true));
+            Assert.Contains("ORA-12541", loError.Message);
+            Assert.Contains("Query : ", lcError);
+        }
+    }
+}

@@ -372,7 +372,10 @@ namespace TelraVio
                 // Threads finish in any order, so the tables in loDataSet are told apart by this
                 // name and not by position.
                 ltable.TableName = lcTableName;
-                loDataSet.Tables.Add(ltable);
+                lock (loDataSet)
+                {
+                    loDataSet.Tables.Add(ltable);
+                }
             }
             catch (Exception ex)
             {

@@ -181,7 +181,10 @@ namespace TelraVio
             {
                 DataTable loDataTable = ExecuteDataTable(lcQuery.ToString());
                 loDataTable.TableName = lcTableName;
-                loDataSet.Tables.Add(loDataTable);
+                lock (loDataSet)
+                {
+                    loDataSet.Tables.Add(loDataTable);
+                }
             }
             catch (Exception ex)
             {

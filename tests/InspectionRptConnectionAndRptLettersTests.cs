@@ -72,7 +72,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetRTADematSetupDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
@@ -106,7 +106,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetRTADematRejectionDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
@@ -240,11 +240,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", false, From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", 1, "N", false, From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QlcRtaN", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -342,11 +342,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", false, "QA1,QB2", 1, "N", "QlcPrin", false, From, To, ref lcError);
+            var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", 1, "N", "QlcPrin", false, From, To, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QlcRtaN", "1001", "1099", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -376,11 +376,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "QA1,QB2", false, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
+            var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1,2", true, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QlcRtaN", "1001", "1099", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1,2", "1001", "1099", "30/09/2026");
         }
 
         [Fact]
@@ -413,7 +413,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDematClientRejectionData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "1001", "1099", 1, "'D1','D2'", false, false, false, "2026-2027", "QvUsern", "Digital", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "1001", "1099", "'D1','D2'", "Digital");
         }
 

@@ -270,7 +270,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GstTaxpayable(4711, 1, From, To, "2026-2027", false, false, "QvUsern", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TblEINVGST", "TblGST", "TblJVINCOME" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblGST"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblEINVGST"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
         }
 
@@ -290,10 +290,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForHighValue(4711, 1, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
+            var loResult = new MISReports().GetDataForHighValue(4711, 0, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "1201090000000011", "1201090000000099", "'QA1','QB2'", "INE002A01018");
         }
 
         [Fact]
@@ -301,10 +301,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForHighValueold(4711, 1, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
+            var loResult = new MISReports().GetDataForHighValueold(4711, 0, false, 1, From, To, "QvBranc", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "INE002A01018", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "1201090000000011", "1201090000000099", "'QA1','QB2'", "INE002A01018");
         }
 
         [Fact]
@@ -534,7 +534,7 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");

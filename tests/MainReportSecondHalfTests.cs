@@ -357,10 +357,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().ReportUCCRegData(4711, From, To, "Y", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvCMID", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MainReport().ReportUCCRegData(4711, From, To, "N", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", true, "('CM1','CM2')", false, "Y", 1, "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "'CM1','CM2'", "2026-2027", "QvUsern");
         }
 
         [Fact]

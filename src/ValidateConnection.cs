@@ -15,7 +15,7 @@ namespace TelraVio
     /// </summary>
     public class ValidateConnection
     {
-        public const string lcConnectionName = "OraConnection";
+        private const string lcConnectionName = "OraConnection";
 
         private static readonly object loLogLock = new object();
         private Database loOraConnection;

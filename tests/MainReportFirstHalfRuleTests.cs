@@ -110,7 +110,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void DatabaseFailure_InAQueryOrAProcedure_IsRethrownWithTheError()
+        public void DatabaseFailure_InAQueryOrAProcedure_IsRethrownWithTheError_AndLogged()
         {
             StandInServer.Fail("tblcdsltrnhistorynew", "ORA-01555: snapshot too old");
             string lcError = null;
@@ -118,6 +118,10 @@ namespace TelraVio.Tests
             Assert.Contains("ORA-01555", loError.Message);
             Assert.StartsWith("Error : ", lcError);
             Assert.Contains("Query : ", lcError);
+
+            StandInServer.Fail("from TBLCDSLPARAMETER where", "ORA-28000: the account is locked");
+            Assert.Throws<StandInException>(() => IsinHolding("", "0", ref lcError));
+            Assert.Contains("Exception Message : ORA-28000: the account is locked", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "TelraVio.log")));
 
             StandInServer.Fail("sp_getdataforclfinsummary", "ORA-06550: procedure is not valid");
             loError = Assert.Throws<StandInException>(() => new MainReport().GetData(4711, From, To, To, To, From, "", "", 1, "2026-2027", false, "N", ref lcError));

@@ -72,7 +72,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetRTADematSetupDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
@@ -140,7 +140,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "QA1,QB2", "01/04/2026", "30/09/2026");
         }
 
@@ -152,7 +152,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetReportDataForWelcomeLetterData(4711, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", false, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, From, To, 1, false, "QvFianc", "QvUser", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", "1201090000000011", "1201090000000099");
         }
 
@@ -175,7 +175,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetReportDataForAccountOpeningLetter(4711, From, To, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "C", "N", "Y", "QvLogin", "2026-2027", false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLBOPOA", "TBLCDSLCOMPANYAuthSign", "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLBOPOA"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "QvLogin", "2026-2027");
         }
 
@@ -220,7 +220,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDataForCommonLetterData(4711, From, To, false, null, "2026-2027", 1, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "QA1,QB2", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA");
         }
 
@@ -243,7 +243,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", 1, "N", false, From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
@@ -277,7 +277,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDataForClientRematCloseLetterData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "1001", "1099", 1, From, To, false, "2026-2027", "QvUsern", "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "1201090000000099", "QA1,QB2", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
         }
 
@@ -311,7 +311,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDataClientDestatRejectionData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", "1001", "1099", 1, From, To, "QvDrfNo", false, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "1201090000000099", "'QA1','QB2'", "1001", "1099", "QvDrfNo");
         }
 
@@ -345,7 +345,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDataRTADestateRejectLetterdata(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", 1, "N", "QlcPrin", false, From, To, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
         }
 
@@ -379,7 +379,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetReportDestatRTAPendingdataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1,2", true, "1001", "1099", "Alpha", "N", false, false, From, To, From, 1, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1,2", "1001", "1099", "30/09/2026");
         }
 
@@ -413,7 +413,7 @@ namespace TelraVio.Tests
             var loResult = new RptLetters().GetDematClientRejectionData(4711, true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "1001", "1099", 1, "'D1','D2'", false, false, false, "2026-2027", "QvUsern", "Digital", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "1001", "1099", "'D1','D2'", "Digital");
         }
 

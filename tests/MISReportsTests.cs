@@ -436,7 +436,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetDataForOnLineOffLine(4711, From, To, 1, "S", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "EarlyPayTable", "InterdepoTable", "MainTable", "NscclTable", "OffMrkTable", "OnMrkTable" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["OnMrkTable"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["EarlyPayTable"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP");
         }
 
@@ -534,10 +534,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "Branch", 1, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "A", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -570,7 +570,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetDataForSubbrokertrackerZoom(4711, "1201090000000011", From, To, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "CreditTable", "DebitTable" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["DebitTable"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["CreditTable"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
         }
 

@@ -69,7 +69,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().BankReconcilationRegisterData(4711, From, To, "QvFROMC", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "BANKMAINDATA", "CBMAINDATA", "MAINDATA" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["MAINDATA"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["BANKMAINDATA"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvFROMC");
         }
 
@@ -158,7 +158,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetDataForBranchClientholdingquery(4711, From, "QvBranc", "QA1,QB2", false, false, From, 1, 1, "Y", "QvUsern", "2026-2027", false, "1,2", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNote", "TblBranchHold" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblBranchHold"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLREPORTNote"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "QvBranc", "'QA1','QB2'", "QvUsern", "2026-2027", "'1','2'");
         }
 
@@ -358,7 +358,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Digital", "Y", "QvLogin", " ", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblAdress", "TblAllTran", "TblClientList" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLLEDGER"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "INE002A01018", "INE999Z01019", "Digital", "QvLogin");
         }
 
@@ -539,7 +539,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().OffmktBuyersData(4711, "1201090000000011", "Y", "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblDPU9", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblDPU9"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "2026-2027", "QvUsern");
         }
 
@@ -573,7 +573,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetClientFinancialStReport(4711, From, To, "2026-2027", false, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, 1, "Preview", "Y", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TblAdress" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblAdress"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLLEDGER"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "QvLogin");
         }
 

@@ -382,7 +382,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNoteHold", "TBLCDSLREPORTNoteTran", "TblClientList", "TblHold", "TblMain", "TblTran" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLREPORTNoteHold"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "QA1,QB2", "QvPanId");
         }
 
@@ -414,7 +414,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetDataForExceptionalHoldReport(4711, "QvcDest", "ExcNoHoldWithNoTran", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "QvFormN", false, "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNote", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TBLCDSLREPORTNote"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "'QA1','QB2'");
         }
 
@@ -536,7 +536,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().JVCBMainZoom(4711, "JV", "QvVouch", "QVCurre", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TblDet", "TblMain" }, TableNames(loResult));
-            Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
+            Assert.Equal("ROW1", loResult.Tables["TblDet"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "JV", "QvVouch", "QVCurre");
         }
     }

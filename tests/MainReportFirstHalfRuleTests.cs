@@ -73,6 +73,11 @@ namespace TelraVio.Tests
             AssertSql("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'30/09/2026','N','Y').getrate() as nrate");
 
             StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cgetlastclrate", "Y"));
+            new MainReport().GetDataForIsinPledge(4711, From, To, true, To, "", "", "", "", "INE002A01018", "N", "OPR", "2026-2027", ref lcError);
+            AssertSql("dpcdsl.closingrate('INE002A01018','30/09/2026','F','Y').getrate()  as nPledgevalue");
+
+            StandInServer.Reset();
             Assert.Throws<IndexOutOfRangeException>(() => FamilyHolding("", true, "0", ref lcError));
             Assert.Single(StandInServer.Commands);
         }

@@ -84,6 +84,25 @@ namespace TelraVio.Tests
         }
 
         [Fact]
+        public void ExceptionalHolding_NeedsTheParameterRow_AndValuesFromTheRowInTheQuery()
+        {
+            string lcError = null;
+            Assert.Throws<IndexOutOfRangeException>(() => ExceptionalHolding(ref lcError));
+            Assert.StartsWith("Error : ", lcError);
+            Assert.Single(StandInServer.Commands);
+
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cgetlastclrate", "L"));
+            ExceptionalHolding(ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("dpcdsl.newclosingrate(isindetails.cisincode, to_date('30/09/2026', 'dd/mm/yyyy'), parameter.CGETFACEVALUE, parameter.CGETLASTCLRATE)");
+        }
+
+        private static DataSet ExceptionalHolding(ref string lcError)
+        {
+            return new MainReport().GetDataForExceptionalHoldReport(4711, "Preview", "ExcHoldWithAcOpen", To, To, "", "", "", "", false, "", "", false, "", "", false, "", To, true, To, 1, false, To, 1, false, false, false, false, false, false, false, From, To, "A", "2026-2027", "", false, "OPR", ref lcError);
+        }
+
+        [Fact]
         public void MonthCount_MustBeANumber()
         {
             string lcError = null;

@@ -43,24 +43,24 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
         public void LoadDataSet(DbCommand command, DataSet dataSet, string[] tableNames)
         {
             using (DbDataAdapter adapter = dbProviderFactory.CreateDataAdapter())
+            using (OpenConnection(command))
             {
                 for (int i = 0; i < tableNames.Length; i++)
                 {
                     adapter.TableMappings.Add(i == 0 ? "Table" : "Table" + i, tableNames[i]);
                 }
-                Fill(command, adapter, dataSet);
+                adapter.SelectCommand = command;
+                adapter.Fill(dataSet);
+                command.Connection = null;
             }
         }
 
         /// <summary>Runs the command; the connection closes with the reader.</summary>
         public IDataReader ExecuteReader(DbCommand command)
         {
-            DbConnection connection = dbProviderFactory.CreateConnection();
+            DbConnection connection = OpenConnection(command);
             try
             {
-                connection.ConnectionString = connectionString;
-                connection.Open();
-                command.Connection = connection;
                 return command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch
@@ -78,16 +78,21 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             return command;
         }
 
-        private void Fill(DbCommand command, DbDataAdapter adapter, DataSet dataSet)
+        /// <summary>Opens a connection to the database and gives it to the command.</summary>
+        private DbConnection OpenConnection(DbCommand command)
         {
-            using (DbConnection connection = dbProviderFactory.CreateConnection())
+            DbConnection connection = dbProviderFactory.CreateConnection();
+            try
             {
                 connection.ConnectionString = connectionString;
                 connection.Open();
                 command.Connection = connection;
-                adapter.SelectCommand = command;
-                adapter.Fill(dataSet);
-                command.Connection = null;
+                return connection;
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
             }
         }
     }

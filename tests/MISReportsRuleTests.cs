@@ -50,7 +50,7 @@ namespace TelraVio.Tests
         [Fact]
         public void HoldingTypeOption_KeepsOnlyNumbers()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "N"));
+            AnswerParameterRow("Y", "N");
             string lcError = null;
             new MISReports().GetDataForHoldingPatterClient(4711, "1, 2);delete x", From, From, false, false, "2026-2027", "OPR", ref lcError);
             Assert.StartsWith("OK", lcError);
@@ -60,7 +60,7 @@ namespace TelraVio.Tests
         [Fact]
         public void ParameterRowFlags_ReachTheClosingRateCalls_AndAMissingRowFailsTheReport()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cGetlastclrate", "L"));
+            AnswerParameterRow("F", "L");
             string lcError = null;
             new MISReports().GetDataForHoldingPatterIsin(4711, "1,2", From, To, false, ref lcError);
             Assert.StartsWith("OK", lcError);
@@ -68,7 +68,7 @@ namespace TelraVio.Tests
             AssertSql("dpcdsl.closingrate(isinholding.cisincode,'30/09/2026','F','L')");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "O'F", "cGetlastclrate", "L"));
+            AnswerParameterRow("O'F", "L");
             new MISReports().GetDataForHoldingPatterClient(4711, "1", From, To, false, false, "2026-2027", "OPR", ref lcError);
             AssertSql("closingrate(isinholding.cisincode,'30/09/2026','O''F','L')");
 

@@ -22,14 +22,14 @@ namespace TelraVio.Tests
         [Fact]
         public void CodeLists_AcceptQuotesAndParentheses_AndDoubleAQuoteInside()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            AnswerParameterRow("Y", "Y");
             string lcError = null;
             FamilyHolding("( 'F1', 'O''B' , F 2 )", false, "1, '2' ,3", ref lcError);
             Assert.StartsWith("OK", lcError);
             AssertSql("Cfamilycode in ('F1','O''B','F2')", "nholdingtype in (1,2,3)");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            AnswerParameterRow("Y", "Y");
             IsinHolding("(AB1, 'AB2', C D)", " 1, 13", ref lcError);
             AssertSql("cisincode in ('AB1','AB2','C D')", "nholdingtype in (1,13)");
 
@@ -45,14 +45,14 @@ namespace TelraVio.Tests
         [Fact]
         public void HoldingTypeList_ZeroMeansEveryType_AndAnythingButNumbersFailsTheReport()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            AnswerParameterRow("Y", "Y");
             string lcError = null;
             IsinHolding("", "0", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.DoesNotContain("nholdingtype in", Sql);
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "Y", "cGetlastclrate", "Y"));
+            AnswerParameterRow("Y", "Y");
             Assert.Throws<FormatException>(() => FamilyHolding("", false, "1,x", ref lcError));
             Assert.StartsWith("Error : ", lcError);
             Assert.Throws<FormatException>(() => IsinHolding("", "1,'2'", ref lcError));
@@ -61,19 +61,19 @@ namespace TelraVio.Tests
         [Fact]
         public void ParameterRowFlags_ReachTheValuation_AndAMissingRowFailsTheReport()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cGetlastclrate", "L"));
+            AnswerParameterRow("F", "L");
             string lcError = null;
             FamilyHolding("", true, "0", ref lcError);
             Assert.Contains("nfirmnumber= 4711", StandInServer.Commands[0].CommandText);
             AssertSql("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'30/09/2026','F','L').getrate() as nrate");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "N", "cGetlastclrate", "Y"));
+            AnswerParameterRow("N", "Y");
             IsinHolding("", "0", ref lcError);
             AssertSql("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'30/09/2026','N','Y').getrate() as nrate");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cgetlastclrate", "Y"));
+            AnswerParameterRow("F", "Y");
             new MainReport().GetDataForIsinPledge(4711, From, To, true, To, "", "", "", "", "INE002A01018", "N", "OPR", "2026-2027", ref lcError);
             AssertSql("dpcdsl.closingrate('INE002A01018','30/09/2026','F','Y').getrate()  as nPledgevalue");
 

@@ -50,14 +50,14 @@ namespace TelraVio.Tests
         [Fact]
         public void PoaFilters_PutANumberBare_AndQuoteAnyOtherExchange()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "N", "cgetfacevalue", "N"));
+            AnswerParameterRow("N", "N");
             string lcError = null;
             new MainReport().PoaNormalReportData(4711, From, To, 3, "S1", "S'9", "6", "NR", "CM1", false, false, false, false, false, "POA-MARKET RESPONSE", "Preview", false, "2026-2027", "OPR", ref lcError);
             Assert.StartsWith("OK", lcError);
             AssertSql("(TBLCDSLONMARKET.cexchangeid) = 6 ", "<= 'S''9'", "csettlementtype = 'NR'");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "N", "cgetfacevalue", "N"));
+            AnswerParameterRow("N", "N");
             new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "B'S", "", "", false, false, false, false, false, "POA-MARKET RESPONSE", "Preview", false, "2026-2027", "OPR", ref lcError);
             AssertSql("(TBLCDSLONMARKET.cexchangeid) = 'B''S' ");
         }
@@ -65,14 +65,14 @@ namespace TelraVio.Tests
         [Fact]
         public void ParameterRowFlags_ReachTheValuation_WhenAsked()
         {
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "L", "cgetfacevalue", "F"));
+            AnswerParameterRow("F", "L");
             string lcError = null;
             new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "", "", "", false, false, false, false, true, "POA-MARKET", "Preview", false, "2026-2027", "OPR", ref lcError);
             Assert.Contains("nfirmnumber= 4711", StandInServer.Commands[0].CommandText);
             AssertSql("'dd/mm/yyyy'),'F','L').getrate())  as nvalue");
 
             StandInServer.Reset();
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetlastclrate", "L", "cgetfacevalue", "F"));
+            AnswerParameterRow("F", "L");
             new MainReport().PoaNormalReportData(4711, From, To, 3, "", "", "", "", "", false, false, false, false, false, "POA-MARKET", "Preview", false, "2026-2027", "OPR", ref lcError);
             AssertSql("0 as nvalue");
             Assert.DoesNotContain("'F','L').getrate()", Sql);
@@ -91,7 +91,7 @@ namespace TelraVio.Tests
             Assert.StartsWith("Error : ", lcError);
             Assert.Single(StandInServer.Commands);
 
-            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", "F", "cgetlastclrate", "L"));
+            AnswerParameterRow("F", "L");
             ExceptionalHolding(ref lcError);
             Assert.Equal("OK", lcError);
             AssertSql("dpcdsl.newclosingrate(isindetails.cisincode, to_date('30/09/2026', 'dd/mm/yyyy'), parameter.CGETFACEVALUE, parameter.CGETLASTCLRATE)");

@@ -36,6 +36,12 @@ namespace TelraVio.Tests
         protected static readonly DateTime From = new DateTime(2026, 4, 1);
         protected static readonly DateTime To = new DateTime(2026, 9, 30);
 
+        /// <summary>Answers the firm's TBLCDSLPARAMETER read with one row of the two rate flags.</summary>
+        protected static void AnswerParameterRow(string lcGetFaceValue, string lcGetLastClRate)
+        {
+            StandInServer.Answer("from TBLCDSLPARAMETER where", Row("cgetfacevalue", lcGetFaceValue, "cgetlastclrate", lcGetLastClRate));
+        }
+
         /// <summary>The names of a DataSet's tables, in ordinal order (the threads fill them in any order).</summary>
         protected static string[] TableNames(DataSet loData)
         {

@@ -113,9 +113,9 @@ namespace TelraVio
                     loSb.AppendLine("   and tblcdsltrnhistorynew.ncdsltransactionno = tblcdsltrnhistoryothers.ncdsltransactionno (+)                                    ");
                     loSb.AppendLine("   and tblcdsltrnhistorynew.ncdsltradeno = tblcdsltrnhistoryothers.ncdsltradeno (+)                                                ");
                     loSb.AppendLine("   and  (tblcdsltrnhistoryothers.cinstpaymentmode) =  (tblcdslinstpaymentmode.cinstpaymentmode (+) )                                     ");
-                    loSb.AppendLine("   and tblcdsltrnhistorynew.nfirmnumber = clparameter.nfirmnumber                                                                  ");
-                    loSb.AppendFormat("   and tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) < tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate ", lnperiod);
-                    loSb.AppendFormat("   and tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) > tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate ", lnperiod);
+                    loSb.AppendLine("   and tblcdsltrnhistorynew.nfirmnumber = clparameter.nfirmnumber(+)                                                               ");
+                    loSb.AppendFormat("   and (tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) < tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate ", lnperiod);
+                    loSb.AppendFormat("   or tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) > tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate) ", lnperiod);
 
                 }
                 if (lcTranoption == "FIU_2368")
@@ -125,7 +125,7 @@ namespace TelraVio
                     loSb.AppendLine("          tblcdslclmast.cclientboid,                                                          ");
                     loSb.AppendLine("          tblcdslclmast.cclientname                                                           ");
                     loSb.AppendLine("     from tblcdslclmast                                                                       ");
-                    loSb.AppendLine("    where tblcdslclmast.nfirmnumber = 1),                                                     ");
+                    loSb.AppendFormat("    where tblcdslclmast.nfirmnumber = {0}),                                                     ", lnFirmnumber);
                     loSb.AppendLine(" cltransactions as                                                                            ");
                     loSb.AppendLine("  (select tblcdsltrnhistorynew.nfirmnumber,                                                   ");
                     loSb.AppendLine("          tblcdsltrnhistorynew.cclientboid,                                                   ");
@@ -807,6 +807,11 @@ namespace TelraVio
                         "  where x.ntotalvalue > {1} " +
                         "             and x.nfirmnumber = TBLCDSLCLMAST.nfirmnumber " +
                         "             and x.cclientboid = TBLCDSLCLMAST.cclientboid ",lnFirmNumber, vValueGreater);
+
+                    if (!string.IsNullOrWhiteSpace(lcWhere))
+                    {
+                        loDS.AppendLine(lcWhere);
+                    }
                 }
 
                 lcErrorMessage = "OK";

@@ -87,7 +87,7 @@ namespace TelraVio
                     lcQuery += string.Format(" initcap(TBLCDSLRTADET.crtaaddress1) as crtaaddress1, initcap(TBLCDSLRTADET.crtaaddress2) as crtaaddress2, initcap(TBLCDSLRTADET.crtaaddress3) as crtaaddress3, initcap(TBLCDSLRTADET.crtacity) as crtacity, initcap(TBLCDSLRTADET.crtastate) as crtastate,   ");
                     lcQuery += string.Format(" initcap(TBLCDSLRTADET.crtacountry) as crtacountry, TBLCDSLRTADET.crtazip, TBLCDSLRTADET.crtaphone1, TBLCDSLRTADET.crtaphone2, TBLCDSLISIN.cisinshortname,  ");
                     lcQuery += string.Format(" TBLCDSLCLMAST.nfirmnumber, TBLCDSLRTAMAST.crtafirstname,TBLCDSLRTADET.Crtaemail,                                                                           ");
-                    if (lbSetupDate)
+                    if (lbDateRange)
                     {
                         lcQuery += "  ROUND((to_date('" + ldSetupDatePeriod.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy') - tblcdslphysicaltodestat.dentrydate)) - 1 as nage  ";
                     }
@@ -155,7 +155,7 @@ namespace TelraVio
                     {
                         lcQuery += "     ROUND((to_date('" + ldSetupDatePeriod.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy') - tblcdslphysicaltodestat.dentrydate))-1 as nage ";
                     }
-                    if (lbSetupDate)
+                    else
                     {
                         lcQuery += "     ROUND((to_date('" + ldSetupDateTo.ToString("dd/MM/yyyy") + "', 'dd/MM/yyyy') - tblcdslphysicaltodestat.dentrydate))-1 as nage ";
                     }

@@ -39,6 +39,8 @@ namespace TelraVio
         {
             string lcFilterString = String.Empty;
             string lcSortString = String.Empty;
+            string lcDrnColumn = Isrejectedbycdsl ? "TBLCDSLDEMATREJECT.ndrnnumber" : "TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER";
+            string lcDrfColumn = Isrejectedbycdsl ? "TBLCDSLPHYSHARE.cdrfnumber" : "TBLCDSLPHYSICALTODEMAT.cdrfnumber";
             StringBuilder strdemat = null;
             StringBuilder strauth = null;
             try
@@ -69,10 +71,10 @@ namespace TelraVio
                 if (!string.IsNullOrWhiteSpace(lcDrnFrom) && !string.IsNullOrWhiteSpace(lcDrnTo))
                 {
                     lcFilterString = lcFilterString +
-                             string.Format(" And (Rtrim(ltrim(TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER)) >= {0} ",
-                                            RequireSqlLiterals(lcDrnFrom, false, false));
+                             string.Format(" And (Rtrim(ltrim({1})) >= {0} ",
+                                            RequireSqlLiterals(lcDrnFrom, false, false), lcDrnColumn);
                     lcFilterString = lcFilterString +
-                                     string.Format(" And Rtrim(ltrim(TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER)) <= {0} )", RequireSqlLiterals(lcDrnTo, false, false));
+                                     string.Format(" And Rtrim(ltrim({1})) <= {0} )", RequireSqlLiterals(lcDrnTo, false, false), lcDrnColumn);
 
                 }
 
@@ -81,8 +83,8 @@ namespace TelraVio
                 if(!string.IsNullOrWhiteSpace(vDrfNo))
                 {
                     lcFilterString = lcFilterString +
-                                     string.Format(" And TBLCDSLPHYSICALTODEMAT.cdrfnumber in ({0})  ",
-                                                   RequireSqlLiterals(vDrfNo, true, false));
+                                     string.Format(" And {1} in ({0})  ",
+                                                   RequireSqlLiterals(vDrfNo, true, false), lcDrfColumn);
                 }
 
                 if (vReportoutput == "Digital")
@@ -145,7 +147,7 @@ namespace TelraVio
                     {
                         strdemat.AppendLine(" TBLCDSLPHYSICALTODEMAT.dclosedate  as dclosedate, ");
                     }
-                    strdemat.AppendLine(" trim(TBLCDSLPHYSICALTODEMAT.cremarks)||(case when nvl(TBLCDSLDEMATREJECTLOG.Cremarks,' ')=' ' then  ' , '||trim(TBLCDSLDEMATREJECTLOG.Cremarks) ||' ' end ) as cremarks, ");
+                    strdemat.AppendLine(" trim(TBLCDSLPHYSICALTODEMAT.cremarks)||(case when nvl(TBLCDSLDEMATREJECTLOG.Cremarks,' ')<>' ' then  ' , '||trim(TBLCDSLDEMATREJECTLOG.Cremarks) ||' ' end ) as cremarks, ");
                     strdemat.AppendLine(" TBLCDSLPHYTODEMATREJCODE.cRejectionReason,TBLCDSLCLMAST.cClientboid,TBLCDSLCLMAST.cDpInternalreferenceno,TBLCDSLCLMAST.cClientname,TBLCDSLCLMAST.cClientstatus,initcap(nvl(TBLCDSLCLDETAILS.CCLIENTADDRESS1,'')) as CCLIENTADDRESS1, ");
                     strdemat.AppendLine(" initcap(nvl(TBLCDSLCLDETAILS.CCLIENTADDRESS2,'')) as CCLIENTADDRESS2 , initcap(nvl(TBLCDSLCLDETAILS.CCLIENTADDRESS3,'')) as CCLIENTADDRESS3,initcap(TBLCDSLCLDETAILS.CCLIENTCITY) as CCLIENTCITY,initcap(TBLCDSLCLDETAILS.CCLIENTSTATE) as CCLIENTSTATE,  decode(nvl(TBLCDSLCLDETAILS.cclientcity,''),'','',trim(initcap(nvl(TBLCDSLCLDETAILS.cclientcity,'')))||', ') || 'Pin : ' || nvl(TBLCDSLCLDETAILS.cclientpincode,'')  AS cclientcityPin, ");
                     strdemat.AppendLine(" nvl(TBLCDSLCLDETAILS.CCLIENTTELEPHONENO,' ') as CCLIENTTELEPHONENO, ");

@@ -38,12 +38,12 @@ namespace TelraVio
                 oStringBuilder = new StringBuilder();
                 if (lbCode)
                 {
-                    if (lnRtaIdFrom < lnRtaIdTo && (lnRtaIdFrom.HasValue && lnRtaIdTo.HasValue))
+                    if (lnRtaIdTo < lnRtaIdFrom && (lnRtaIdFrom.HasValue && lnRtaIdTo.HasValue))
                     {
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;
                     }
-                    if (lnRtaIdTo == 0 || lnRtaIdTo == 0)
+                    if (lnRtaIdFrom == 0 || lnRtaIdTo == 0)
                     {
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;

@@ -87,7 +87,7 @@ namespace TelraVio
                 {
                     lstrBuilder.AppendFormat(" and TBLCDSLCLMAST.nfirmnumber={0} ", vFirmnumber);
                 }
-                if (vClientstatus == "C")
+                if (vClientstatus == "C" || vClientstatus == "CLS")
                 {
 
                     lstrBuilder.AppendFormat(" and (TBLCDSLCLDETAILS.daccountclosingdate>=to_date('{0}','dd/mm/yyyy') and " +

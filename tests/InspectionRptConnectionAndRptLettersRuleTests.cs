@@ -111,5 +111,88 @@ namespace TelraVio.Tests
             Assert.Null(new RptLetters().GetClientListForWelcomeLetter(4711, From, To, false, "2026-2027", "OPR", ref lcError));
             Assert.Contains("GetClientListForWelcomeLetter", lcError);
         }
+
+        [Fact]
+        public void RtaRematSetupLetter_RefusesFromAboveToOrAZeroId_AndSendsAnAscendingRange()
+        {
+            string lcError = null;
+            new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 101L, 102L, false, null, null, null, null, false, "", 1, "N", false, From, To, "Print", ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("TBLCDSLRTAMAST.nrtaid >= 101", "TBLCDSLRTAMAST.nrtaid <= 102");
+
+            StandInServer.Reset();
+            Assert.Null(new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 102L, 101L, false, null, null, null, null, false, "", 1, "N", false, From, To, "Print", ref lcError));
+            Assert.Equal("From RTA Id Can not be less than To RTA Id", lcError);
+            Assert.Null(new RptLetters().GetDataForRTARematSetupLetterdata(4711, true, 0L, 101L, false, null, null, null, null, false, "", 1, "N", false, From, To, "Print", ref lcError));
+            Assert.Empty(StandInServer.Commands);
+        }
+
+        [Theory]
+        [InlineData("N", true, false, "15/10/2026")]
+        [InlineData("N", false, true, "30/09/2026")]
+        [InlineData("Y", true, true, "15/10/2026")]
+        [InlineData("Y", false, false, "30/09/2026")]
+        public void DestatPendingLetter_CountsTheAgeOnceFromTheDateOfTheModeAsked(string lcRtaIsInAddress, bool lbDateRange, bool lbSetupDate, string lcAgeDate)
+        {
+            string lcError = null;
+            new RptLetters().GetReportDestatRTAPendingdataset(4711, false, null, null, false, null, null, null, false, null, null, "Alpha", lcRtaIsInAddress, lbDateRange, lbSetupDate, From, To, new DateTime(2026, 10, 15), 30, "Print", ref lcError);
+            Assert.Equal("OK", lcError);
+            var laAges = System.Text.RegularExpressions.Regex.Matches(Sql, @"(,|as nage)\s*ROUND\(\(to_date\('([^']*)', 'dd/MM/yyyy'\) - tblcdslphysicaltodestat.dentrydate\)\) ?- ?1 as nage\s+from");
+            Assert.Single(laAges);
+            Assert.Equal(",", laAges[0].Groups[1].Value);
+            Assert.Equal(lcAgeDate, laAges[0].Groups[2].Value);
+        }
+
+        [Fact]
+        public void DematClientRejection_ShowsTheLogRemark_AndFiltersTheCdslRejectionsOnTheirOwnColumns()
+        {
+            string lcError = null;
+            new RptLetters().GetDematClientRejectionData(4711, false, null, null, false, null, null, false, null, From, To, "1001", "1099", 1, "'D1'", false, false, false, "2026-2027", "OPR", "Print", ref lcError);
+            AssertSql("nvl(TBLCDSLDEMATREJECTLOG.Cremarks,' ')<>' ' then");
+
+            StandInServer.Reset();
+            new RptLetters().GetDematClientRejectionData(4711, false, null, null, false, null, null, false, null, From, To, "1001", "1099", 1, "'D1'", false, true, false, "2026-2027", "OPR", "Print", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.DoesNotContain("TBLCDSLPHYSICALTODEMAT", Sql);
+            AssertSql("Rtrim(ltrim(TBLCDSLDEMATREJECT.ndrnnumber)) >= 1001", "Rtrim(ltrim(TBLCDSLDEMATREJECT.ndrnnumber)) <= 1099", "TBLCDSLPHYSHARE.cdrfnumber in ('D1')");
+        }
+
+        [Fact]
+        public void AccountOpeningLetterList_SelectsClosedClientsByTheirClosingDate()
+        {
+            string lcError = null;
+            new RptLetters().GetClientListForAccountOpeningLetter(4711, From, To, "CLS", "2026-2027", "N", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("TBLCDSLCLDETAILS.daccountclosingdate>=to_date('01/04/2026','dd/mm/yyyy')");
+            Assert.DoesNotContain("daccountopeningdate>=", Sql);
+        }
+
+        [Fact]
+        public void FiuAlerts_KeepToTheFirmAsked_AndFlagAConsiderationOutsideTheBandOnEitherSide()
+        {
+            string lcError = null;
+            new InspectionRptConnection().GetFIUAlertData(4711, From, To, "FIU_2368", 5m, ref lcError);
+            AssertSql("where tblcdslclmast.nfirmnumber = 4711)");
+            Assert.DoesNotContain("nfirmnumber = 1)", Sql);
+
+            StandInServer.Reset();
+            new InspectionRptConnection().GetFIUAlertData(4711, From, To, "FIU_2373", 5m, ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("tblcdsltrnhistorynew.nfirmnumber = clparameter.nfirmnumber(+)",
+                "and (tblcdsltrnhistoryothers.nconsiderationamt * (5/100) < tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate    or tblcdsltrnhistoryothers.nconsiderationamt * (5/100) > tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate)");
+        }
+
+        [Fact]
+        public void BsdaHolding_AppliesTheBranchGroupFamilyAndLoginFilters_InBothShapes()
+        {
+            foreach (bool lbBsdaselect in new[] { false, true })
+            {
+                StandInServer.Reset();
+                string lcError = null;
+                new InspectionRptConnection().GetDataForBSDAHolding(4711, From, To, 1, lbBsdaselect, "BR1", "GR1", "F1", "F9", 0, 1, true, "2026-2027", "OPR", ref lcError);
+                Assert.Equal("OK", lcError);
+                AssertSql("TBLCDSLCLMAST.Cbranchcode = 'BR1'", "TBLCDSLCLMAST.CGROUPCODE = 'GR1'", "TBLCDSLCLMAST.Cfamilycode <= 'F9'", "tblCdslInetuser.cOperator='OPR'");
+            }
+        }
     }
 }

@@ -331,7 +331,7 @@ namespace TelraVio
                 // The date filter matches the import date exactly on that day.
                 if (vFromdate != null)
                 {
-                    lcClause = string.Format(" and TBLCDSLIMPBATCH.dimportdate = to_date('{0}','dd/mm/yyyy') ", vFromdate.Value.ToString("dd/MM/yyyy"));
+                    lcClause += string.Format(" and TBLCDSLIMPBATCH.dimportdate = to_date('{0}','dd/mm/yyyy') ", vFromdate.Value.ToString("dd/MM/yyyy"));
                 }
 
                 lcQuery.AppendLine("select TBLCDSLCOMPANY.ndpid,  ");

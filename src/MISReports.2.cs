@@ -2095,14 +2095,14 @@ namespace TelraVio
                     // client with ledger rows in range is reported regardless of balance.
                     if (vDebitCreditOption.Substring(0, 1) == "D")
                     {                        
-                        lsSqlSmt.AppendLine(string.Format(" Having  Ncurrbalance  > 0     ", ldRangeFrom.ToString("dd/MM/yyyy")));
+                        lsSqlSmt.AppendLine(string.Format(" And  Ncurrbalance  > 0     ", ldRangeFrom.ToString("dd/MM/yyyy")));
                     }
 
                     // C keeps strictly negative balances; a balance of 0 is excluded for both D
                     // and C.
                     if (vDebitCreditOption.Substring(0, 1) == "C")
                     {
-                        lsSqlSmt.AppendLine(string.Format(" Having Ncurrbalance  < 0  ", ldRangeFrom.ToString("dd/MM/yyyy")));
+                        lsSqlSmt.AppendLine(string.Format(" And Ncurrbalance  < 0  ", ldRangeFrom.ToString("dd/MM/yyyy")));
                     }
 
                     // Closes claging, ordered by its third column.

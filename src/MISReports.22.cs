@@ -170,7 +170,7 @@ namespace TelraVio
           lcSelectQry.AppendLine(string.Format("    and TBLCDSLPLEDGEDTL.cpledgorboid = '{0}' ", EscapeSqlLiteral(vClientId)));
           lcSelectQry.AppendLine(string.Format("    and TBLCDSLPLEDGEDTL.nfirmnumber = {0} ", vFirmnumber));
           lcSelectQry.AppendLine(" Group by TBLCDSLPLEDGEDTL.cisincode,  ");
-          lcSelectQry.AppendLine("          TBLCDSLISIN.cisinshortname  ");
+          lcSelectQry.AppendLine("          TBLCDSLISIN.cisinshortname, tblcdslparameter.cgetfacevalue, tblcdslparameter.cgetlastclrate  ");
           lcSelectQry.AppendLine(" Order by TBLCDSLISIN.cisinshortname  ");
         }
         else

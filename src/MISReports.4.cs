@@ -99,7 +99,7 @@ namespace TelraVio
                         // The rejection-code table becomes an inner join through the trimmed-code
                         // condition added further down. In export mode a row whose code has no
                         // match in TBLCDSLPHYTODEMATREJCODE is therefore dropped.
-                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE ");
+                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ");
                     }
 
                     // vFirmnumber is a long, so it is formatted as bare digits without quotes.
@@ -130,7 +130,7 @@ namespace TelraVio
 
                     if (vExcel == "Y")
                     {
-                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) ");
+                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode ");
                     }
 
                     // Grouping on every displayed column collapses duplicate rows for the same
@@ -187,7 +187,7 @@ namespace TelraVio
 
                         if (vExcel == "Y")
                         {
-                            vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE ");
+                            vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ");
                         }
 
                         vQuery.AppendFormat(" Where TBLCDSLPHYSICALTODEMAT.nfirmnumber = {0} ", vFirmnumber);
@@ -208,7 +208,7 @@ namespace TelraVio
 
                         if (vExcel == "Y")
                         {
-                            vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) ");
+                            vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode ");
                         }
 
                         // npendingdays is the only aggregate, so every other select column,
@@ -253,7 +253,7 @@ namespace TelraVio
 
                         if (vExcel == "Y")
                         {
-                            vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE ");
+                            vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ");
                         }
 
                         vQuery.AppendFormat(" Where TBLCDSLPHYSICALTODEMAT.nfirmnumber = {0} ", vFirmnumber);
@@ -272,7 +272,7 @@ namespace TelraVio
 
                         if (vExcel == "Y")
                         {
-                            vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode ) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) ");
+                            vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode ) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode ");
                         }
 
 
@@ -323,7 +323,7 @@ namespace TelraVio
 
                     if (vExcel == "Y")
                     {
-                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE ");
+                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ");
                     }
 
                     vQuery.AppendFormat(" Where TBLCDSLPHYSICALTODEMAT.nfirmnumber = {0} ", vFirmnumber);
@@ -339,7 +339,7 @@ namespace TelraVio
                     // ANDed conditions does not change the rows returned.
                     if (vExcel == "Y")
                     {
-                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) ");
+                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim(TBLCDSLPHYTODEMATREJCODE.crejectioncode) and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode ");
                     }
                     if (vIsBranchlogin)
                     {
@@ -392,7 +392,7 @@ namespace TelraVio
 
                     if (vExcel == "Y")
                     {
-                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE ");
+                        vQuery.AppendFormat(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ");
                     }
 
                     vQuery.AppendFormat("  Where TBLCDSLPHYSICALTODEMAT.nfirmnumber = {0} ", vFirmnumber);
@@ -405,7 +405,7 @@ namespace TelraVio
                     // rejection code matches a row in TBLCDSLPHYTODEMATREJCODE.
                     if (vExcel == "Y")
                     {
-                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim( TBLCDSLPHYTODEMATREJCODE.crejectioncode) ");
+                        vQuery.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.crejectioncode) = trim( TBLCDSLPHYTODEMATREJCODE.crejectioncode) and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode ");
                     }
 
                     if (vIsBranchlogin)

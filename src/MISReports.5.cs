@@ -123,6 +123,8 @@ namespace TelraVio
                 if (vStatus == "ALL") {
                     lcQuery.AppendFormat("  And TBLCDSLPHYSICALTODESTAT.dentrydate  <  TO_DATE('{0}','DD/MM/YYYY') ", vFromdate.ToString("dd/MM/yyyy"));
                 }
+                lcQuery.AppendFormat(" And TBLCDSLPHYSICALTODESTAT.nfirmnumber = TBLCDSLPHYSICALTODESTATDET.nfirmnumber ");
+                lcQuery.AppendFormat(" And TBLCDSLPHYSICALTODESTAT.cdrfnumber = TBLCDSLPHYSICALTODESTATDET.cdrfnumber ");
                 lcQuery.AppendFormat(" And TBLCDSLPHYSICALTODESTATDET.nrtaid = TBLCDSLRTAMAST.nrtaid(+) ");
                 lcQuery.AppendFormat(" And TBLCDSLPHYSICALTODESTATDET.cisincode = TBLCDSLISIN.cisincode(+) ");
                 // Both sides are trimmed so padded codes still find their reason. The outer join

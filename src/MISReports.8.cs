@@ -127,7 +127,7 @@ namespace TelraVio
                     lcQry.AppendLine(" nvl(TBLCDSLCLDETAILS.CCLIENTTELEPHONENO,' ') as CCLIENTTELEPHONENO, ");
                     lcQry.AppendLine(" nvl(TBLCDSLCLDETAILS.cclientfaxno,' ') as cclientfaxno, TBLCDSLCLDETAILS.cemailaddress,TBLCDSLCLBACKOFFDETAILS.cemailaddresscc,TBLCDSLCLBACKOFFDETAILS.cemailaddressbcc,TBLCDSLCLDETAILS.citpannumber,  ");
                     lcQry.AppendLine(" initcap(TBLCDSLCLDETAILS.cclientcountry) as cclientcountry ");
-                    lcQry.AppendFormat("  from TBLCDSLBOHOLDINGNEW, TBLCDSLISINCA,tblcdslcldetails,tblcdslclbackoffdetails ,tblcdslclmast  ");
+                    lcQry.AppendFormat("  from TBLCDSLBOHOLDINGNEW, TBLCDSLISINCA,tblcdslcldetails,tblcdslclbackoffdetails ,tblcdslclmast,tblcdslbrmast  ");
                     // The firm number and dates are formatted into the SQL text rather than bound
                     // as parameters.
                     lcQry.AppendFormat(" where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);
@@ -147,6 +147,8 @@ namespace TelraVio
                     lcQry.AppendFormat("  and tblcdslclmast.nfirmnumber = tblcdslcldetails.nfirmnumber ");
                     lcQry.AppendFormat("  and tblcdslclmast.cclientboid = tblcdslclbackoffdetails.cclientboid ");
                     lcQry.AppendFormat("  and tblcdslclmast.nfirmnumber = tblcdslclbackoffdetails.nfirmnumber ");
+                    lcQry.AppendFormat("  and TBLCDSLCLMAST.cbranchcode = tblcdslbrmast.cbranchcode ");
+                    lcQry.AppendFormat("  and TBLCDSLCLMAST.nfirmnumber = tblcdslbrmast.nfirmnumber ");
                     if (!string.IsNullOrWhiteSpace(lcClientWhereCondition))
                     {
                         lcQry.AppendFormat("{0}", lcClientWhereCondition);
@@ -170,7 +172,7 @@ namespace TelraVio
                     lcQry.AppendLine(" nvl(TBLCDSLCLDETAILS.CCLIENTTELEPHONENO,' ') as CCLIENTTELEPHONENO, ");
                     lcQry.AppendLine(" nvl(TBLCDSLCLDETAILS.cclientfaxno,' ') as cclientfaxno, TBLCDSLCLDETAILS.cemailaddress,TBLCDSLCLBACKOFFDETAILS.cemailaddresscc,TBLCDSLCLBACKOFFDETAILS.cemailaddressbcc,TBLCDSLCLDETAILS.citpannumber,  ");
                     lcQry.AppendLine(" initcap(TBLCDSLCLDETAILS.cclientcountry) as cclientcountry ");
-                    lcQry.AppendFormat("  from TBLCDSLBOHOLDINGNEW, TBLCDSLISINCA,TBLCDSLCLMAST,TBLCDSLCLDETAILS,tblcdslclbackoffdetails ");
+                    lcQry.AppendFormat("  from TBLCDSLBOHOLDINGNEW, TBLCDSLISINCA,TBLCDSLCLMAST,TBLCDSLCLDETAILS,tblcdslclbackoffdetails,tblcdslbrmast ");
                     lcQry.AppendFormat(" where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);
                     lcQry.AppendFormat("  and TBLCDSLISINCA.dsetupdate >=  to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
                     lcQry.AppendFormat("  and TBLCDSLISINCA.dsetupdate <=  to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
@@ -188,6 +190,8 @@ namespace TelraVio
                     lcQry.AppendFormat("   and TBLCDSLCLMAST.nfirmnumber = TBLCDSLCLDETAILS.nfirmnumber      ");
                     lcQry.AppendFormat("  and tblcdslclmast.cclientboid = tblcdslclbackoffdetails.cclientboid ");
                     lcQry.AppendFormat("  and tblcdslclmast.nfirmnumber = tblcdslclbackoffdetails.nfirmnumber ");
+                    lcQry.AppendFormat("  and TBLCDSLCLMAST.cbranchcode = tblcdslbrmast.cbranchcode ");
+                    lcQry.AppendFormat("  and TBLCDSLCLMAST.nfirmnumber = tblcdslbrmast.nfirmnumber ");
                     if (!string.IsNullOrWhiteSpace(lcClientWhereCondition))
                     {
                         lcQry.AppendFormat("{0}", lcClientWhereCondition);

@@ -124,5 +124,63 @@ namespace TelraVio.Tests
             Assert.Contains("Message : ORA-01017", lcError);
             Assert.Contains("Query : ", lcError);
         }
+
+        [Fact]
+        public void ImportBatchList_NarrowsByFileTypeAndDateTogether()
+        {
+            string lcError = null;
+            new MISReports().GetDataForImportBatch(4711, 5, From, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("TBLCDSLIMPBATCH.nfiletype = 5", "TBLCDSLIMPBATCH.dimportdate = to_date('01/04/2026','dd/mm/yyyy')");
+        }
+
+        [Fact]
+        public void DestatAndDematLists_JoinEveryTableTheyRead()
+        {
+            string lcError = null;
+            new MISReports().GetDataForMainDeStatList(4711, From, "Closed", 0, "N", false, "OPR", "2026-2027", ref lcError);
+            AssertSql("TBLCDSLPHYSICALTODESTAT.nfirmnumber = TBLCDSLPHYSICALTODESTATDET.nfirmnumber", "TBLCDSLPHYSICALTODESTAT.cdrfnumber = TBLCDSLPHYSICALTODESTATDET.cdrfnumber");
+
+            foreach (var (lcStatus, lnPendingdays) in new[] { ("Closed", 0), ("Pending", 5), ("Pending", 0), ("Rejected", 0), ("ALL", 0) })
+            {
+                StandInServer.Reset();
+                new MISReports().GetDataForMainDematList(4711, From, lcStatus, lnPendingdays, "Y", false, "OPR", "2026-2027", ref lcError);
+                Assert.Contains("TBLCDSLISIN.cisinshortname", Sql);
+                AssertSql(",TBLCDSLPHYTODEMATREJCODE,TBLCDSLISIN ", "TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode");
+            }
+        }
+
+        [Theory]
+        [InlineData("D", "And  Ncurrbalance  > 0")]
+        [InlineData("C", "And Ncurrbalance  < 0")]
+        public void DebitCreditAgingOnBalance_TestsTheSignInTheWhereClause(string vDebitCreditOption, string lcSignTest)
+        {
+            string lcError = null;
+            new MISReports().GetDataForDebitCreditAging(4711, From, "2026-2027", 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, "", "", vDebitCreditOption, "A", "", 0, true, false, "2025-2026", From, From, false, ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql(lcSignTest);
+            Assert.DoesNotContain("Having", Sql);
+        }
+
+        [Fact]
+        public void Dpc2BranchSorts_JoinTheBranchMaster_InBothShapes()
+        {
+            foreach (string lcUdsClients in new[] { "A1", "" })
+            {
+                StandInServer.Reset();
+                string lcError = null;
+                new MISReports().GetDataForDPC2(4711, From, To, "2026-2027", "", "", "", "", "", "", false, "", "", false, lcUdsClients, true, "", 3, "Screen", "N", "OPR", ref lcError);
+                Assert.Equal("OK", lcError);
+                AssertSql(",tblcdslbrmast ", "TBLCDSLCLMAST.cbranchcode = tblcdslbrmast.cbranchcode", "Order By tblcdslbrmast.cbranchname");
+            }
+        }
+
+        [Fact]
+        public void PledgeZoomAtClosingRate_GroupsByTheParameterColumnsItReads()
+        {
+            string lcError = null;
+            new MISReports().GetDataForPledgeZoom(4711, "1201090000000011", From, To, false, To, ref lcError);
+            AssertSql("TBLCDSLISIN.cisinshortname, tblcdslparameter.cgetfacevalue, tblcdslparameter.cgetlastclrate");
+        }
     }
 }

@@ -85,7 +85,7 @@ namespace TelraVio
 
                 if (vBranchLogin == "Y")
                 {
-                    if (vBoid.Contains("MOBILE#"))
+                    if (!string.IsNullOrWhiteSpace(vBoid) && vBoid.Contains("MOBILE#"))
                     {
                         if (string.IsNullOrWhiteSpace(vUds))
                         {

@@ -428,10 +428,10 @@ namespace TelraVio
                     lcQuery.AppendLine("     and TBLCDSLCLMAST.cfamilycode=TBLCDSLFAMILY.cfamilycode                        ");
                     lcQuery.AppendLine("     and brholding.cisincode=TBLCDSLISIN.cisincode                              ");
                     lcQuery.AppendLine("     and brholding.nholdingtype=TBLCDSLHOLDINGTYPE.nholdingtype                 ");
-                    if (vSortorder == 0)
+                    if (vSortorder == 1)
                     {
-                        // In this shape a sort order of 0 sorts by security code, and any other
-                        // value sorts by short name.
+                        // A sort order of 1 sorts by security code, and any other value sorts by
+                        // short name, as in the per-row shape.
                         order = " brholding.cisincode ";
                     }
                     else

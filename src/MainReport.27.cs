@@ -320,7 +320,7 @@ namespace TelraVio
                     {
                         lcwhere += string.Format(" and TBLCDSLINTERDEPOSITORY.CINSTRUCTIONREFERENCENO is null and TBLCDSLINTERDEPOSITORY.cstatusflag='E'");
                     }
-                    if (vBCLOSURE != false)
+                    if (vBCLOSURE == false && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLINTERDEPOSITORY.nserialno>=0 ");
                     }

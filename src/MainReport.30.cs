@@ -315,6 +315,7 @@ namespace TelraVio
             System.Data.DataTable dt = null;
             string strSql = string.Empty;
             string strAppend = string.Empty;
+            string strSort = string.Empty;
 
             try
             {
@@ -375,16 +376,16 @@ namespace TelraVio
                 switch (vNSORTORDER)
                 {
                     case 0:
-                        strAppend += string.Format(" order by TBLCDSLCLMAST.cclientname,TBLCDSLCLMAST.cclientboid ");
+                        strSort = string.Format(" order by cclientname, cclientboid ");
                         break;
                     case 1:
-                        strAppend += string.Format(" order by TBLCDSLCLMAST.cclientboid ");
+                        strSort = string.Format(" order by cclientboid ");
                         break;
 
                 }
 
                 strSql = "select tblcdslcldetails.cclientboid, tblcdslclmast.cclientname, tblcdslcldetails.ddateofbirth,tblcdslcldetails.cminorstatus as  cminor, ";
-                strSql += " tblcdslcustnominee.dminordateofbirth, tblcdslcustnominee.cminor,'Future' as cstatus, ";
+                strSql += " 'Future' as cstatus, ";
                 strSql += string.Format("  trunc(MONTHS_BETWEEN(trunc(to_date('{0}','dd/mm/yyyy') ),  tblcdslcldetails.ddateofbirth) / 12) as years, ", vFromdate.ToString("dd/MM/yyyy"));
                 strSql += string.Format(" trunc(mod(MONTHS_BETWEEN(trunc(to_date('{0}','dd/mm/yyyy') ),    tblcdslcldetails.ddateofbirth),  12)) as mnths, ", vFromdate.ToString("dd/MM/yyyy"));
                 strSql += string.Format("  trunc(trunc(to_date('{0}','dd/mm/yyyy') ) - add_months(tblcdslcldetails.ddateofbirth, ", vFromdate.ToString("dd/MM/yyyy"));
@@ -418,6 +419,11 @@ namespace TelraVio
                 strSql += "   and tblcdslcldetails.nfirmnumber = tblcdslclmast.nfirmnumber ";
                 strSql += "   and tblcdslcldetails.ddateofbirth is not null ";
                 strSql += string.Format(" and add_months(tblcdslcldetails.ddateofbirth, 216  )<= trunc(to_date('{0}','dd/mm/yyyy') )  ", vFromdate.ToString("dd/MM/yyyy"), vFromdate.ToString("dd/MM/yyyy"), vEXCHANGEID);
+                if (!string.IsNullOrWhiteSpace(strAppend))
+                {
+                    strSql += string.Format("{0}", strAppend);
+                }
+                strSql += strSort;
 
                 lcErrorMessage = "OK";
                 if (lbReturnError)

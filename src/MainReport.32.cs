@@ -162,7 +162,7 @@ namespace TelraVio
                 }
                 if (!string.IsNullOrWhiteSpace(vUDSOTHERS) && vNONE)
                 {
-                    lcOptionalCond += string.Format(" and TBLCDSLPOACHQ.CMASTERPOAID in '{0}'   ", vUDSOTHERS.Replace("'", "''"));
+                    lcOptionalCond += string.Format(" and TBLCDSLPOACHQ.CMASTERPOAID in {0}   ", ToSqlStringList(vUDSOTHERS));
                 }
 
                 lcSqlStatement = string.Format("Select TBLCDSLPOACHQ.nBooknumber,TBLCDSLPOACHQ.dIssuedon  as dIssuedon,TBLCDSLPOACHQ.CMASTERPOAID,TBLCDSLPOAASSIGNMENT.CACCOUNTNAME, ");

@@ -286,7 +286,7 @@ namespace TelraVio
                             vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLMAST.cclientboid ");
                             vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber={0}  ", vFirmNumber);
                             vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate>=to_date('{0:dd/MM/yyyy}','dd/mm/yyyy') and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{1:dd/MM/yyyy}','dd/mm/yyyy')", vStartDate, vEndDate);
-                            vStringNoHold.AppendFormat(" and (nfeescode not in (1,2,40,48,55,62,63,64,65,66,67,68,69,70,71,72,73,74,75) ) ");
+                            vStringNoHold.AppendFormat(" and (nfeescode not in (1,2,40,48,55,62,63,64,65,66,67,68,69,70,71,72,73,74,75) )) ");
                         }
                         if (vFormName == "havingTransactionHolding")
                         {

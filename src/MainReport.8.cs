@@ -172,7 +172,7 @@ namespace TelraVio
 					if (vFormName == "TRANSTZoom")
 					{
 						vAllTran1.AppendFormat(" and ( (TBLCDSLTRNHISTORYNEW.ctransactiontype) = '-1' or ");
-						vAllTran1.AppendFormat("((((nvl(dpcdsl.valnum(TBLCDSLTRNHISTORYNEW.ctransactiontype),0) >= 0 and substr(tblcdsltrnhistorynew.ctransactiontype, 1, 1) != '-' ) and  (TBLCDSLTRNHISTORYNEW.nctransactiontype) not in ('6','DMT')) or ");
+						vAllTran1.AppendFormat("((((nvl(dpcdsl.valnum(TBLCDSLTRNHISTORYNEW.ctransactiontype),0) >= 0 and substr(tblcdsltrnhistorynew.ctransactiontype, 1, 1) != '-' ) and  (TBLCDSLTRNHISTORYNEW.ctransactiontype) not in ('6','DMT')) or ");
 						vAllTran1.AppendFormat(" (TBLCDSLTRNHISTORYNEW.ctransactiontype) = '-99') and TBLCDSLTRNHISTORYNEW.cincludetransaction = 'Y')) ");
 						
 						vAllTran1.AppendFormat(" and nvl( (TBLCDSLTRNHISTORYNEW.ccatype),' ')<>'-99'   ");
@@ -549,8 +549,8 @@ namespace TelraVio
 						vAllTran4.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate>=  to_date('{0}', 'dd/mm/yyyy') ", vStartBillDate);
 						vAllTran4.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{0}', 'dd/mm/yyyy') )   ", vEndBillDate);
 					}
-					vAllTran4.AppendFormat(" ) a order by cclientboid,mainflag,cisinshortname,cisincode,cfreeorder,ctransactiontype,dtransactiondate ,nflag,cdrcr ");
 					vAllTran4.AppendFormat("{0}", vSqlisinbo);
+					vAllTran4.AppendFormat(" ) a order by cclientboid,mainflag,cisinshortname,cisincode,cfreeorder,ctransactiontype,dtransactiondate ,nflag,cdrcr ");
 					
 				}
 			}

@@ -47,7 +47,7 @@ namespace TelraVio
                             vStringHold.AppendLine("  TBLCDSLCLMAST.cfamilycode AS CFAMILYCODE,                                                    ");
                             vStringHold.AppendLine("  initcap(TBLCDSLFAMILY.cfamilyname) AS CFAMILYNAME,                                           ");
                             vStringHold.AppendLine("  TBLCDSLCLMAST.cbranchcode AS CBRANCHCODE,                                                    ");
-                            vStringHold.AppendLine("  TBLCDSLCLDETAILS.citpannumber,                                                                ");
+                            vStringHold.AppendLine("  TBLCDSLCLDETAILS.citpannumber, TBLCDSLCLDETAILS.cclientpincode,                               ");
                             if (vPermAddr)
                             {
                                 vStringHold.AppendLine(" decode(trim(nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,' ')),'',(nvl(TBLCDSLCLDETAILS.cclientaddress1,'')),(nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,'')) ) AS cclientaddress1, ");
@@ -224,7 +224,7 @@ namespace TelraVio
                             vStringHold.AppendLine("  ' ' as CFAMILYCODE,                                                    ");
                             vStringHold.AppendLine("  ' ' as CFAMILYNAME,                                           ");
                             vStringHold.AppendLine("  ' ' as CBRANCHCODE,                                                    ");
-                            vStringHold.AppendLine("  ' ' as citpannumber,                                                               ");
+                            vStringHold.AppendLine("  ' ' as citpannumber, ' ' as cclientpincode,                                           ");
                             vStringHold.AppendLine("  ' ' as cclientaddress1,                       ");
                             vStringHold.AppendLine("  ' ' as cclientaddress2,                       ");
                             vStringHold.AppendLine("  ' ' as cclientaddress3,                       ");
@@ -330,7 +330,7 @@ namespace TelraVio
                         }
                         vStringHold.AppendLine("  tblcdslisinliststatus.cisinlisteddescription               ");
 
-                        vStringHold.AppendFormat(" , nvl( tblfees.cfeesmaincode ,' ') as cfeesmaincode ");
+                        vStringHold.AppendFormat(" , nvl( tblfees.cfeesmaincode ,' ') as cfeesmaincode, clientdetails.cclientpincode ");
                         vStringHold.AppendLine(" from TBLCDSLBOHOLDINGNEW,TBLCDSLHOLDINGTYPE,tblclosingrate,                                                                            ");
                         vStringHold.AppendLine("   TBLCDSLISIN,                                                                                ");
                         vStringHold.AppendLine("   tblcdslisinliststatus  ,         ");
@@ -448,7 +448,7 @@ namespace TelraVio
                 }
                 vStringHold.AppendLine(" TBLCDSLBOHOLDINGNEW.NHOLDINGTYPE as NHOLDINGTYPE , ");
                 vStringHold.AppendLine(" TBLCDSLBOHOLDINGNEW.dholdingdate as dholdingdate,tblcdslisinliststatus.cisinlisteddescription     ");
-                vStringHold.AppendFormat(" , nvl(max(tblfees.cfeesmaincode),' ') as cfeesmaincode ");
+                vStringHold.AppendFormat(" , nvl(max(tblfees.cfeesmaincode),' ') as cfeesmaincode, TBLCDSLCLDETAILS.cclientpincode ");
 
                 vStringHold.AppendFormat(" From TBLCDSLBOHOLDINGNEW,TBLCDSLHOLDINGTYPE,TBLCDSLISIN,tblcdslisinliststatus, ");
                 vStringHold.AppendFormat("TBLCDSLCLMAST, ");
@@ -631,7 +631,7 @@ namespace TelraVio
                 vStringNoHold.AppendFormat("0 AS nRATE, 0 as namt,TO_DATE('{0}','dd/mm/yyyy') as dmrkdate, ", vHoldingdate);
                 vStringNoHold.AppendLine("0 as NHOLDINGTYPE ,");
                 vStringNoHold.AppendFormat("   TO_DATE('{0}', 'dd/MM/yyyy') as dholdingdate,' ' as cisinlistedstatus   ", vHoldingdate);
-                vStringNoHold.AppendFormat(" , nvl( tblfees.cfeesmaincode ,' ') as cfeesmaincode ");
+                vStringNoHold.AppendFormat(" , nvl( tblfees.cfeesmaincode ,' ') as cfeesmaincode, TBLCDSLCLDETAILS.cclientpincode ");
                 vStringNoHold.AppendFormat(" From TBLCDSLCLMAST, ");
                 vStringNoHold.AppendFormat(" {0} TBLCDSLCLBACKOFFDETAILS,TBLCDSLCLDETAILS, ", vDigitalBouncemailFile);
                 vStringNoHold.AppendLine("tblcdslbrmast,TBLCDSLFAMILY, ");
@@ -712,7 +712,7 @@ namespace TelraVio
                     vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLMAST.cclientboid ");
                     vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber={0}  ", vFirmNumber);
                     vStringNoHold.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate>=to_date('{0:dd/MM/yyyy}','dd/mm/yyyy') and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{1:dd/MM/yyyy}','dd/mm/yyyy')", vStartDate, vEndDate);
-                    vStringNoHold.AppendFormat(" and (nfeescode not in (1,2,40,48,55,62,63,64,65,66,67,68,69,70,71,72,73,74,75)) ");
+                    vStringNoHold.AppendFormat(" and (nfeescode not in (1,2,40,48,55,62,63,64,65,66,67,68,69,70,71,72,73,74,75))) ");
                 }
                 if (vFormName == "BILL")
                 {

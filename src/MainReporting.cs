@@ -38,7 +38,7 @@ namespace TelraVio
                 st.AppendLine("     (TBLCDSLTRNHISTORYNEW.ctransactiontype) not in ('6','DMT')) or ");
                 st.AppendLine("     (TBLCDSLTRNHISTORYNEW.ctransactiontype) = '-99') and ");
                 st.AppendLine("    TBLCDSLTRNHISTORYNEW.cincludetransaction = 'Y'))  ");
-                st.AppendLine(" order by tblcdslbrmast.cbranchname ");
+                st.AppendLine(" order by TBLCDSLTRNHISTORYNEW.dTransactiondate ");
                 lcErrorMessage = "OK";
                 return (ExecuteDataTable(st.ToString()));
 
@@ -129,7 +129,7 @@ namespace TelraVio
                 st.AppendLine("          tblcdslboholdingnew.nholdingqty * tblclosingrate.nclosingrate as holdingvalue,                 ");
                 st.AppendLine("          tblcdslcldetails.ccustomerproductno                                                            ");
                 st.AppendLine("     from tblcdslboholdingnew, tblclosingrate, tblcdslclmast, tblcdslholdingtype, tblcdslcldetails       ");
-                st.AppendLine("    where tblcdslboholdingnew.nfirmnumber = 1                                                            ");
+                st.AppendFormat("    where tblcdslboholdingnew.nfirmnumber = {0} ", vFirmNumber);
                 st.AppendLine("      and tblcdslboholdingnew.nfirmnumber = tblclosingrate.nfirmnumber(+)                                ");
                 st.AppendLine("      and tblcdslboholdingnew.cisincode = tblclosingrate.cisincode(+)                                    ");
                 st.AppendLine("      and tblcdslboholdingnew.nholdingtype = tblcdslholdingtype.nholdingtype                             ");
@@ -235,7 +235,7 @@ namespace TelraVio
                 st.AppendLine(" and tblcdslclmast.cclientstatus ='A'                                                                                      ");
                 st.AppendLine(" and tblcdslclmast.nfirmnumber = tblcdslcldetails.nfirmnumber                                                              ");
                 st.AppendLine(" and tblcdslclmast.cclientboid = tblcdslcldetails.cclientboid                                                              ");
-                st.AppendFormat("  and tblcdslcldetails.ncustomerproductno in ('{0}') ", SqlQuotedTextList(vccustomerproductno));
+                st.AppendFormat("  and tblcdslcldetails.ccustomerproductno in ('{0}') ", SqlQuotedTextList(vccustomerproductno));
                 st.AppendLine("   )                                                                             ");
 
                 st.AppendLine(" select tblcdslboholdingnew.nfirmnumber, tblcdslboholdingnew.cclientboid,                                                  ");

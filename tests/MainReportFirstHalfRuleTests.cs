@@ -133,5 +133,91 @@ namespace TelraVio.Tests
             Assert.Contains("ORA-06550", loError.Message);
             Assert.StartsWith("Error : ", lcError);
         }
+
+        [Fact]
+        public void ClientTransactionStatement_ZoomReadsTheTypeColumn_AndTheBillFormFiltersTheHoldingIsinsBeforeItsOrder()
+        {
+            string lcError = null;
+            new MainReport().GetClientTranStReportZoom(4711, From, To, "", "", "", "", "", "", "", "", false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, "2026-2027", 1, "Preview", ref lcError);
+            Assert.DoesNotContain("nctransactiontype", Sql);
+
+            StandInServer.Reset();
+            new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "", "", "", "", "", "", false, "", "", false, "", false, false, false, false, false, "INE002A01018", "INE999Z01019", false, false, false, false, null, null, 1, "Preview", "N", "OPR", "BILL", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            string lcBill = StandInServer.Commands.Select(c => c.CommandText).Single(t => t.Contains(") a order by cclientboid,mainflag"));
+            Assert.Contains("TBLCDSLBOHOLDINGNEW.cisincode>='INE002A01018'", lcBill);
+            Assert.DoesNotContain("cisincode>=", lcBill.Substring(lcBill.LastIndexOf(") a order by", StringComparison.Ordinal)));
+        }
+
+        [Fact]
+        public void ClientHoldingQueries_CloseTheAmcTransactionTest_InTheNoHoldingPart()
+        {
+            var loNoHold = new System.Text.StringBuilder();
+            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), loNoHold, false, "", 4711, "30/09/2026", "01/04/2026", 1, "Print", false, true, false, "", " Order By cclientboid ", "HoldingNew", "2026-2027", "01/04/2026", true, "01/04/2026", "30/09/2026", false, 0, " ", " ", "Y", "Y", false);
+            var loNoHoldForTransactions = new System.Text.StringBuilder();
+            new MainReport().Clientholdingquery(new System.Text.StringBuilder(), loNoHoldForTransactions, false, "", 4711L, "30/09/2026", "01/04/2026", 1, "Print", false, true, false, "", " Order By cclientboid ", "HoldingNew", "2026-2027", "01/04/2026", true, "01/04/2026", "30/09/2026", false, 0, " ", " ", "Y", "Y");
+            foreach (string lcNoHold in new[] { loNoHold.ToString(), loNoHoldForTransactions.ToString() })
+            {
+                Assert.Contains("nfeescode not in", lcNoHold);
+                Assert.Equal(lcNoHold.Count(c => c == '('), lcNoHold.Count(c => c == ')'));
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ClientHoldingReport_PinCodeSorts_FindThePinCodeInEveryPartOfTheUnion(bool vIsnewrate)
+        {
+            string lcError = null;
+            new MainReport().GetClientHoldingReport(4711, From, From, "", "", "", "", "", "", false, "", "", false, "", false, true, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "OPR", "HoldingNew", false, true, 4, 1, "Print", false, "Y", "Y", vIsnewrate, ref lcError);
+            Assert.StartsWith("OK", lcError);
+            var loProcedure = StandInServer.Commands.Single(c => c.CommandText.Contains("sp_getclientholdingquery"));
+            string lcHolding = string.Concat(loProcedure.Parameters.Where(p => p.Key.StartsWith("icholdingsql")).Select(p => Convert.ToString(p.Value)));
+            Assert.Contains("union all", lcHolding);
+            var laSelectEnds = System.Text.RegularExpressions.Regex.Matches(lcHolding, @"' '\) as cfeesmaincode(.*?)\bfrom\b", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            Assert.Equal(2, laSelectEnds.Count);
+            Assert.All(laSelectEnds, m => Assert.Contains("cclientpincode", m.Groups[1].Value));
+            Assert.Contains("Order By  cclientpincode", lcHolding);
+        }
+
+        [Fact]
+        public void BoTransactionList_ForABranchLogin_TakesABlankBoId()
+        {
+            string lcError = null;
+            new MainReport().GetBoTranSingle(4711, "01/04/2026", "30/09/2026", "2026-2027", null, "Y", "OPR", "", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("tblCdslInetuser.cOperator='OPR'");
+        }
+
+        [Theory]
+        [InlineData(1, "order by   brholding.cisincode")]
+        [InlineData(0, "order by   TBLCDSLISIN.CISINSHORTNAME")]
+        public void IsinHoldingAtTheNewRate_SortsByCodeForSortOrderOne(int vSortorder, string lcOrderBy)
+        {
+            AnswerParameterRow("Y", "Y");
+            string lcError = null;
+            new MainReport().GetDataForIsinClientholdingquery(4711, From, false, "BR1", "", "", "", false, "", "", false, "", "", false, "", true, To, 1, vSortorder, "N", "OPR", "2026-2027", false, true, "0", ref lcError);
+            AssertSql(lcOrderBy);
+        }
+
+        [Fact]
+        public void MainReportingQueries_ReadTheirOwnTablesAndColumns_ForTheFirmAsked()
+        {
+            string lcError = null;
+            new MainReport().GetListForBranchClientTranZoomquery(4711, From, "INE002A01018", "1201090000000011", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.DoesNotContain("tblcdslbrmast", Sql);
+            AssertSql("order by TBLCDSLTRNHISTORYNEW.dTransactiondate");
+
+            StandInServer.Reset();
+            new MainReport().GetDataForCatagorywiseHoldingSummary(4711, From, true, From, "P1", "", "", "", "", false, false, 1, "N", "OPR", "2026-2027", ref lcError);
+            AssertSql("where tblcdslboholdingnew.nfirmnumber = 4711");
+            Assert.DoesNotContain("nfirmnumber = 1 ", Sql);
+
+            StandInServer.Reset();
+            new MainReport().GetDataForCatagorywiseHolding(4711, From, true, From, "P1','P2", "", "", "", "", false, false, 1, "N", "OPR", "2026-2027", ref lcError);
+            AssertSql("tblcdslcldetails.ccustomerproductno in ('P1','P2')");
+            Assert.DoesNotContain("ncustomerproductno", Sql);
+        }
     }
 }

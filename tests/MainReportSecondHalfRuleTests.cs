@@ -129,5 +129,43 @@ namespace TelraVio.Tests
             Assert.Contains("ORA-12541", loError.Message);
             Assert.Contains("Query : ", lcError);
         }
+
+        [Fact]
+        public void PoaInterdepositoryReport_HidesClosuresUnlessAsked_AndMarketFailHasNoSerialTest()
+        {
+            AnswerParameterRow("Y", "Y");
+            string lcError = null;
+            new MainReport().PoaNormalReportData(4711, From, To, 4, "", "", "", "", "", false, false, false, false, false, "POA-MARKET RESPONSE", "Print", false, "2026-2027", "OPR", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("TBLCDSLINTERDEPOSITORY.nserialno>=0");
+
+            foreach (var (vBCLOSURE, vFormOption) in new[] { (true, "POA-MARKET RESPONSE"), (false, "POA-MARKET FAIL") })
+            {
+                StandInServer.Reset();
+                AnswerParameterRow("Y", "Y");
+                new MainReport().PoaNormalReportData(4711, From, To, 4, "", "", "", "", "", false, false, false, vBCLOSURE, false, vFormOption, "Print", false, "2026-2027", "OPR", ref lcError);
+                Assert.DoesNotContain("nserialno>=0", Sql);
+            }
+        }
+
+        [Fact]
+        public void MinorClients_FilterBothPartsOfTheUnion_AndSortAfterIt()
+        {
+            string lcError = null;
+            new MainReport().GetMinorclient(4711, From, "BR1", "", "", false, "", "", false, "", false, "6", 0, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.DoesNotContain("tblcdslcustnominee", Sql);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Sql, "TBLCDSLCLMAST.Cbranchcode = 'BR1'").Count);
+            Assert.EndsWith("order by cclientname, cclientboid", Sql.TrimEnd());
+        }
+
+        [Fact]
+        public void ChequeBooksIssuedToPoa_ListEachPoaIdOfTheUserList()
+        {
+            string lcError = null;
+            new MainReport().GetRptChqBookIssueToPoaData(4711, From, To, "", "", false, "", "", false, "POA001, 'POA002'", true, ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("TBLCDSLPOACHQ.CMASTERPOAID in ('POA001','POA002')");
+        }
     }
 }

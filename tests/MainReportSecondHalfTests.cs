@@ -150,7 +150,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetRptChqBookIssueToPoaData(4711, From, To, "QvCFROM", "QvCTOCO", true, "QvCFROM", "QvCTODE", true, "QA1,QB2", true, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCFROM", "QvCTOCO", "QvCTODE", "QA1,QB2");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvCFROM", "QvCTOCO", "QvCTODE", "'QA1','QB2'");
         }
 
         [Fact]

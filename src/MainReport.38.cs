@@ -264,10 +264,10 @@ namespace TelraVio
                         strReportsql.AppendFormat(" order by cclientboid ");
                         break;
                     case 2:
-                        strReportsql.AppendFormat(" order by to_date(TBLCDSLCUSTNOMINEE.DNOMINEESETUPDATE,'dd/mm/yyyy'),cClientname");
+                        strReportsql.AppendFormat(" order by dnomineesetupdate,cClientname");
                         break;
                     case 3:
-                        strReportsql.AppendFormat(" order by to_date(TBLCDSLCUSTNOMINEE.DNOMINEESETUPDATE,'dd/mm/yyyy'),cclientboid ");
+                        strReportsql.AppendFormat(" order by dnomineesetupdate,cclientboid ");
                         break;
                     case 4:
                         strReportsql.AppendFormat(" order by nRegno");

@@ -213,7 +213,7 @@ namespace TelraVio
                     lsSqlFormat.AppendFormat("tblcdslclucc.CUCC,tblcdslclucc.cEXCHANGEID,TBLCDSLEXCH1.cexchshortcode ,tblcdslclucc.CSEGMENTCODE  , ");
                     lsSqlFormat.AppendFormat("tblcdslsegment.csegmentdesc,tblcdslclucc.CCMID  ,tblcdslclucc.CTMID  ,tblcdslclucc.NCONSENTFLAG  , ");
                     lsSqlFormat.AppendFormat("tblcdslconsentflag.cconsentdesc,tblcdslclucc.CLINKSTATUS from tblcdslclucc,TBLCDSLCLMAST,TBLCDSLCLDETAILS,tblcdslsegment,tblcdslconsentflag,TBLCDSLBRMAST,TBLCDSLFAMILY, ");
-                    lsSqlFormat.AppendFormat(" (select TBLCDSLEXCH.cexchangeid,min(TBLCDSLEXCH.cexchshortcode) as cexchshortcode from TBLCDSLEXCH group by TBLCDSLEXCH.nexchangeid ) TBLCDSLEXCH1  ");
+                    lsSqlFormat.AppendFormat(" (select TBLCDSLEXCH.cexchangeid,min(TBLCDSLEXCH.cexchshortcode) as cexchshortcode from TBLCDSLEXCH group by TBLCDSLEXCH.cexchangeid ) TBLCDSLEXCH1  ");
                     lsSqlFormat.AppendFormat(" where tblcdslclucc.nfirmnumber=TBLCDSLCLMAST.nfirmnumber      ");
                     lsSqlFormat.AppendFormat(" and tblcdslclucc.CCLIENTBOID=TBLCDSLCLMAST.CCLIENTBOID         ");
                     lsSqlFormat.AppendFormat(" and substr(TBLCDSLCLMAST.cclientstatus,1,1)='A' ");

@@ -103,7 +103,7 @@ namespace TelraVio
                         lcWhere = lcWhere + string.Format(" And  trim(TBLCDSLCLMAST.cclientstatus) in ('C','CLS')  ");
 
                     else if (vclientstatus.Trim() == "Y" || vclientstatus.Trim() == "PAC")
-                        lcWhere = lcWhere + string.Format(" And  TBLCDSLCLMAST.cclientstatus.trim() in ('Y','PAC') ");
+                        lcWhere = lcWhere + string.Format(" And  trim(TBLCDSLCLMAST.cclientstatus) in ('Y','PAC') ");
 
                     else if (vclientstatus.Trim() == "X" || vclientstatus.Trim() == "TBC")
                         lcWhere = lcWhere + string.Format(" And  trim(TBLCDSLCLMAST.cclientstatus)  in ('X','TBC') ");

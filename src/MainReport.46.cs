@@ -173,6 +173,7 @@ namespace TelraVio
                 querySql.AppendLine("       AND TBLCDSLTRNHISTORYNEW.Cincludetransaction = 'Y'            ");
                 if (vTran == "10")
                 {
+                    querySql.AppendLine(string.Format(" and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
                     querySql.AppendLine(string.Format(" {0} ", queryAnd));
                 }
                 else
@@ -229,6 +230,7 @@ namespace TelraVio
                 querySql.AppendLine(" and  (TBLCDSLTRNHISTORYNEW.ctransactionstatuscode)= (tblcdslerrorcdas.cerrorcode(+)) ");
                 if (vTran == "10")
                 {
+                    querySql.AppendLine(string.Format(" and (  (TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
                     querySql.AppendLine(string.Format(" {0} ", queryAnd));
                 }
                 else

@@ -180,7 +180,7 @@ namespace TelraVio
     and TBLNSDLLEDGER.nfirmnumber = 2
    and TBLNSDLCLIENT.nfirmnumber = TBLNSCLIENTDETAILS.nfirmnumber 
    and TBLNSDLCLIENT.CCLIENTBOID = TBLNSCLIENTDETAILS.CCLIENTBOID
-   and  (TBLNSDLCLIENT.CCLIENTBOID) =  (TBLCDSLGENERALACCT.CCDSLNSDLCODE) ) ");
+   and  (TBLNSDLCLIENT.CCLIENTBOID) =  (TBLCDSLGENERALACCT.CCDSLNSDLCODE) ");
                     // Limits that link to general accounts of the requested firm. Unlike the CDSL
                     // firm filters, it is written even when vFirmnumber is 0.
                     lcQry.AppendLine(String.Format("  and TBLCDSLGENERALACCT.nfirmnumber = '{0}' ", vFirmnumber));

@@ -167,5 +167,49 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             AssertSql("TBLCDSLPOACHQ.CMASTERPOAID in ('POA001','POA002')");
         }
+
+        [Fact]
+        public void UccRegister_GroupsTheExchangeSubSelectByTheColumnItSelects()
+        {
+            string lcError = null;
+            new MainReport().ReportUCCRegData(4711, From, To, "N", "", "", false, "", "", false, "", false, "", false, "Y", 1, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            AssertSql("from TBLCDSLEXCH group by TBLCDSLEXCH.cexchangeid )");
+        }
+
+        [Fact]
+        public void ExceptionalHolding_WritesTheActiveStatusFilterInSql()
+        {
+            AnswerParameterRow("Y", "Y");
+            string lcError = null;
+            new MainReport().GetDataForExceptionalHoldReport(4711, "Print", "ExcHoldWithAcOpen", From, To, "", "", "", "", false, "", "", false, "", "", false, "", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, From, To, "PAC", "2026-2027", "", false, "OPR", ref lcError);
+            AssertSql("trim(TBLCDSLCLMAST.cclientstatus) in ('Y','PAC')");
+            Assert.DoesNotContain(".trim()", Sql);
+        }
+
+        [Fact]
+        public void TrialBalanceFromTheStartDate_AndTransactionTypeTen_SendBalancedSql()
+        {
+            string lcError = null;
+            new MainReport().GetCombineDataForTrialBalanceReport(4711, From, To, From, "2026-2027", "", false, 0, "N", "OPR", "N", false, ref lcError);
+            Assert.Equal(Sql.Count(c => c == '('), Sql.Count(c => c == ')'));
+
+            StandInServer.Reset();
+            new MainReport().TransactionTypeData(4711, "10", From, To, "", "", "", "", "", "", "A", false, "2026-2027", "OPR", ref lcError);
+            Assert.Equal(Sql.Count(c => c == '('), Sql.Count(c => c == ')'));
+            AssertSql("and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  (10)", "and (  (TBLCDSLTRNHISTORYNEW.ctransactiontype) in  (10)");
+        }
+
+        [Theory]
+        [InlineData(2, "order by dnomineesetupdate,cClientname")]
+        [InlineData(3, "order by dnomineesetupdate,cclientboid")]
+        public void NomineeRegisterWithClientsWithoutNominee_SortsBySetupDateName(int vNSORTORDER, string lcOrderBy)
+        {
+            string lcError = null;
+            new MainReport().ReportNomineeRegData(4711, From, To, "", "", false, "", "", false, "", false, false, "Y", vNSORTORDER, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Contains("union all", Sql, StringComparison.OrdinalIgnoreCase);
+            AssertSql(lcOrderBy);
+            Assert.DoesNotContain("to_date(TBLCDSLCUSTNOMINEE.DNOMINEESETUPDATE", Sql);
+        }
     }
 }

@@ -171,16 +171,8 @@ namespace TelraVio
                 querySql.AppendLine("     from TBLCDSLTRNHISTORYNEW                                       ");
                 querySql.AppendLine(string.Format("     where TBLCDSLTRNHISTORYNEW.nfirmnumber = {0} ", vFirmnumber));
                 querySql.AppendLine("       AND TBLCDSLTRNHISTORYNEW.Cincludetransaction = 'Y'            ");
-                if (vTran == "10")
-                {
-                    querySql.AppendLine(string.Format(" and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
-                    querySql.AppendLine(string.Format(" {0} ", queryAnd));
-                }
-                else
-                {
-                    querySql.AppendLine(string.Format(" and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
-                    querySql.AppendLine(string.Format(" {0} ", queryAnd));
-                }
+                querySql.AppendLine(string.Format(" and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
+                querySql.AppendLine(string.Format(" {0} ", queryAnd));
                 querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate >= '{0}' ", string.Format("{0:ddMMMyyyy}", vFromdate)));
                 querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate <= '{0}' ), ", string.Format("{0:ddMMMyyyy}", vTodate)));
                 querySql.AppendLine(" tblclosingrate as                                                 ");
@@ -228,16 +220,8 @@ namespace TelraVio
                 querySql.AppendFormat(" and TBLCDSLCLDETAILS.CCUSTOMERSUBSTATUSCODE = ");
                 querySql.AppendFormat("      TBLCDSLCUSTSUBSTATUS.CCUSTOMERSUBSTATUSCODE(+)  ");
                 querySql.AppendLine(" and  (TBLCDSLTRNHISTORYNEW.ctransactionstatuscode)= (tblcdslerrorcdas.cerrorcode(+)) ");
-                if (vTran == "10")
-                {
-                    querySql.AppendLine(string.Format(" and (  (TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
-                    querySql.AppendLine(string.Format(" {0} ", queryAnd));
-                }
-                else
-                {
-                    querySql.AppendLine(string.Format(" and (  (TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
-                    querySql.AppendLine(string.Format(" {0} ", queryAnd));
-                }
+                querySql.AppendLine(string.Format(" and (  (TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
+                querySql.AppendLine(string.Format(" {0} ", queryAnd));
                 if (vCDRCR != "A")
                 {
                     querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.cdrcr = '{0}' ", SqlText(vCDRCR)));

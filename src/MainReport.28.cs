@@ -246,6 +246,7 @@ namespace TelraVio
                         }
 
                     }
+                    vqry += string.Format("{0}", vSortingOrder);
 
 
                     lcErrorMessage = "OK";

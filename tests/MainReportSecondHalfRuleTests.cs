@@ -160,6 +160,16 @@ namespace TelraVio.Tests
         }
 
         [Fact]
+        public void MinorClientsWithPeriod_SortAfterTheUnionPart()
+        {
+            string lcError = null;
+            new MainReport().GetMinorclient(4711, "BR1", From, To, "", "", false, "", "", false, "", false, false, 6, "Y", 1, "N", "2026-2027", "OPR", ref lcError);
+            Assert.Equal("OK", lcError);
+            Assert.Contains("union", Sql);
+            Assert.EndsWith("order by  cclientboid", Sql.TrimEnd());
+        }
+
+        [Fact]
         public void ChequeBooksIssuedToPoa_ListEachPoaIdOfTheUserList()
         {
             string lcError = null;

@@ -128,7 +128,7 @@ namespace TelraVio
                    lcnewQuery.AppendLine(" TBLCDSLCLMAST.cClientname as Clientname,TBLCDSLCLMAST.cbranchcode,   ");
                    lcnewQuery.AppendLine(" clientbranch.CBranchname,");
                    lcnewQuery.AppendLine(" TBLCDSLCLMAST.cfamilycode,clientfamily.CFamilyname, ");
-                   lcnewQuery.AppendLine(" clientfamily.CFamilyname,TBLCDSLCLMAST.cgroupcode,TBLCDSLCLMAST.CLDCLIENTCODE,clientfamily.csubfamilycode,clientfamily.csubfamilyname , ");
+                   lcnewQuery.AppendLine(" TBLCDSLCLMAST.cgroupcode,TBLCDSLCLMAST.CLDCLIENTCODE,clientfamily.csubfamilycode,clientfamily.csubfamilyname , ");
                    lcnewQuery.AppendLine(" TBLCDSLDPSTATUS.cDpstatusdescription,                                                        ");
                    // The figure is the absolute difference of summed debits and summed credits, so
                    // it is positive for both options. Debits of 1500 and credits of 400 give 1100;
@@ -741,7 +741,7 @@ namespace TelraVio
                    // has no such market row adds nothing, and a client with no priced holding
                    // drops out.
                    lcnewQuery.AppendFormat(" And TBLCDSLBOHOLDINGNEW.cIsincode = TBLCDSLMARKETnew.cIsincode  ");
-                   lcnewQuery.AppendFormat(" And TBLCDSLMARKETnew.Cexchcode(+) in ('11', 'BSEEQ')  ");
+                   lcnewQuery.AppendFormat(" And TBLCDSLMARKETnew.Cexchcode in ('11', 'BSEEQ')  ");
                    lcnewQuery.AppendFormat(" And TBLCDSLMARKETnew.dlastclrateon = to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
                    lcnewQuery.AppendFormat(" and TBLCDSLBOHOLDINGNEW.nholdingtype = 1  ");
                    lcnewQuery.AppendFormat(" And TBLCDSLCLDETAILS.dAccountOpeningdate < to_date('{0}','dd/mm/yyyy') ", vAcOpendate.ToString("dd/MM/yyyy"));
@@ -1433,7 +1433,7 @@ namespace TelraVio
                }
                // Shows each client's latest date in TBLCDSLBODATESNEW across all dates held for
                // the firm. vFromdate, vTodate, vAcOpendate, vAmount and the optional filters are
-               // not applied; only the status test is.
+               // not applied; only the status test and the branch-login restriction are.
                if (vOptioncode == "Last Transaction Done Report")
                {
                    // Begins with a comma because it adds a third view to the WITH clause written
@@ -1480,7 +1480,8 @@ namespace TelraVio
                    lcnewQuery.AppendFormat("and TBLCDSLCLMAST.cclientstatus = TBLCDSLDPSTATUS.cdpstatus ");
                    lcnewQuery.AppendFormat("and tbllasttran.nfirmnumber = TBLCDSLCLDETAILS.nfirmnumber ");
                    lcnewQuery.AppendFormat("and tbllasttran.cclientboid = TBLCDSLCLDETAILS.cclientboid ");
-                   // The status test is the only filter appended after the joins in this option.
+                   // The status test and the branch-login restriction are the only filters appended
+                   // after the joins in this option.
                    if (vIsactiveclient == true)
                    {
                        lcnewQuery.AppendFormat("  and TBLCDSLDPSTATUS.cDpstatus = 'A'  ");
@@ -1488,6 +1489,11 @@ namespace TelraVio
                    else
                    {
                        lcnewQuery.AppendFormat("  and TBLCDSLDPSTATUS.cDpstatus != 'A'  ");
+                   }
+                   if (IsBranchLogin == true)
+                   {
+                       lcnewQuery.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSqlLiteral(vFinancialyear), vFirmnumber, EscapeSqlLiteral(UserName));
+                       lcnewQuery.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}' and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFirmnumber, EscapeSqlLiteral(UserName));
                    }
                    // Sorted by BO id by name rather than by position.
                    lcnewQuery.AppendLine("order by tbllasttran.cclientboid ");

@@ -34,7 +34,7 @@ namespace TelraVio
 
                 if (!string.IsNullOrWhiteSpace(lcclientboid))
                 {
-                    loSB.AppendFormat(" and TBLCDSLCLDETAILS.cClientBoId ='{0}' ", lcclientboid.Replace("'", "''"));
+                    loSB.AppendFormat(" and TBLCDSLCLMAST.cClientBoId ='{0}' ", lcclientboid.Replace("'", "''"));
                 }
 
                 loSB.AppendLine(" order by TBLCDSLCLMAST.cclientboid");

@@ -11,6 +11,7 @@
  */
 using System;
 using System.Data;
+using System.Globalization;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Text;
 namespace TelraVio
@@ -300,10 +301,10 @@ namespace TelraVio
                         // The inner query already returns one row per serial, so this outer group
                         // by and sum(a.t) only pass that total on to the having test.
                         buildcommand.AppendLine("   group by a.nserialno ");
-                        // vHighValue is written with the default double-to-text conversion, so
-                        // 500000 appears as 500000. The test is strictly greater, so a serial
-                        // totalling exactly 500000 is left out.
-                        buildcommand.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue));
+                        // vHighValue is written with the invariant-culture double-to-text
+                        // conversion, so 500000 appears as 500000. The test is strictly greater,
+                        // so a serial totalling exactly 500000 is left out.
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, "  having sum(a.t) > {0} ) ", vHighValue));
                         buildcommand.AppendLine(" Union all ");
                         // Adds history rows for the same transfer kind, tagged 'OFF-CDSL'. A null
                         // serial is shown as 0 here, while instruction rows show it as null.

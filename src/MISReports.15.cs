@@ -10,6 +10,7 @@
  */
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
@@ -338,7 +339,7 @@ namespace TelraVio
                         vSB.AppendLine("   group by a.nserialno ");
                         // The comparison is strict, so a serial totalling exactly vHighValue is
                         // excluded. The closing parenthesis ends the IN subquery.
-                        vSB.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue));
+                        vSB.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         // Off-market history rows follow as a second SELECT in the same branch.
                         // They carry the same sixteen columns, with blanks in place of maker,
                         // checker, status, reason and remarks, and the label 'OFF-CDSL' to tell
@@ -366,7 +367,7 @@ namespace TelraVio
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
                         // History rows are never grouped by serial. Each row's own value must
                         // exceed vHighValue, even in this aggregate mode.
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         // A history row qualifies when its fee code is 11 or 13, or when its fee
                         // code is 0, its transaction type is '17', '18', 'ATM' or 'ACT', and cdrcr
                         // is 'D'. The outer parentheses stop this OR from detaching the other
@@ -464,7 +465,7 @@ namespace TelraVio
                         vSB.AppendLine(string.Format("   And w.dexecutiondate <=TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine("   group by w.nserialno ) a ");
                         vSB.AppendLine("   group by a.nserialno ");
-                        vSB.AppendLine(string.Format("   having sum(a.t) > {0}) ", vHighValue));
+                        vSB.AppendLine(string.Format("   having sum(a.t) > {0}) ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         // On-market history rows are those with fee code 9, each tested against
                         // vHighValue on its own.
                         vSB.AppendLine(" Union all ");
@@ -484,7 +485,7 @@ namespace TelraVio
                         vSB.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 9) ");
                         // History rows matching an on-market instruction are left out: same firm,
                         // client and ISIN, a non-null reference number equal to
@@ -573,7 +574,7 @@ namespace TelraVio
                         vSB.AppendLine(string.Format(" And s.dexecutiondate <=TO_DATE('{0}','dd/mm/yyyy')  ", vTodate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(" group by s.nserialno) a ");
                         vSB.AppendLine(" group by a.nserialno ");
-                        vSB.AppendLine(string.Format(" having sum(a.t) > {0} ) ", vHighValue));
+                        vSB.AppendLine(string.Format(" having sum(a.t) > {0} ) ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" Union all ");
                         vSB.AppendLine(" Select TBLCDSLTRNHISTORYNEW.cslipno,to_char(nvl(TBLCDSLTRNHISTORYNEW.NSERIALNO, 0)) as CSERIALNO,TBLCDSLTRNHISTORYNEW.CCLIENTBOID,TBLCDSLCLMAST.cclientname As CCLIENTNAME, ");
                         vSB.AppendLine(" TBLCDSLTRNHISTORYNEW.dtransactiondate as DEXECUTIONDATE,TBLCDSLTRNHISTORYNEW.CISINCODE,TBLCDSLISIN.cisinshortname As CCOMPANYNAME, ");
@@ -591,7 +592,7 @@ namespace TelraVio
                         vSB.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         // History rows with fee code 23 make up the 'EPA-CDSL' part, each checked
                         // against vHighValue by its own value.
                         vSB.AppendLine(" And nfeescode = 23 ");
@@ -681,7 +682,7 @@ namespace TelraVio
                         vSB.AppendLine(string.Format(" And y.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine("  group by y.nserialno ) a ");
                         vSB.AppendLine("  group by a.nserialno ");
-                        vSB.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue));
+                        vSB.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" union all ");
                         vSB.AppendLine(" Select TBLCDSLTRNHISTORYNEW.cslipno,to_char(nvl(TBLCDSLTRNHISTORYNEW.NSERIALNO, 0)) as CSERIALNO,  ");
                         vSB.AppendLine(" TBLCDSLTRNHISTORYNEW.CCLIENTBOID,TBLCDSLCLMAST.cclientname As CCLIENTNAME,TBLCDSLTRNHISTORYNEW.dtransactiondate as DEXECUTIONDATE, ");
@@ -701,7 +702,7 @@ namespace TelraVio
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
 
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         // Inter-depository history rows are those with fee code 17. A row is
                         // hidden when an inter-depository instruction with the same reference,
                         // firm, client and ISIN executed within the range.
@@ -757,7 +758,7 @@ namespace TelraVio
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
 
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 19) ");
                         vSB.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.dtransactiondate >=TO_DATE('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(string.Format(" And TBLCDSLTRNHISTORYNEW.dtransactiondate <=TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
@@ -918,7 +919,7 @@ namespace TelraVio
                         // The threshold applies to the row itself. With vHighValue 100000, a row
                         // of 400 units at 250.5 (100200) is kept. Two rows of one serial at 60000
                         // each are both dropped, even though their total is 120000.
-                        vSB.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity >{0}", vHighValue));
+                        vSB.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity >{0}", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" And nfiletype = 5 ");
                         vSB.AppendLine(string.Format(" and TBLCDSLOFFMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy')  ", vFromdate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(string.Format(" And TBLCDSLOFFMARKET.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy')  ", vTodate.ToString("dd/MM/yyyy")));
@@ -956,7 +957,7 @@ namespace TelraVio
 
                         vSB.AppendLine(" and  TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode  ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine("and (TBLCDSLTRNHISTORYNEW.nFeescode = 11 or TBLCDSLTRNHISTORYNEW.nFeescode = 13) ");
                         // Duplicate suppression against off-market instructions uses the same
                         // reference, firm, client, ISIN and date-range match as in aggregate mode.
@@ -1013,7 +1014,7 @@ namespace TelraVio
                         vSB.AppendLine(" and TBLCDSLONMARKET.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Each on-market row must exceed vHighValue by itself. Rows with nfiletype
                         // 10 are excluded here and handled in the 'EPA' branch.
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" And NFILETYPE = 3 ");
                         vSB.AppendLine(string.Format(" And TBLCDSLONMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(string.Format(" And TBLCDSLONMARKET.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
@@ -1049,7 +1050,7 @@ namespace TelraVio
                         vSB.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         vSB.AppendLine("and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine("and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate  ");
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity >  {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity >  {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 9) ");
                         // A history row is omitted when an on-market instruction with matching
                         // reference, firm, client and ISIN executed within the range, so the same
@@ -1110,7 +1111,7 @@ namespace TelraVio
                         vSB.AppendLine("  and TBLCDSLONMARKET.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Example: with vHighValue 50000, a row of 1000 units priced at 49.99
                         // (49990) is dropped, and one priced at 50.01 (50010) is kept.
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine("And NFILETYPE = 10 ");
                         vSB.AppendLine(string.Format(" AND TBLCDSLONMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(string.Format(" And TBLCDSLONMARKET.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
@@ -1145,7 +1146,7 @@ namespace TelraVio
                         vSB.AppendLine("And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine("  and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine("And nfeescode = 23 ");
                         vSB.AppendLine("And not exists ");
                         vSB.AppendLine("(select 'X' ");
@@ -1201,7 +1202,7 @@ namespace TelraVio
                         // The value test appears before the outer joins in the text, but all WHERE
                         // conditions are ANDed. Only the row's own value decides inclusion, and
                         // the (+) joins cannot remove a row.
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity  >  {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity  >  {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" And TBLCDSLINTERDEPOSITORY.ntransfercode = tblcdslinsttrf.ntransfercode(+) ");
                         vSB.AppendLine(" And TBLCDSLINTERDEPOSITORY.nfirmnumber = TBLCDSLINTDPREM.nfirmnumber(+)    ");
                         vSB.AppendLine(" And TBLCDSLINTERDEPOSITORY.cclientboid = TBLCDSLINTDPREM.cclientboid(+)    ");
@@ -1242,7 +1243,7 @@ namespace TelraVio
                         vSB.AppendLine(" And TBLCDSLTRNHISTORYNEW.cclientboid = TBLCDSLCLMAST.cclientboid ");
                         vSB.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine("  and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 17) ");
                         vSB.AppendLine(" And not exists ");
                         vSB.AppendLine("(select 'X' ");
@@ -1296,7 +1297,7 @@ namespace TelraVio
                         vSB.AppendLine(" And TBLCDSLTRNHISTORYNEW.cclientboid = TBLCDSLCLMAST.cclientboid ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         vSB.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        vSB.AppendLine(string.Format("and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        vSB.AppendLine(string.Format("and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue.ToString(CultureInfo.InvariantCulture)));
                         vSB.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 19) ");
                         vSB.AppendLine(string.Format("  and TBLCDSLTRNHISTORYNEW.dtransactiondate >= TO_DATE('{0}', 'dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
                         vSB.AppendLine(string.Format("  And TBLCDSLTRNHISTORYNEW.dtransactiondate <= TO_DATE('{0}', 'dd/mm/yyyy')  ", vTodate.ToString("dd/MM/yyyy")));

@@ -308,7 +308,7 @@ bool     vIsBranchlogin,                                            string      
                 // This inner join drops ISINs that are missing from TBLCDSLISIN and therefore from
                 // the rate CTE.
                 li_query.AppendLine(" and TBLCDSLBOHOLDINGNEW.cisincode=tblclosingrate.cisincode ");
-                li_query.AppendLine(" group by TBLCDSLBOHOLDINGNEW.cisincode,TBLCDSLISIN.cisinshortname, TBLCDSLBOHOLDINGNEW.nholdingqty, ");
+                li_query.AppendLine(" group by TBLCDSLBOHOLDINGNEW.cisincode,TBLCDSLISIN.cisinshortname, ");
                 li_query.AppendLine(" TBLCDSLHOLDINGTYPE.choldingtypedescription,tblclosingrate.nclosingrate ");
                 li_query.AppendLine(" order by TBLCDSLISIN.cisinshortname ");
 

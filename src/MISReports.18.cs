@@ -45,10 +45,10 @@ namespace TelraVio
                     odbSelect.AppendFormat("     FROM  (          ");
                     odbSelect.AppendFormat("           SELECT  (TRUNC(TO_DATE('{0}', 'YYYYMMDD')) - ROWNUM)  dateval ", vTodate.ToString("yyyyMMdd"));
                     odbSelect.AppendFormat("           FROM  dual CONNECT BY ROWNUM  < (TRUNC(TO_DATE('{0}', 'YYYYMMDD'))-TRUNC(TO_DATE('{1}', 'YYYYMMDD'))) ",vTodate.ToString("yyyyMMdd"),vFromdate.ToString("yyyyMMdd"));
-                    odbSelect.AppendFormat("         ) x                                                          ");
+                    odbSelect.AppendFormat("         ) x  where x.dateval > TRUNC(TO_DATE('{0}', 'YYYYMMDD'))   ", vFromdate.ToString("yyyyMMdd"));
                     odbSelect.AppendFormat("   union all                                                          ");
                     odbSelect.AppendFormat("   select TRUNC(TO_DATE('{0}', 'YYYYMMDD')) as dateval from dual ", vFromdate.ToString("yyyyMMdd"));
-                    odbSelect.AppendFormat("    union all                                                         ");
+                    odbSelect.AppendFormat("    union                                                             ");
                     odbSelect.AppendFormat("   select TRUNC(TO_DATE('{0}', 'YYYYMMDD')) as dateval from dual ", vTodate.ToString("yyyyMMdd"));
                     odbSelect.AppendFormat("    order by 1                                                        ");
                     odbSelect.AppendFormat("         ),                                                           ");

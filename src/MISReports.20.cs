@@ -579,8 +579,17 @@ namespace TelraVio
 
                 if (vIsEnterdate)
                 {
-                    lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.dupdatedon)  >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
-                    lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.dupdatedon) <= to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
+                    if( vOption == "E")
+                    {
+                        lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.dupdatedon)  >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
+                        lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.dupdatedon) <= to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
+                    }
+
+                    if( vOption == "P")
+                    {
+                        lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.duploadedon)  >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
+                        lcSqlStatement.AppendLine(string.Format(" and trunc(TBLCDSLCLUPDATED.duploadedon) <= to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
+                    }
                 }
 
                 if (vIsPeriod)

@@ -1593,7 +1593,7 @@ namespace TelraVio
 
                 if (lbReturnError)
                 {
-                    lcErrorMessage = "OK" + Environment.NewLine + "Query : " + lcQueryInt.ToString() + lcQueryTrnInt.ToString();
+                    lcErrorMessage = "OK" + Environment.NewLine + "Query : " + ((vFiletype >= 1 && vFiletype <= 5) ? lcListData[vFiletype - 1].lcQuery : lcQueryInt.ToString() + lcQueryTrnInt.ToString());
                 }
 
 

@@ -139,7 +139,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : ";
+                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " + loSQLQuery.ToString() + Environment.NewLine + loSQLQuery1.ToString();
                 }
                 throw;
             }

@@ -144,10 +144,9 @@ namespace TelraVio
                     strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.cdrfnumber = tblphysh.cdrfnumber(+)  ");
                     strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.Cisincode = tblphysh.Cisincode(+)  ");
                     strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.Ndematrequestnumber= tblphysh.ndrnnumber(+)  ");
-                    // This rejection-code join has no (+), so a DEMAT request whose trimmed
-                    // rejection code has no entry in the rejection-code table is left out of the
-                    // result.
-                    strsql.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.cRejectioncode) =  trim(TBLCDSLPHYTODEMATREJCODE.cRejectioncode )                ");
+                    // The (+) sits on the rejection-code side, so a DEMAT request whose trimmed
+                    // rejection code has no entry in the rejection-code table is still returned.
+                    strsql.AppendLine(" and trim(TBLCDSLPHYSICALTODEMAT.cRejectioncode) =  trim(TBLCDSLPHYTODEMATREJCODE.cRejectioncode(+))                ");
                     strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.cisincode = TBLCDSLISIN.cisincode(+)     ");
                     strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.NRTAID = tblcdslrtamast.nrtaid(+)  ");
 
@@ -172,10 +171,8 @@ namespace TelraVio
                     }
                     if (vPendingAmtCreteria)
                     {
-                        // Unlike npendqty, this condition does not use nvl. If the accepted or
-                        // rejected quantity is null, the expression is null and the row does not
-                        // pass it.
-                        strsql.AppendLine(" and TBLCDSLPHYSICALTODEMAT.NDEMATREQQTY-(TBLCDSLPHYSICALTODEMAT.ndematacceptedqty+TBLCDSLPHYSICALTODEMAT.ndematrejectedqty)>0 ");
+                        // Like npendqty, this condition counts null quantities as 0.
+                        strsql.AppendLine(" and nvl(TBLCDSLPHYSICALTODEMAT.NDEMATREQQTY,0)-(nvl(TBLCDSLPHYSICALTODEMAT.ndematacceptedqty,0)+nvl(TBLCDSLPHYSICALTODEMAT.ndematrejectedqty,0))>0 ");
                     }
                 }
 
@@ -245,7 +242,7 @@ namespace TelraVio
                     }
                     if (vPendingAmtCreteria)
                     {
-                        strsql.AppendLine(" and TBLCDSLPHYSICALTODESTATDET.nquantity-(TBLCDSLPHYSICALTODESTATDET.Ndematacceptedqty+TBLCDSLPHYSICALTODESTATDET.Ndematrejectedqty)>0 ");
+                        strsql.AppendLine(" and nvl(TBLCDSLPHYSICALTODESTATDET.nquantity,0)-(nvl(TBLCDSLPHYSICALTODESTATDET.Ndematacceptedqty,0)+nvl(TBLCDSLPHYSICALTODESTATDET.Ndematrejectedqty,0))>0 ");
                     }
                 }
 
@@ -299,7 +296,7 @@ namespace TelraVio
                     }
                     if (vPendingAmtCreteria)
                     {
-                        strsql.AppendLine(" and TBLCDSLREMAT.nquantity-(TBLCDSLREMAT.Ndematacceptedqty+TBLCDSLREMAT.Ndematrejectedqty)>0 ");
+                        strsql.AppendLine(" and nvl(TBLCDSLREMAT.nquantity,0)-(nvl(TBLCDSLREMAT.Ndematacceptedqty,0)+nvl(TBLCDSLREMAT.Ndematrejectedqty,0))>0 ");
                     }
                 }
 
@@ -339,12 +336,10 @@ namespace TelraVio
                     strsql.AppendLine("  and TBLCDSLISIN.nrtaid = tblcdslrtamast.nrtaid(+)             ");
 
                     strsql.AppendFormat("  and TBLCDSLRESTAT.nfirmnumber =  {0} ", vFirmnumber);
-                    // RESTAT has a date condition only when vSetupDate is set. The accepted,
-                    // rejected and pending flags add nothing to this query.
-                    if (vSetupDate)
-                    {
-                        strsql.AppendLine(string.Format(" and (TBLCDSLRESTAT.dentrydate >= to_date('{0}','dd/mm/yyyy') And  TBLCDSLRESTAT.dentrydate <= to_date('{1}','dd/mm/yyyy') ) ", vFromdate.ToString("dd/MM/yyyy"), vTodate.ToString("dd/MM/yyyy")));
-                    }
+                    // RESTAT filters on its entry date on either basis, since that date is
+                    // reported as both setup and close date. The accepted, rejected and pending
+                    // flags add nothing to this query.
+                    strsql.AppendLine(string.Format(" and (TBLCDSLRESTAT.dentrydate >= to_date('{0}','dd/mm/yyyy') And  TBLCDSLRESTAT.dentrydate <= to_date('{1}','dd/mm/yyyy') ) ", vFromdate.ToString("dd/MM/yyyy"), vTodate.ToString("dd/MM/yyyy")));
                 }
 
 

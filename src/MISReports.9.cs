@@ -349,7 +349,7 @@ namespace TelraVio
                 // opening date.
                 lcSQLStatement.AppendFormat(" where tblcdslclmastinsta.nfirmnumber =  {0} ", vFirmnumber);
                 lcSQLStatement.AppendFormat("   and tblcdslclmastinsta.dcreatedon >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
-                lcSQLStatement.AppendFormat("   and tblcdslclmastinsta.dcreatedon <=  to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
+                lcSQLStatement.AppendFormat("   and tblcdslclmastinsta.dcreatedon <  to_date('{0}','dd/mm/yyyy') + 1 ", vTodate.ToString("dd/MM/yyyy"));
                 // Master and details are outer joined with (+), so rows with no matching client
                 // still appear, with null name and opening date.
                 lcSQLStatement.AppendFormat("   and tblcdslclmastinsta.nfirmnumber = tblcdslclmast.nfirmnumber(+)                  ");

@@ -171,16 +171,16 @@ namespace TelraVio
                 {
                     sbSql.AppendLine(" , ");
                     sbSql.AppendLine(" clientholding as ");
-                    sbSql.AppendLine(" (select TBLCDSLBOHOLDINGNEW.nfirmnumber, TBLCDSLBOHOLDINGNEW.cclientboid, ");
+                    sbSql.AppendLine(" (select TBLCDSLBOHOLDINGNEW.nfirmnumber, TBLCDSLBOHOLDINGNEW.cclientboid, TBLCDSLBOHOLDINGNEW.dholdingdate, ");
                     sbSql.AppendLine(" sum(TBLCDSLBOHOLDINGNEW.nholdingqty * dpcdsl.newclosingrate(TBLCDSLBOHOLDINGNEW.cisincode,  TBLCDSLBOHOLDINGNEW.dholdingdate , clrateparameters.cgetfacevalue, clrateparameters.cgetlastclrate).getrate()) As nholdingvalue  ");
-                    sbSql.AppendLine("    from TBLCDSLBOHOLDINGNEW, billsummary, clrateparameters ");
+                    sbSql.AppendLine("    from TBLCDSLBOHOLDINGNEW, (select distinct nfirmnumber, cclientboid, dendtransactiondate from billsummary) billsummary, clrateparameters ");
                     sbSql.AppendLine(string.Format(" where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber));
                     sbSql.AppendLine("     and TBLCDSLBOHOLDINGNEW.dholdingdate = billsummary.dendtransactiondate ");
                     sbSql.AppendLine("     and TBLCDSLBOHOLDINGNEW.nfirmnumber = billsummary.nfirmnumber ");
                     sbSql.AppendLine("     and TBLCDSLBOHOLDINGNEW.cclientboid = billsummary.cclientboid ");
                     sbSql.AppendLine("     and TBLCDSLBOHOLDINGNEW.nfirmnumber = clrateparameters.nfirmnumber ");
                     sbSql.AppendLine("     and billsummary.nfirmnumber = clrateparameters.nfirmnumber  ");
-                    sbSql.AppendLine("   group by TBLCDSLBOHOLDINGNEW.nfirmnumber, TBLCDSLBOHOLDINGNEW.cclientboid) ");
+                    sbSql.AppendLine("   group by TBLCDSLBOHOLDINGNEW.nfirmnumber, TBLCDSLBOHOLDINGNEW.cclientboid, TBLCDSLBOHOLDINGNEW.dholdingdate) ");
                 }
                 sbSql.AppendLine("select billsummary.cclientboid, billsummary.cclientname, billsummary.cbranchcode, ");
                 sbSql.AppendLine("       billsummary.cfamilycode, billsummary.nbillnumber, billsummary.nbillamount, ");
@@ -204,6 +204,7 @@ namespace TelraVio
                     sbSql.AppendLine("  , clientholding ");
                     sbSql.AppendLine(" where billsummary.nfirmnumber = clientholding.nfirmnumber(+) ");
                     sbSql.AppendLine("   and billsummary.cclientboid = clientholding.cclientboid(+) ");
+                    sbSql.AppendLine("   and billsummary.dendtransactiondate = clientholding.dholdingdate(+) ");
                 }
                 lcErrorMessage = "OK" + sbSql.ToString();
                 return this.ExecuteDataTable(sbSql.ToString());

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 
 namespace TelraVio
 {
@@ -340,6 +341,7 @@ namespace TelraVio
         private void ExecuteQueryUsingThread(List<lcQueryList> lcList)
         {
             int ltTables = lcList.Count;
+            Exception loThreadError = null;
             foreach (lcQueryList lcObj in lcList)
             {
                 // The query and table name are copied into locals so each thread's lambda keeps
@@ -348,15 +350,18 @@ namespace TelraVio
                 string lcTableName = lcObj.lcTableName;
                 System.Threading.Thread t = new System.Threading.Thread(() =>
                 {
-                    ExecuteQuery(lcNewQuery, false, lcTableName);
+                    try { ExecuteQuery(lcNewQuery, false, lcTableName); }
+                    catch (Exception ex) { System.Threading.Interlocked.CompareExchange(ref loThreadError, ex, null); }
                 });
                 t.Start();
 
             }
 
-            // Empty-bodied loop that keeps the calling thread spinning; it ends only when the
-            // count equals the number of items exactly.
-            do { } while (loDataSet.Tables.Count != ltTables);
+            // Empty-bodied loop that keeps the calling thread spinning; it ends when the count
+            // equals the number of items exactly, or when a thread has failed, whose error is
+            // then rethrown here.
+            do { } while (loDataSet.Tables.Count != ltTables && System.Threading.Volatile.Read(ref loThreadError) == null);
+            if (loThreadError != null) ExceptionDispatchInfo.Capture(loThreadError).Throw();
         }
 
         /// <summary>

@@ -220,7 +220,7 @@ namespace TelraVio
                 lcqry.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLMAST.cclientboid  ");
                 lcqry.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLMAST.nfirmnumber  ");
                 lcqry.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLDETAILS.cclientboid  ");
-                lcqry.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber " + lcisin + " ) ");
+                lcqry.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber {0} ) ", lcisin);
 
                 // The shared filter comes after the transaction subquery's closing bracket, so it
                 // restricts the outer client rows, not the subquery.

@@ -34,8 +34,8 @@ namespace TelraVio
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // A "*" in vOnlyBo overrides whatever client code the caller passed, so the substring
-            // filter below is always added with "*" as its search text.
-            if (vOnlyBo == "*") { vBoid = "*"; }
+            // filter below is skipped and every client is listed.
+            if (vOnlyBo == "*") { vBoid = ""; }
             try
             {
                 // First half. DISTINCT removes duplicates only within this half, and the UNION ALL

@@ -221,7 +221,7 @@ namespace TelraVio
                 if (vIsDigitalBounceMail && vdDigitalBounceMailFromDate.HasValue)
                 {
                     lcReportCondition = lcReportCondition + string.Format(" AND exists ( select 'X' from TBLCDSLDIGITALREPORTS where  " +
-                                        "(trunc(TBLCDSLDIGITALREPORTS.DEMAILSENDDATE)>=to_date('{0}','dd/mm/yyyy') and trunc(TBLCDSLDIGITALREPORTS.DEMAILSENDDATE)<=to_date('{1}','dd/mm/yyyy')) and " +
+                                        "(trunc(TBLCDSLDIGITALREPORTS.DEMAILSENDDATE)>=to_date('{0}','dd/mm/yyyy') and trunc(TBLCDSLDIGITALREPORTS.DEMAILSENDDATE)<=nvl(to_date('{1}','dd/mm/yyyy'),trunc(TBLCDSLDIGITALREPORTS.DEMAILSENDDATE))) and " +
                                         "TBLCDSLDIGITALREPORTS.cfinancialyear='{2}' and TBLCDSLDIGITALREPORTS.nstatus<>2 and  " +
                                         "TBLCDSLDIGITALREPORTS.CFILETYPE='CL-TrnStmt' and TBLCDSLCLMAST.cclientboid=TBLCDSLDIGITALREPORTS.CCLIENTCODE " +
                                         " and TBLCDSLCLMAST.nfirmnumber=TBLCDSLDIGITALREPORTS.nfirmnumber  ) ", string.Format("{0:dd/MM/yyyy}", vdDigitalBounceMailFromDate), string.Format("{0:dd/MM/yyyy}", vdDigitalBounceMailToDate), EscapeSqlText(vFinancialyear));
@@ -318,7 +318,7 @@ namespace TelraVio
                 // does not bypass the other conditions.
                 if (vAllHolding)
                 {
-                    loselectqueryString.AppendFormat(" or exists (select TBLCDSLBOHOLDINGNEW.* from TBLCDSLBOHOLDINGNEW,TBLCDSLCLMAST,TBLCDSLCLDETAILS where TBLCDSLBOHOLDINGNEW.nholdingqty > 0 ");
+                    loselectqueryString.AppendFormat(" or exists (select TBLCDSLBOHOLDINGNEW.* from TBLCDSLBOHOLDINGNEW,TBLCDSLCLDETAILS where TBLCDSLBOHOLDINGNEW.nholdingqty > 0 ");
                     // The snapshot date is the latest holding date before the from date, falling
                     // back to the from date itself. With a from date of 01/04 and holding dates
                     // 15/03 and 31/03, the check uses 31/03.

@@ -46,14 +46,17 @@ namespace TelraVio
                     loCommand.AppendFormat("     and TBLCDSLBOPOAHOLDER.cholder(+)  in ('1','FRH')                                           ");
                     loCommand.AppendFormat("     and TBLCDSLBOPOAHOLDER.Cpoastatus(+) = 'N'                                       ");
 
-                    loCommand.AppendFormat("      and exists                                                                      ");
+                    if (vZeroHolding == "E")
+                    {
+                        loCommand.AppendFormat("      and exists                                                                      ");
 
-                    loCommand.AppendFormat("   (select 'x'                                                                        ");
-                    loCommand.AppendFormat("            from TBLCDSLBOHOLDINGNEW                                                  ");
-                    loCommand.AppendFormat("           where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);
-                    loCommand.AppendFormat("             and TBLCDSLBOHOLDINGNEW.dholdingdate = TO_DATE('{0}', 'dd/MM/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
-                    loCommand.AppendFormat("             and TBLCDSLCLMAST.cclientboid = TBLCDSLBOHOLDINGNEW.cclientboid          ");
-                    loCommand.AppendFormat("             and TBLCDSLCLMAST.nfirmnumber = TBLCDSLBOHOLDINGNEW.nfirmnumber)         ");
+                        loCommand.AppendFormat("   (select 'x'                                                                        ");
+                        loCommand.AppendFormat("            from TBLCDSLBOHOLDINGNEW                                                  ");
+                        loCommand.AppendFormat("           where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);
+                        loCommand.AppendFormat("             and TBLCDSLBOHOLDINGNEW.dholdingdate = TO_DATE('{0}', 'dd/MM/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
+                        loCommand.AppendFormat("             and TBLCDSLCLMAST.cclientboid = TBLCDSLBOHOLDINGNEW.cclientboid          ");
+                        loCommand.AppendFormat("             and TBLCDSLCLMAST.nfirmnumber = TBLCDSLBOHOLDINGNEW.nfirmnumber)         ");
+                    }
 
                     loCommand.AppendFormat("     and TBLCDSLCLMAST.nfirmnumber = TBLCDSLCOMPANY.nfirmnumber                       ");
                     loCommand.AppendFormat("   group by TBLCDSLCLMAST.nfirmnumber, TBLCDSLCLMAST.cclientboid)                     ");
@@ -227,7 +230,7 @@ namespace TelraVio
                     loCommand.AppendFormat(@"0  as namt, ");
                     loCommand.AppendLine(@"   ' ' as Csecuritytypedescription, ' ' as cisinlisteddescription,TBLCDSLCUSTSTATUS.ccustomerstatus as cstatus,TBLCDSLCUSTSUBSTATUS.ccustomerstatus as csubstatus,TBLCDSLCUSTCATEGORY.CCUSTOMERCATEGORY, ");
                     loCommand.AppendLine(@"TBLCDSLDPSTATUS.cdpstatusdescription as cclientstatus,TBLCDSLCLMAST.cbranchcode,TBLCDSLCLMAST.cfamilycode,TBLCDSLCLMAST.cldclientcode,TBLCDSLCLMAST.cgroupcode,tblcdslcldetails.citpannumber , nvl(tempbopoahold.cClientPOA,'N')  as cClientPOA ");
-                    loCommand.AppendLine(@"from TBLCDSLCLMAST,TBLCDSLCLDETAILS,TBLCDSLCUSTSTATUS,TBLCDSLCUSTSUBSTATUS,TBLCDSLDPSTATUS,TBLCDSLCUSTCATEGORY,TBLCDSLCUSTPRODUCT ,tempbopoahold ");
+                    loCommand.AppendLine(@"from TBLCDSLCLMAST,TBLCDSLCLDETAILS,TBLCDSLCUSTSTATUS,TBLCDSLCUSTSUBSTATUS,TBLCDSLDPSTATUS,TBLCDSLCUSTCATEGORY,tempbopoahold ");
                     loCommand.AppendFormat("where  TBLCDSLCLMAST.nfirmnumber= {0}   ", vFirmnumber);
                     loCommand.AppendLine(@"and  TBLCDSLCLMAST.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber ");
                     loCommand.AppendLine(@"and  TBLCDSLCLMAST.cclientboid=TBLCDSLCLDETAILS.cclientboid ");
@@ -278,6 +281,7 @@ namespace TelraVio
 
 
                 lcQuery.lcQuery = loCommand.ToString();
+                loQry.Append(loCommand.ToString());
                 lcQuery.lcTableName = "TblMain";
                 loQueryList.Add(lcQuery);
 

@@ -104,7 +104,7 @@ namespace TelraVio
                     adderessquery += string.Format(" And TBLCDSLCLMAST.Cfamilycode <= '{0}' )", vFamilyTo);
                 }
                 //HoldingType
-                if (vType != "0")
+                if (!string.IsNullOrWhiteSpace(vType) && vType != "0")
                 {
                     // By this point vType holds only digits and commas, for example "1,13", so it
                     // goes into in (...) without quotes.
@@ -474,7 +474,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage += Environment.NewLine + "Query : ";
+                    lcErrorMessage += Environment.NewLine + "Query : " + lcQuery.ToString();
 
                 }
                 throw;

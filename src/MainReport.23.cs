@@ -2,6 +2,7 @@ using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 
@@ -152,20 +153,32 @@ namespace TelraVio
             try
             {
                 int lireturnCount = lcList.Count;
+                Exception loThreadError = null;
                 foreach (var item in lcList)
                 {
                     var lcNewQuery = item.lcQuery;
                     var lcTableName = item.lcTableName;
                     Thread t1 = new Thread(delegate ()
                     {
-                        ExecuteQuery(lcNewQuery, false, lcTableName);
+                        try
+                        {
+                            ExecuteQuery(lcNewQuery, false, lcTableName);
+                        }
+                        catch (Exception threadEx)
+                        {
+                            Interlocked.CompareExchange(ref loThreadError, threadEx, null);
+                        }
                     });
                     t1.Start();
                 }
                 do
                 {
                 }
-                while (loDataSet.Tables.Count != lireturnCount);
+                while (loDataSet.Tables.Count != lireturnCount && Volatile.Read(ref loThreadError) == null);
+                if (loThreadError != null)
+                {
+                    ExceptionDispatchInfo.Capture(loThreadError).Throw();
+                }
             }
             catch (Exception ex)
             {

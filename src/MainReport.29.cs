@@ -263,7 +263,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + System.Environment.NewLine + "Query : ";
+                    lcErrorMessage = lcErrorMessage + System.Environment.NewLine + "Query : " + cspQuery4.ToString() + cspQuery.ToString() + cspQuery3.ToString() + cspQuery1.ToString() + cspQuery2.ToString();
                 }
                 throw;
             }

@@ -65,9 +65,9 @@ namespace TelraVio
                 {
                     xcwhere = xcwhere + string.Format(" And TBLCDSLCLMAST.Cbranchcode in {0} ", ToSqlInList(vBranchuds));
                 }             
-                // A null vType is treated as an empty list. A value such as "1,3" becomes in
+                // A null or blank vType adds no filter. A value such as "1,3" becomes in
                 // ('1','3').
-                if (vType != "0")
+                if (!string.IsNullOrWhiteSpace(vType) && vType != "0")
                 {
                     xcwhere = xcwhere + string.Format(" And TBLCDSLBOHOLDINGNEW.nholdingtype in {0} ", ToSqlInList(vType ?? string.Empty));
                 }
@@ -410,7 +410,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + System.Environment.NewLine + "Query : " ;
+                    lcErrorMessage = lcErrorMessage + System.Environment.NewLine + "Query : " + lcQuery.ToString();
                 }
                 throw;
             }

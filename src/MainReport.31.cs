@@ -294,6 +294,7 @@ namespace TelraVio
                         lcQry += string.Format(" And TBLCDSLBRANCHCHQ.dIssuedon=to_date('{0}','dd/mm/yyyy') ", vDate.ToString(@"dd/MM/yyyy"));
                     }
                     lcQry += string.Format(" and TBLCDSLBRANCHCHQ.NSTARTBOOKNO between TBLCDSLCHQBOOKINWARD.NSTARTBOOKNO and TBLCDSLCHQBOOKINWARD.NENDBOOKNO  ");
+                    lcQry += string.Format(" and TBLCDSLBRANCHCHQ.nfirmnumber = TBLCDSLCHQBOOKINWARD.nfirmnumber ");
 
                     if (vSlipLot > 0)
                     {

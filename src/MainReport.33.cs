@@ -31,7 +31,8 @@ namespace TelraVio
                     strSQL += String.Format("  where TBLCDSLPOACHQ.nfirmnumber = {0} ", vFirmnumber);
                     strSQL += String.Format("  and TBLCDSLPOACHQ.CMASTERPOAID = '{0}' ", poaMasterId);
                     strSQL += String.Format("  and TBLCDSLPOACHQ.nstartchequeno >= {0} ", vFromslipno);
-                    strSQL += String.Format("   and (TBLCDSLPOACHQ.ntotalcheques - TBLCDSLPOACHQ.nstartchequeno + 1) <= {0}) ", vToslipno);
+                    strSQL += String.Format("   and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1) <= {0} ", vToslipno);
+                    strSQL += String.Format("   and TBLCDSLONMARKET.nSerialno between TBLCDSLPOACHQ.nstartchequeno and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1)) ");
                     strSQL += String.Format("  And TBLCDSLONMARKET.nFiletype = 3 ");
                     strSQL += String.Format("  And TBLCDSLONMARKET.nSerialno >= {0} and TBLCDSLONMARKET.nSerialno <= {1} ", vFromslipno, vToslipno);
                     strSQL += String.Format("  And TBLCDSLONMARKET.cPoainstruction in ('Y','G') ");
@@ -52,7 +53,8 @@ namespace TelraVio
                     strSQL += String.Format("         where TBLCDSLPOACHQ.nfirmnumber = {0} ", vFirmnumber);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.CMASTERPOAID = '{0}' ", poaMasterId);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.nstartchequeno >=  {0} ", vFromslipno);
-                    strSQL += String.Format("           and (TBLCDSLPOACHQ.ntotalcheques - TBLCDSLPOACHQ.nstartchequeno + 1) <= {0}) ", vToslipno);
+                    strSQL += String.Format("           and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1) <= {0} ", vToslipno);
+                    strSQL += String.Format("           and TBLCDSLOFFMARKET.nSerialno between TBLCDSLPOACHQ.nstartchequeno and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1)) ");
                     strSQL += String.Format("   And TBLCDSLOFFMARKET.nSerialno >= {0} and TBLCDSLOFFMARKET.nSerialno <= {1} ", vFromslipno, vToslipno);
                     strSQL += String.Format("   And TBLCDSLOFFMARKET.cPoainstruction in ('Y','G') ");
                 }
@@ -71,7 +73,8 @@ namespace TelraVio
                     strSQL += String.Format("   And exists (select 'X' from TBLCDSLPOACHQ where TBLCDSLPOACHQ.nfirmnumber =  {0} ", vFirmnumber);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.CMASTERPOAID = '{0}' ", poaMasterId);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.nstartchequeno >=  {0} ", vFromslipno);
-                    strSQL += String.Format("           and (TBLCDSLPOACHQ.ntotalcheques - TBLCDSLPOACHQ.nstartchequeno + 1) <= {0}) ", vToslipno);
+                    strSQL += String.Format("           and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1) <= {0} ", vToslipno);
+                    strSQL += String.Format("           and TBLCDSLINTERDEPOSITORY.nSerialno between TBLCDSLPOACHQ.nstartchequeno and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1)) ");
                     strSQL += String.Format("   And TBLCDSLINTERDEPOSITORY.nSerialno >= {0} and TBLCDSLINTERDEPOSITORY.nSerialno <= {1} ", vFromslipno, vToslipno);
                     strSQL += String.Format("   And TBLCDSLINTERDEPOSITORY.cPoainstruction in ('Y','G') ");
                 }
@@ -90,7 +93,8 @@ namespace TelraVio
                     strSQL += String.Format("   And exists (select 'X' from TBLCDSLPOACHQ where TBLCDSLPOACHQ.nfirmnumber =  {0} ", vFirmnumber);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.CMASTERPOAID = '{0}' ", poaMasterId);
                     strSQL += String.Format("           and TBLCDSLPOACHQ.nstartchequeno >=  {0} ", vFromslipno);
-                    strSQL += String.Format("           and (TBLCDSLPOACHQ.ntotalcheques - TBLCDSLPOACHQ.nstartchequeno + 1) <= {0}) ", vToslipno);
+                    strSQL += String.Format("           and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1) <= {0} ", vToslipno);
+                    strSQL += String.Format("           and TBLCDSLONMARKET.nSerialno between TBLCDSLPOACHQ.nstartchequeno and (TBLCDSLPOACHQ.nstartchequeno + TBLCDSLPOACHQ.ntotalcheques - 1)) ");
                     strSQL += String.Format("   And TBLCDSLONMARKET.nFiletype = 10 ");
                     strSQL += String.Format("   And TBLCDSLONMARKET.nSerialno >={0} and TBLCDSLONMARKET.nSerialno <= {1} ", vFromslipno, vToslipno);
                     strSQL += String.Format("   And TBLCDSLONMARKET.cPoainstruction in ('Y','G') ");

@@ -100,6 +100,7 @@ namespace TelraVio
                     vQuery += string.Format(" From TBLCDSLONMARKET TBLCDSLONMARKET ", "");
                     vQuery += string.Format(" Where TBLCDSLONMARKET.nFirmnumber = {0} ", vFirmnumber);
                     vQuery += string.Format(" and TBLCDSLONMARKET.cclientboid= '{0}' ", EscapeSqlLiteral(vClientid));
+                    vQuery += string.Format("  And TBLCDSLONMARKET.nFiletype = 3 ", "");
                     vQuery += string.Format("  And TBLCDSLONMARKET.nSerialno >= {0} and TBLCDSLONMARKET.nSerialno <= {1} ", vFromslipno, vToslipno);
                     vQuery += string.Format("  And TBLCDSLONMARKET.cPoainstruction = 'N' ", "");
                 }

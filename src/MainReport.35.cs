@@ -124,7 +124,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage += Environment.NewLine + "Query : ";
+                    lcErrorMessage += Environment.NewLine + "Query : " + maddnlwhere + Environment.NewLine + stateincometax;
                 }
                 throw;
             }

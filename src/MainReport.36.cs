@@ -120,12 +120,13 @@ namespace TelraVio
                 vSqrystr += $" group by TBLCDSLCOMPANY.nfirmnumber,ddateofissue, TBLCDSLCLMAST.cbranchcode, dexecutiondate, nfiletype, TBLCDSLONMARKET.nentrymethod, ndpid  ";
                 vSqrystr += $" ), ";
                 // recoloop counts, per type, the slips whose serial number and firm appear in
-                // TBLCDSLSLIPRECO with that type. It groups by DP id, issue date, branch,
-                // execution date, reconciler and reconciliation date. The type is written as a
-                // constant so it can be matched against mainloop.nfiletype.
+                // TBLCDSLSLIPRECO with that type. It groups by DP id, issue date, branch and
+                // execution date, showing the highest reconciler and latest reconciliation date.
+                // The type is written as a constant so it can be matched against
+                // mainloop.nfiletype.
                 vSqrystr += $" recoloop as ";
                 vSqrystr += $" ( select TBLCDSLCOMPANY.ndpid, count(distinct TBLCDSLONMARKET.nserialno) as subcont, cbranchcode, ddateofissue, ";
-                vSqrystr += $" dexecutiondate, creconciledby, dreconciledon,3 as nfiletype ";
+                vSqrystr += $" dexecutiondate, max(creconciledby) as creconciledby, max(dreconciledon) as dreconciledon,3 as nfiletype ";
                 vSqrystr += $" from TBLCDSLSLIPRECO, TBLCDSLONMARKET, TBLCDSLCOMPANY ";
                 vSqrystr += $" where TBLCDSLSLIPRECO.nfirmnumber = TBLCDSLCOMPANY.nfirmnumber ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nserialno = TBLCDSLONMARKET.nserialno ";
@@ -133,12 +134,12 @@ namespace TelraVio
                 vSqrystr += $" and TBLCDSLONMARKET.ddateofissue >= to_date('{vFromdate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLONMARKET.ddateofissue <= to_date('{vTodate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nfiletype = 3 ";
-                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, creconciledby, dreconciledon, ndpid ";
+                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, ndpid ";
                 // Plain union drops exact duplicate rows; the constant type column keeps rows from
                 // different branches distinct.
                 vSqrystr += $" union ";
                 vSqrystr += $" select TBLCDSLCOMPANY.ndpid, count(distinct TBLCDSLOFFMARKET.nserialno) as subcont, cbranchcode, ddateofissue, ";
-                vSqrystr += $" dexecutiondate, creconciledby, dreconciledon,5 as nfiletype ";
+                vSqrystr += $" dexecutiondate, max(creconciledby) as creconciledby, max(dreconciledon) as dreconciledon,5 as nfiletype ";
                 vSqrystr += $" from TBLCDSLSLIPRECO, TBLCDSLOFFMARKET, TBLCDSLCOMPANY ";
                 vSqrystr += $" where TBLCDSLSLIPRECO.nfirmnumber = TBLCDSLCOMPANY.nfirmnumber ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nserialno = TBLCDSLOFFMARKET.nserialno ";
@@ -146,10 +147,10 @@ namespace TelraVio
                 vSqrystr += $" and TBLCDSLOFFMARKET.ddateofissue >= to_date('{vFromdate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLOFFMARKET.ddateofissue <= to_date('{vTodate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nfiletype = 5 ";
-                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, creconciledby, dreconciledon, ndpid ";
+                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, ndpid ";
                 vSqrystr += $" union  ";
                 vSqrystr += $" select TBLCDSLCOMPANY.ndpid, count(distinct TBLCDSLINTERDEPOSITORY.nserialno) as subcont, cbranchcode, ddateofissue, ";
-                vSqrystr += $" dexecutiondate, creconciledby, dreconciledon,4 as nfiletype ";
+                vSqrystr += $" dexecutiondate, max(creconciledby) as creconciledby, max(dreconciledon) as dreconciledon,4 as nfiletype ";
                 vSqrystr += $" from TBLCDSLSLIPRECO, TBLCDSLINTERDEPOSITORY, TBLCDSLCOMPANY ";
                 vSqrystr += $" where TBLCDSLSLIPRECO.nfirmnumber = TBLCDSLCOMPANY.nfirmnumber ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nserialno = TBLCDSLINTERDEPOSITORY.nserialno ";
@@ -157,10 +158,10 @@ namespace TelraVio
                 vSqrystr += $" and TBLCDSLINTERDEPOSITORY.ddateofissue >= to_date('{vFromdate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLINTERDEPOSITORY.ddateofissue <= to_date('{vTodate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nfiletype = 4 ";
-                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, creconciledby, dreconciledon, ndpid ";
+                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, ndpid ";
                 vSqrystr += $" union  ";
                 vSqrystr += $" select TBLCDSLCOMPANY.ndpid, count(distinct TBLCDSLONMARKET.nserialno) as subcont, cbranchcode, ddateofissue, ";
-                vSqrystr += $" dexecutiondate, creconciledby, dreconciledon,10 as nfiletype ";
+                vSqrystr += $" dexecutiondate, max(creconciledby) as creconciledby, max(dreconciledon) as dreconciledon,10 as nfiletype ";
                 vSqrystr += $" from TBLCDSLSLIPRECO, TBLCDSLONMARKET, TBLCDSLCOMPANY ";
                 vSqrystr += $" where TBLCDSLSLIPRECO.nfirmnumber = TBLCDSLCOMPANY.nfirmnumber ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nserialno = TBLCDSLONMARKET.nserialno ";
@@ -168,7 +169,7 @@ namespace TelraVio
                 vSqrystr += $" and TBLCDSLONMARKET.ddateofissue >= to_date('{vFromdate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLONMARKET.ddateofissue <= to_date('{vTodate.ToString("dd/MM/yyyy")}','dd/mm/yyyy')  ";
                 vSqrystr += $" and TBLCDSLSLIPRECO.nfiletype = 10 ";
-                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, creconciledby, dreconciledon, ndpid ";
+                vSqrystr += $" group by ddateofissue, cbranchcode, dexecutiondate, ndpid ";
                 vSqrystr += $" ) ";
                 // decode turns the type and entry codes into labels; a code not listed gives a
                 // null label.
@@ -184,8 +185,7 @@ namespace TelraVio
                 vSqrystr += $" mainloop.nfirmnumber={vFirmnumber} ";
                 // (+) marks recoloop as the optional side of an Oracle outer join, so every
                 // mainloop group is kept and recoloop columns come back null when nothing matches.
-                // A group can match several recoloop rows, one per reconciler and reconciliation
-                // date, and then appears once per match.
+                // A group matches at most one recoloop row.
                 vSqrystr += $" and mainloop.ndpid=recoloop.ndpid(+) ";
                 vSqrystr += $" and mainloop.dexecutiondate=recoloop.dexecutiondate(+) ";
                 vSqrystr += $" and mainloop.ddateofissue=recoloop.ddateofissue(+) ";

@@ -8,6 +8,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Globalization;
 
 namespace TelraVio
 {
@@ -56,13 +57,13 @@ namespace TelraVio
 
                 /* Adding the value to the parameter */
                 OraConnection.AddInParameter(ldbcCommand, "infirmnumber", DbType.Int64, vFirmnumber);
-                // Dates go to the procedure as day/month/year text, not as date values; the slash
-                // in the format takes the current culture's date separator.
-                OraConnection.AddInParameter(ldbcCommand, "icfromdate", DbType.String, vFromDate.ToString("dd/MM/yyyy"));
-                OraConnection.AddInParameter(ldbcCommand, "ictodate", DbType.String, vToDate.ToString("dd/MM/yyyy"));
-                OraConnection.AddInParameter(ldbcCommand, "icholddate", DbType.String, vHoldingDate.ToString("dd/MM/yyyy"));
-                OraConnection.AddInParameter(ldbcCommand, "icmarketdate", DbType.String, vMarketDate.ToString("dd/MM/yyyy"));
-                OraConnection.AddInParameter(ldbcCommand, "icfinstartdate ", DbType.String, vFinStartDate.ToString("dd/MM/yyyy"));
+                // Dates go to the procedure as day/month/year text, not as date values; the
+                // invariant culture keeps the separator a slash.
+                OraConnection.AddInParameter(ldbcCommand, "icfromdate", DbType.String, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                OraConnection.AddInParameter(ldbcCommand, "ictodate", DbType.String, vToDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                OraConnection.AddInParameter(ldbcCommand, "icholddate", DbType.String, vHoldingDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                OraConnection.AddInParameter(ldbcCommand, "icmarketdate", DbType.String, vMarketDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                OraConnection.AddInParameter(ldbcCommand, "icfinstartdate ", DbType.String, vFinStartDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
 
                 // A null, empty or whitespace branch or family is sent as a single space, so the
                 // procedure always receives a non-empty string.

@@ -141,7 +141,7 @@ namespace TelraVio
                 {
                     lcWhClause += " and  (nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,' ')<>' ' and nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,' ')<>nvl(TBLCDSLCLDETAILS.CCLIENTADDRESS1,' '))";
                 }
-                if (vFormName == "PanWiseTranHolding")
+                if (vFormName == "PanWiseTranHolding" && !string.IsNullOrWhiteSpace(vPanId))
                 {
                     lcWhClause += string.Format(" and  (TBLCDSLCLDETAILS.citpannumber) = '{0}'  ", EscapeSql(vPanId.Trim()));
                 }

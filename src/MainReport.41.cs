@@ -229,7 +229,7 @@ namespace TelraVio
 
 
                         vAllTran2B.AppendFormat("  union all Select  TBLCDSLCLMAST.cclientboid as cclientboid,TBLCDSLCLMAST.nfirmnumber as nfirmnumber, ");
-                        vAllTran2B.AppendFormat(" 0 as nbillnumber,to_date('{0}','dd/mm/yyyy') as dtransactiondate,to_char('{0}','dd/mm/yyyy') as cdtransactiondate ,' ' AS CCOUNTERSETTLEMENTID, ", vStartBillDate);
+                        vAllTran2B.AppendFormat(" 0 as nbillnumber,to_date('{0}','dd/mm/yyyy') as dtransactiondate,'{0}' as cdtransactiondate ,' ' AS CCOUNTERSETTLEMENTID, ", vStartBillDate);
                         vAllTran2B.AppendFormat(" 'Y' as ctransactionbilled,'C' as cdrcr, ");
                         vAllTran2B.AppendFormat(" 0 as nquantity,' ' as cisincode,0 as nrateapplied, ");
                         vAllTran2B.AppendFormat(" 0 as nmanualrate,0 as NCDSLRATEAPPLICABLE ,' ' as cisinshortname, ");
@@ -536,7 +536,7 @@ namespace TelraVio
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{0}', 'dd/mm/yyyy') ", vEndBillDate);
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfeescode in (1,2,40,48,55,62,63,64,65,66,67,68,69,70,71,72,73,74,75) ");
 
-                vAllTran3.AppendFormat(" and (nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0)+nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0))>0 ");
+                vAllTran3.AppendFormat(" and (nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0)+nvl(TBLCDSLTRNHISTORYNEW.nmanualrate,0))>0 ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.CINCLUDETRANSACTION='Y' ");
                 vAllTran3.AppendFormat(" and (ccdsldescription != 'CDSL AMC FOR CORPORATE CLIENT' or ccdsldescription = 'CDSL AMC FOR CORPORATE CLIENT') ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLBACKOFFDETAILS.cclientboid and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLBACKOFFDETAILS.nfirmnumber ");
@@ -578,7 +578,7 @@ namespace TelraVio
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{0}', 'dd/mm/yyyy') ", vEndBillDate);
                 vAllTran3.AppendFormat(" and (TBLCDSLTRNHISTORYNEW.nfeescode in (32, 41, 58, 61)) ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cisincode != 'XXXXXXXXXXXX' ");
-                vAllTran3.AppendFormat(" and (nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0)+nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0))>0 ");
+                vAllTran3.AppendFormat(" and (nvl(TBLCDSLTRNHISTORYNEW.NRATEAPPLIED,0)+nvl(TBLCDSLTRNHISTORYNEW.nmanualrate,0))>0 ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.CINCLUDETRANSACTION='Y' ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLBACKOFFDETAILS.cclientboid and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLBACKOFFDETAILS.nfirmnumber ");
                 vAllTran3.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLDETAILS.cclientboid and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber ");
@@ -630,8 +630,8 @@ namespace TelraVio
                     vAllTran4.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{0}', 'dd/mm/yyyy') )   ", vEndBillDate);
                 }
              
-                vAllTran4.AppendFormat(" ) a order by cclientboid,mainflag,cisinshortname,cisincode,cfreeorder,ctransactiontype,dtransactiondate ,nflag,cdrcr ");
                 vAllTran4.AppendFormat("{0}", vSqlisinbo);  //ISIN STATMENT
+                vAllTran4.AppendFormat(" ) a order by cclientboid,mainflag,cisinshortname,cisincode,cfreeorder,ctransactiontype,dtransactiondate ,nflag,cdrcr ");
                 #endregion
             }
             }

@@ -62,7 +62,7 @@ namespace TelraVio
 			{
 				mCloseACDetailsQuery.AppendLine(lcQueryCondition);
 			}
-			mCloseACDetailsQuery.AppendFormat(" ), nmgr1 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");	
+			mCloseACDetailsQuery.AppendFormat(" ), nmgr1 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");	
 			mCloseACDetailsQuery.AppendFormat("          TBLCDSLCUSTNMGUARDIAN.nfirmnumber,TBLCDSLCUSTNMGUARDIAN.cclientboid,TBLCDSLCUSTNMGUARDIAN.nnomineeno         ");			
             mCloseACDetailsQuery.AppendFormat("           From TBLCDSLCUSTNMGUARDIAN,TBLCDSLCLMAST ,TBLCDSLCLDETAILS,TBLCDSLCLBACKOFFDETAILS where TBLCDSLCUSTNMGUARDIAN.nfirmnumber  = {0} ",lnFirmNumber);
 			mCloseACDetailsQuery.AppendFormat("         and  TBLCDSLCUSTNMGUARDIAN.nnomineeno=1 and TBLCDSLCUSTNMGUARDIAN.nfirmnumber=TBLCDSLCLMAST.nfirmnumber and TBLCDSLCUSTNMGUARDIAN.cclientboid=TBLCDSLCLMAST.cclientboid        ");
@@ -72,7 +72,7 @@ namespace TelraVio
 			{
 				mCloseACDetailsQuery.AppendLine(lcQueryCondition);
 			}
-            mCloseACDetailsQuery.AppendFormat(" ), nmgr2 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");
+            mCloseACDetailsQuery.AppendFormat(" ), nmgr2 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");
             mCloseACDetailsQuery.AppendFormat("          TBLCDSLCUSTNMGUARDIAN.nfirmnumber,TBLCDSLCUSTNMGUARDIAN.cclientboid,TBLCDSLCUSTNMGUARDIAN.nnomineeno  ");			
             mCloseACDetailsQuery.AppendFormat("           From TBLCDSLCUSTNMGUARDIAN ,TBLCDSLCLMAST ,TBLCDSLCLDETAILS,TBLCDSLCLBACKOFFDETAILS where TBLCDSLCUSTNMGUARDIAN.nfirmnumber  = {0} ",lnFirmNumber);
 			mCloseACDetailsQuery.AppendFormat("         and  TBLCDSLCUSTNMGUARDIAN.nnomineeno=2 and TBLCDSLCUSTNMGUARDIAN.nfirmnumber=TBLCDSLCLMAST.nfirmnumber and TBLCDSLCUSTNMGUARDIAN.cclientboid=TBLCDSLCLMAST.cclientboid     ");			
@@ -82,7 +82,7 @@ namespace TelraVio
 			{
 				mCloseACDetailsQuery.AppendLine(lcQueryCondition);
 			}
-			mCloseACDetailsQuery.AppendFormat(" ), nmgr3 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");
+			mCloseACDetailsQuery.AppendFormat(" ), nmgr3 as  ( select trim(trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianfirstname,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianmiddlename,' '))||' '||trim(nvl(TBLCDSLCUSTNMGUARDIAN.cnmguardianlastname,' '))) as cnmgrname,  ");
             mCloseACDetailsQuery.AppendFormat("          TBLCDSLCUSTNMGUARDIAN.nfirmnumber,TBLCDSLCUSTNMGUARDIAN.cclientboid,TBLCDSLCUSTNMGUARDIAN.nnomineeno  ");			
             mCloseACDetailsQuery.AppendFormat("           From TBLCDSLCUSTNMGUARDIAN ,TBLCDSLCLMAST ,TBLCDSLCLDETAILS,TBLCDSLCLBACKOFFDETAILS where TBLCDSLCUSTNMGUARDIAN.nfirmnumber  = {0} ",lnFirmNumber);
             mCloseACDetailsQuery.AppendFormat("         and  TBLCDSLCUSTNMGUARDIAN.nnomineeno=3 and TBLCDSLCUSTNMGUARDIAN.nfirmnumber=TBLCDSLCLMAST.nfirmnumber and TBLCDSLCUSTNMGUARDIAN.cclientboid=TBLCDSLCLMAST.cclientboid      ");			

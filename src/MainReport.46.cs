@@ -147,7 +147,7 @@ namespace TelraVio
             StringBuilder com_err = new StringBuilder();
             try
             {
-                StringBuilder querySql = new StringBuilder();
+                StringBuilder querySql = com_err;
                 string  queryAnd = string.Empty;
                 string vTran = vCTRANSACTIONTYPE;
                 if (vCTRANSACTIONTYPE.Contains("10"))

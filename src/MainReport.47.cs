@@ -127,7 +127,7 @@ namespace TelraVio
 
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : ";
+                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " + lcSql.ToString() + Environment.NewLine + lcSql1.ToString();
                 }
 
                 throw;

@@ -185,8 +185,8 @@ namespace TelraVio
                 // no match, the bank name is null.
                 lcQuery.AppendFormat("  and tblcdslcldetails.cdividendbankcode = tblcdslbank.cdpbankmicrcode(+)     ");
                 lcQuery.AppendFormat("  and tblcdslcldetails.cdividendbankbranch = tblcdslbank.cdpbranch(+)        ");
-                // This branch filter closes inside the first select, so it limits only the rows
-                // that carry book details.
+                // This branch filter closes inside the first select; the second select applies the
+                // same filter to its own rows.
                 if (vIsBranch)
                 {
                     // Same operator branch list as in GetDatadorrotroI, with the same null
@@ -196,8 +196,8 @@ namespace TelraVio
                 }
 
                 // The second select starts here. UNION also drops rows that are identical across
-                // both selects. In this part the group and flag rows are required, since they are
-                // joined without (+).
+                // both selects. In this part the flag rows are required, since they are joined
+                // without (+).
                 lcQuery.AppendFormat("   union  select tblcdslclmast.nfirmnumber,                                    ");
                 lcQuery.AppendFormat("   tblcdslclmast.cclientboid,                                                  ");
                 lcQuery.AppendFormat("   tblcdslclmast.cclientname,                                                  ");
@@ -244,8 +244,8 @@ namespace TelraVio
                 lcQuery.AppendFormat("   and tblcdslcldetails.daccountopeningdate  <=  to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
                 lcQuery.AppendFormat("   and TBLCDSLCLMAST.nfirmnumber = tblcdslcldetails.nfirmnumber                ");
                 lcQuery.AppendFormat("   and TBLCDSLCLMAST.cclientboid = tblcdslcldetails.cclientboid                ");
-                lcQuery.AppendFormat("   and TBLCDSLCLMAST.Nfirmnumber = tblcdslgrmast.Nfirmnumber                   ");
-                lcQuery.AppendFormat("   and TBLCDSLCLMAST.Cgroupcode = tblcdslgrmast.cgroupcode                     ");
+                lcQuery.AppendFormat("   and TBLCDSLCLMAST.Nfirmnumber = tblcdslgrmast.Nfirmnumber (+)               ");
+                lcQuery.AppendFormat("   and TBLCDSLCLMAST.Cgroupcode = tblcdslgrmast.cgroupcode(+)                  ");
                 // A client is listed here only when none of its books was issued between the two
                 // dates. Inside the subquery, the firm and opening-date conditions test the outer
                 // detail row it refers to.
@@ -267,6 +267,11 @@ namespace TelraVio
                 lcQuery.AppendFormat("   and TBLCDSLCLMAST.cclientboid = tblcdslcuststholder.cclientboid(+)           ");
                 lcQuery.AppendFormat("   and tblcdslcldetails.cdividendbankcode = tblcdslbank.cdpbankmicrcode(+)    ");
                 lcQuery.AppendFormat("   and tblcdslcldetails.cdividendbankbranch = tblcdslbank.cdpbranch(+)        ");
+                if (vIsBranch)
+                {
+                    lcQuery.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}' ", (vFinancialyear ?? String.Empty).Replace("'", "''"), vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
+                    lcQuery.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y' ) ", vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
+                }
 
                 // Orders the whole union result by its second column, cclientboid.
                 lcQuery.AppendFormat(" Order by 2 ");

@@ -103,6 +103,7 @@ namespace TelraVio
                                       +" And TBLCDSLOBLIGETORYBILL.cTransactionbilled = 'Y' "
                                       +" And TBLCDSLOBLIGETORYBILL.dTransactiondate>=to_date('{0}' , 'dd/mm/yyyy') ", (vFromDate ?? string.Empty).Replace("'", "''"));
             lcSqlStatement.AppendFormat(" And TBLCDSLOBLIGETORYBILL.dTransactiondate<=to_date('{0}', 'dd/mm/yyyy')  And TBLCDSLOBLIGETORYBILL.nBillnumber=to_number('{1}') ", (vToDate ?? string.Empty).Replace("'", "''"), vBillno);
+            lcSqlStatement.AppendFormat(" And TBLCDSLOBLIGETORYBILL.cClientboid='{0}' And TBLCDSLOBLIGETORYBILL.nFirmnumber='{1}' ", (vBoid ?? string.Empty).Replace("'", "''"), vFirmNumber);
                     lcSqlStatement.AppendFormat(" Order by TBLCDSLOBLIGETORYBILL.dTransactiondate, TBLCDSLISIN.cIsinshortname ");
                 }
                 lcErrorMessage = "OK    " + lcSqlStatement.ToString();

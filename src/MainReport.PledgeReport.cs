@@ -270,7 +270,7 @@ namespace TelraVio
                         ls_sql += "    sum(nvl(TBLCDSLPLEDGEDTL.nquantity, 0)) -  ";
                         ls_sql += "    (sum(nvl(TBLCDSLPLEDGEDTL.nunpledgequantity, 0)) +  ";
                         ls_sql += "     sum(nvl(TBLCDSLPLEDGEDTL.nconfiscatequantity, 0)))  ";
-                        ls_sql += " end * sum(nvl(tblcdslmarketnew.nclosingrate, 0)) as nbalvalue   ";
+                        ls_sql += " end * max(nvl(tblcdslmarketnew.nclosingrate, 0)) as nbalvalue   ";
                         ls_sql += " from TBLCDSLISIN TBLCDSLISIN, TBLCDSLPLEDGEDTL TBLCDSLPLEDGEDTL, TBLCDSLPLSUBTYPEBACKOFF TBLCDSLPLSUBTYPEBACKOFF , tblcdslmarketnew tblcdslmarketnew,TBLCDSLCLMAST  ";
                         ls_sql += " where TBLCDSLISIN.cisincode = TBLCDSLPLEDGEDTL.cisincode ";
                         ls_sql += " and TBLCDSLCLMAST.nFirmnumber = TBLCDSLPLEDGEDTL.nFirmnumber ";

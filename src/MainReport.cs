@@ -241,6 +241,7 @@ namespace TelraVio
                 localsoft.AppendLine(string.Format(" and t.DCASHBANKDATE <=  to_date('{0}', 'dd/mm/yyyy')   ", vTODATE.ToString("dd/MM/yyyy")));
                 localsoft.AppendLine(" and t.nbankreco  is not null  ");
                 localsoft.AppendLine(string.Format(" and t.nfirmnumber = {0} ", vFirmnumber));
+                localsoft.AppendLine(string.Format(" and t.caccountcode = '{0}' ", EscapeSql(vFROMCODE)));
 
                 List<lcQueryList> loquery = new List<lcQueryList>();
                 loquery.Add(new lcQueryList() { lcQuery = loSb.ToString(), lcTableName = "MAINDATA" });

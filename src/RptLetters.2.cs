@@ -45,9 +45,9 @@ namespace TelraVio
                         return null;
                     }
                     else
-                    if (lnRtaIdTo == 0)
+                    if ((lnRtaIdFrom ?? 0) == 0 || (lnRtaIdTo ?? 0) == 0)
                     {
-                        lcErrorMessage = ((lnRtaIdTo == 0) ? "From " : "To ") + "RTA Id Blank/Zero";
+                        lcErrorMessage = (((lnRtaIdFrom ?? 0) == 0) ? "From " : "To ") + "RTA Id Blank/Zero";
                         return null;
                     }
                     else

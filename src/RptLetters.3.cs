@@ -24,9 +24,9 @@ namespace TelraVio
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;
                     }
-                    if (lnRtaIdFrom == 0 || lnRtaIdTo == 0)
+                    if ((lnRtaIdFrom ?? 0) == 0 || (lnRtaIdTo ?? 0) == 0)
                     {
-                        lcErrorMessage = (lnRtaIdFrom == 0 ? "From " : "To ") + "RTA Id Blank/Zero";
+                        lcErrorMessage = ((lnRtaIdFrom ?? 0) == 0 ? "From " : "To ") + "RTA Id Blank/Zero";
                         return null;
                     }
                     lcFilterCond += string.Format(" And (TBLCDSLRTAMAST.nrtaid >= {0} ", lnRtaIdFrom);

@@ -29,9 +29,9 @@ namespace TelraVio
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;
                     }
-                    if (lnRtaIdFrom == 0 || lnRtaIdTo == 0)
+                    if ((lnRtaIdFrom ?? 0) == 0 || (lnRtaIdTo ?? 0) == 0)
                     {
-                        lcErrorMessage = ((lnRtaIdFrom == 0) ? "From " : "To ") + "RTA Id Can not be Blank";
+                        lcErrorMessage = (((lnRtaIdFrom ?? 0) == 0) ? "From " : "To ") + "RTA Id Can not be Blank";
                         return null;
                     }
 
@@ -49,7 +49,7 @@ namespace TelraVio
                     lcRange += string.Format(" And  (TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER)  <= '{0}' )", lcDrnTo.Trim().Replace("'", "''"));
                 }
 
-                if (!string.IsNullOrWhiteSpace(lcUdsRtas.ToString()) & lbNone)
+                if (!string.IsNullOrWhiteSpace(lcUdsRtas) & lbNone)
                 {
                     lcRange += string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", BuildRtaIdList(lcUdsRtas.ToString()));
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace TelraVio
@@ -18,16 +19,22 @@ namespace TelraVio
         private void ExecuteQueryUsingThread(List<lcQueryList> lcList)
         {
             int liStepsleft = lcList.Count;
+            Exception loThreadError = null;
             foreach (lcQueryList lcItemList in lcList)
             {
                 string lcNewQuery = lcItemList.lcQuery;
                 string lcTableName = lcItemList.lcTableName;
-                Thread Process = new Thread(() => { ExecuteQuery(lcNewQuery, false, lcTableName); });
+                Thread Process = new Thread(() =>
+                {
+                    try { ExecuteQuery(lcNewQuery, false, lcTableName); }
+                    catch (Exception ex) { Interlocked.CompareExchange(ref loThreadError, ex, null); }
+                });
                 Process.Start();
             }
-            while (loDataSet.Tables.Count != liStepsleft)
+            while (loDataSet.Tables.Count != liStepsleft && Volatile.Read(ref loThreadError) == null)
             {
             }
+            if (loThreadError != null) ExceptionDispatchInfo.Capture(loThreadError).Throw();
         }
 
         private void ExecuteQuery(string lcQuery, bool lbReturnError, string lcTableName = null)

@@ -110,6 +110,10 @@ namespace TelraVio.Tests
             StandInServer.Fail("from TBLCDSLCLMAST", "ORA-00942: table or view does not exist");
             Assert.Null(new RptLetters().GetClientListForWelcomeLetter(4711, From, To, false, "2026-2027", "OPR", ref lcError));
             Assert.Contains("GetClientListForWelcomeLetter", lcError);
+
+            StandInServer.Fail("TBLCDSLPHYSICALTODEMAT", "ORA-00942: table or view does not exist");
+            Assert.Null(new RptLetters().GetRTADematSetupDataset(4711, false, null, null, false, null, null, null, null, false, "", "Alpha", "N", false, "Y", From, To, "Print", ref lcError));
+            Assert.StartsWith("ERROR", lcError);
         }
 
         [Fact]

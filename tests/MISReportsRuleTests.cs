@@ -123,6 +123,10 @@ namespace TelraVio.Tests
             Assert.Null(new MISReports().getRestatDetails(4711, "01/04/2026", "30/09/2026", ref lcError, true));
             Assert.Contains("Message : ORA-01017", lcError);
             Assert.Contains("Query : ", lcError);
+
+            StandInServer.Fail("cdrcr = 'C'", "ORA-01017: invalid username/password");
+            loError = Assert.Throws<StandInException>(() => new MISReports().GetDataForSubbrokertrackerZoom(4711, "1201090000000011", From, To, ref lcError));
+            Assert.Contains("ORA-01017", loError.Message);
         }
 
         [Fact]

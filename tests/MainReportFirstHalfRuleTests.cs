@@ -132,6 +132,10 @@ namespace TelraVio.Tests
             loError = Assert.Throws<StandInException>(() => new MainReport().GetData(4711, From, To, To, To, From, "", "", 1, "2026-2027", false, "N", ref lcError));
             Assert.Contains("ORA-06550", loError.Message);
             Assert.StartsWith("Error : ", lcError);
+
+            StandInServer.Fail("from tblcdslbankstmt t", "ORA-01555: snapshot too old");
+            loError = Assert.Throws<StandInException>(() => new MainReport().BankReconcilationRegisterData(4711, From, To, "BANK1", ref lcError));
+            Assert.Contains("ORA-01555", loError.Message);
         }
 
         [Fact]

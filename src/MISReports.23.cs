@@ -298,7 +298,7 @@ namespace TelraVio
               lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : ";
+                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " + lcDPQuery + Environment.NewLine + lcQuery;
                 }
                 throw;
             }

@@ -424,7 +424,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : ";
+                    lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " + lcqrystr;
                 }
                 throw;
             }

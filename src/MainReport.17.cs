@@ -591,7 +591,7 @@ namespace TelraVio
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
                 if (lbReturnError)
                 {
-                    lcErrorMessage += Environment.NewLine + "Query : ";
+                    lcErrorMessage += Environment.NewLine + "Query : " + loselectqueryString;
                 }
                 // The exception is rethrown, so the caller gets both the exception and the error
                 // text in lcErrorMessage.

@@ -911,7 +911,7 @@ namespace TelraVio
                 // after the stack trace.
                 if (lbReturnError)
                 {
-                    lcErrorMessage += Environment.NewLine + "Query : ";
+                    lcErrorMessage += Environment.NewLine + "Query : " + lsbClientAddr + lsbpending + lsbLedgerAMount + lsbTransAmount;
                 }
                 // A bare throw rethrows the same exception with its original stack, so the caller
                 // sees both the exception and the message set above.

@@ -669,7 +669,7 @@ namespace TelraVio
                 if (lbReturnError)
                 {
                     lcErrorMessage = lcErrorMessage + Environment.NewLine +
-                                                    "Query : ";
+                                                    "Query : " + loSB;
                 }
                 throw;
             }

@@ -187,7 +187,7 @@ namespace TelraVio
             catch (Exception loEx)
             {
                 lcErrorMessage = "Error : " + loEx.StackTrace.ToString();
-                if (lbReturnError) { lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " ; }
+                if (lbReturnError) { lcErrorMessage = lcErrorMessage + Environment.NewLine + "Query : " + lcStrB + Environment.NewLine + lcMainStrBuild1; }
                 throw;
             }
             finally

@@ -66,7 +66,7 @@ namespace TelraVio
             catch (Exception ex)
             {
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
-                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : ";
+                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : " + lcQry;
                 throw;
             }
         }
@@ -168,7 +168,7 @@ namespace TelraVio
             catch (Exception ex)
             {
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
-                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : ";
+                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : " + st;
                 throw;
             }
         }
@@ -272,7 +272,7 @@ namespace TelraVio
             catch (Exception ex)
             {
                 lcErrorMessage = "Error : " + ex.StackTrace.ToString();
-                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : ";
+                if (lbReturnError) lcErrorMessage += Environment.NewLine + "Query : " + st;
                 throw;
             }
         }

@@ -311,7 +311,7 @@ namespace TelraVio
                 loselectqueryString.AppendFormat(" and TBLCDSLTRNHISTORYNEW.cclientboid=TBLCDSLCLDETAILS.cclientboid  ");
                 // The ISIN range, when set, narrows only this transaction check. The holding check
                 // below does not use it.
-                loselectqueryString.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber " + lcIsinCondition + " ) ");
+                loselectqueryString.AppendFormat(" and TBLCDSLTRNHISTORYNEW.nfirmnumber=TBLCDSLCLDETAILS.nfirmnumber {0} ) ", lcIsinCondition);
 
                 // With vAllHolding, the group is widened by "or" to clients that have a positive
                 // holding on the holding snapshot date. Because this sits inside the group, it

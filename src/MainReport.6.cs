@@ -208,10 +208,9 @@ namespace TelraVio
                     // ('F01','F02') in both cases.
                     lcCondition += string.Format(" And  TBLCDSLCLMAST.Cfamilycode in {0} ", ToSqlStringList(vFamilyUds));
                 }
-                // "0" means all holding types. Otherwise vType must be a comma list of integers: a
-                // non-numeric entry throws FormatException, and a null vType passes this test and
-                // then fails inside ToSqlNumberList.
-                if (vType != "0")
+                // "0", null or blank means all holding types. Otherwise vType must be a comma list
+                // of integers: a non-numeric entry throws FormatException.
+                if (!string.IsNullOrWhiteSpace(vType) && vType != "0")
                 {
                     lcCondition += string.Format(" And TBLCDSLBOHOLDINGNEW.nholdingtype in ({0}) ", ToSqlNumberList(vType));
                 }

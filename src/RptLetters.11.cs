@@ -41,7 +41,7 @@ namespace TelraVio
                     lcWhr = lcWhr + string.Format(" And TBLCDSLPHYSICALTODESTATDET.ndrnnumber <= {0} )", Convert.ToInt64(lcDrnTo));
                 }
 
-                if (!string.IsNullOrWhiteSpace(lcUdsRtas.ToString()) & lbNode == true)
+                if (!string.IsNullOrWhiteSpace(lcUdsRtas) & lbNode == true)
                 {
                     lcWhr = lcWhr + string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", BuildRtaIdInList(lcUdsRtas.ToString()));
                 }

@@ -66,7 +66,7 @@ namespace TelraVio
                     lcRtaQuery += string.Format(" And ( (TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER)  >= '{0}' ", lcDrnFrom.Trim().Replace("'", "''"));
                     lcRtaQuery += string.Format(" And  (TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER)  <= '{0}' )", lcDrnTo.Trim().Replace("'", "''"));
                 }
-                if (!(string.IsNullOrWhiteSpace(lcUdsRtas.ToString())) && lbRtaNone)
+                if (!(string.IsNullOrWhiteSpace(lcUdsRtas)) && lbRtaNone)
                 {
                     string lcRtaIdList = TryBuildRtaIdInList(lcUdsRtas.ToString());
                     if (lcRtaIdList == null)

@@ -42,7 +42,7 @@ namespace TelraVio
                     lcFilterCond += string.Format(" And ( (TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER) >= '{0}' ", lcDrnFrom.Trim().Replace("'", "''"));
                     lcFilterCond += string.Format(" And  (TBLCDSLPHYSICALTODEMAT.NDEMATREQUESTNUMBER) <= '{0}' )", lcDrnTo.Trim().Replace("'", "''"));
                 }
-                if (!string.IsNullOrWhiteSpace(lcUdsRtas.ToString()) && lbRtaNone)
+                if (!string.IsNullOrWhiteSpace(lcUdsRtas) && lbRtaNone)
                 {
                     lcFilterCond += string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", lcUdsRtas.ToString());
                 }

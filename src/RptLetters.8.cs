@@ -43,7 +43,7 @@ namespace TelraVio
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;
                     }
-                    if (lnRtaIdFrom == 0 || lnRtaIdTo == 0)
+                    if ((lnRtaIdFrom ?? 0) == 0 || (lnRtaIdTo ?? 0) == 0)
                     {
                         lcErrorMessage = "From RTA Id Can not be less than To RTA Id";
                         return null;
@@ -69,7 +69,7 @@ namespace TelraVio
                     lcAddWhere += string.Format(" And ( TBLCDSLREMAT.nrrnnumber >= {0} ", Convert.ToUInt64(lcRrnFrom));
                     lcAddWhere += string.Format(" And TBLCDSLREMAT.nrrnnumber <= {0} )", Convert.ToUInt64(lcRrnTo));
                 }
-                if (!string.IsNullOrWhiteSpace(lcUdsRtas.ToString())&lbNode)
+                if (!string.IsNullOrWhiteSpace(lcUdsRtas)&lbNode)
                 {
                     lcAddWhere += string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", BuildRtaIdInList(lcUdsRtas.ToString()));
                 }

@@ -75,6 +75,9 @@ namespace TelraVio.Tests
             string lcError = null;
             Assert.Null(new RptLetters().GetRTADematRejectionFollowDataset(4711, true, 9, 3, false, null, null, null, null, false, null, "Alpha", "N", false, "Y", From, To, "Print", ref lcError));
             Assert.Equal("From RTA Id Can not be less than To RTA Id", lcError);
+
+            Assert.Null(new RptLetters().GetRTADematSetupDataset(4711, true, null, 3, false, null, null, null, null, false, null, "Alpha", "N", false, "Y", From, To, "Print", ref lcError));
+            Assert.Equal("From RTA Id Can not be Blank", lcError);
             Assert.Empty(StandInServer.Commands);
         }
 

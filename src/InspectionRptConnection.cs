@@ -4,6 +4,7 @@ using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Dynamic;
 using System.Linq;
 using System.Text;
@@ -48,7 +49,7 @@ namespace TelraVio
                     loSb.AppendLine("    and trunc(trunc(tblcdslcldetails.daccountclosingdate) -                                              ");
                     loSb.AppendLine("              add_months(tblcdslcldetails.daccountopeningdate,                                           ");
                     loSb.AppendLine("                         trunc(months_between(trunc(tblcdslcldetails.daccountopeningdate),               ");
-                    loSb.AppendFormat("                                               tblcdslcldetails.daccountclosingdate)))) <= {0}  ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "                                               tblcdslcldetails.daccountclosingdate)))) <= {0}  ", lnperiod);
                     loSb.AppendFormat("  And tblcdslcldetails.daccountopeningdate >= to_date('{0}','dd/mm/yyyy')  ", ldFromdate.ToString("dd/MM/yyyy"));
                     loSb.AppendFormat("  And tblcdslcldetails.daccountopeningdate <= to_date('{0}','dd/mm/yyyy')  ", ldTodate.ToString("dd/MM/yyyy"));
                     loSb.AppendFormat("  And tblcdslcldetails.daccountclosingdate >= to_date('{0}','dd/mm/yyyy')  ", ldFromdate.ToString("dd/MM/yyyy"));
@@ -114,8 +115,8 @@ namespace TelraVio
                     loSb.AppendLine("   and tblcdsltrnhistorynew.ncdsltradeno = tblcdsltrnhistoryothers.ncdsltradeno (+)                                                ");
                     loSb.AppendLine("   and  (tblcdsltrnhistoryothers.cinstpaymentmode) =  (tblcdslinstpaymentmode.cinstpaymentmode (+) )                                     ");
                     loSb.AppendLine("   and tblcdsltrnhistorynew.nfirmnumber = clparameter.nfirmnumber(+)                                                               ");
-                    loSb.AppendFormat("   and (tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) < tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate ", lnperiod);
-                    loSb.AppendFormat("   or tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) > tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate) ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "   and (tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) < tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "   or tblcdsltrnhistoryothers.nconsiderationamt * ({0}/100) > tblcdsltrnhistorynew.nquantity * tblclosingrate.nclosingrate) ", lnperiod);
 
                 }
                 if (lcTranoption == "FIU_2368")
@@ -414,7 +415,7 @@ namespace TelraVio
                     loSb.AppendLine("        tblcdsltrnhistoryothers.cinstpaymentchequenumber,                                                        ");
                     loSb.AppendLine("        tblcdslinstpaymentmode.cinstpaymentdesc,                                                                 ");
                     loSb.AppendLine("        (tblcdsltrnhistorynew.nquantity *                                                                        ");
-                    loSb.AppendFormat("        (tblclosingrate.nclosingrate * ({0} / 100))) as nbase   ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "        (tblclosingrate.nclosingrate * ({0} / 100))) as nbase   ", lnperiod);
                     loSb.AppendLine("   from tblcdsltrnhistorynew,                                                                                    ");
                     loSb.AppendLine("        cldetails,                                                                                               ");
                     loSb.AppendLine("        tblclosingrate,                                                                                          ");
@@ -448,11 +449,11 @@ namespace TelraVio
                     loSb.AppendLine("    and tblcdsltrnhistorynew.nfirmnumber = clparameter.nfirmnumber(+)                                            ");
                     loSb.AppendLine("    and  (tblcdsltrnhistorynew.ctransactioncode) in ('2277','DBT','2246','CRD')                                                     ");
                     loSb.AppendLine("    and ((tblcdsltrnhistorynew.nquantity *                                                                       ");
-                    loSb.AppendFormat("        (tblclosingrate.nclosingrate * ({0}/ 100)) < ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "        (tblclosingrate.nclosingrate * ({0}/ 100)) < ", lnperiod);
                     loSb.AppendLine("        tblcdsltrnhistoryothers.nconsiderationamt) or                                                            ");
                     loSb.AppendLine("        tblcdsltrnhistoryothers.nconsiderationamt >                                                              ");
                     loSb.AppendLine("        (tblcdsltrnhistorynew.nquantity *                                                                        ");
-                    loSb.AppendFormat("        (tblclosingrate.nclosingrate * ({0} / 100))))  ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "        (tblclosingrate.nclosingrate * ({0} / 100))))  ", lnperiod);
 
                 }
                 lcErrorMessage = "OK";
@@ -560,7 +561,7 @@ namespace TelraVio
             {
                 loDS = new System.Text.StringBuilder();
 
-                loDS.AppendFormat(" select a.nfirmnumber, a.cclientboid, a.cclientname, a.dbilldate, a.cbillnumber, a.namcchg-a.naddamc as namcchg,a.naddamc,a.citpannumber, a.ccuststatus, a.ccustsubstastus from( " +
+                loDS.AppendFormat(CultureInfo.InvariantCulture, " select a.nfirmnumber, a.cclientboid, a.cclientname, a.dbilldate, a.cbillnumber, a.namcchg-a.naddamc as namcchg,a.naddamc,a.citpannumber, a.ccuststatus, a.ccustsubstastus from( " +
 
                     " select TBLCDSLBILLSUMMARY.nfirmnumber,TBLCDSLBILLSUMMARY.cclientboid,TBLCDSLCLMAST.cclientname, " +
                     " TBLCDSLBILLSUMMARY.dbilldate,TBLCDSLBILLSUMMARY.cbillnumber,TBLCDSLBILLSUMMARY.namcchg,nvl(temp.namcchg,0) as naddamc, " +
@@ -694,7 +695,7 @@ namespace TelraVio
 
                 if (vTranamt>0)
                 {
-                    loDS.AppendFormat(" having nvl(tbltran.nrate,0)*(sum(tbltran.ncreditqty)+sum(tbltran.ndebitqty)) > {0} ", vTranamt);
+                    loDS.AppendFormat(CultureInfo.InvariantCulture, " having nvl(tbltran.nrate,0)*(sum(tbltran.ncreditqty)+sum(tbltran.ndebitqty)) > {0} ", vTranamt);
                 }
 
                 loDS.AppendFormat(" order by TBLCDSLCLMAST.nfirmnumber,TBLCDSLCLMAST.cclientboid,TBLCDSLCLMAST.cclientname,tbltran.dtransactiondate ");
@@ -792,7 +793,7 @@ namespace TelraVio
                         "    order by TBLCDSLCLHOLDINGDATESNEW.nfirmnumber, TBLCDSLCLHOLDINGDATESNEW.cclientboid, " +
                         "             TBLCDSLCLHOLDINGDATESNEW.dholdingdate) ", lnFirmNumber, vFROMDATE.ToString("dd/MM/yyyy"), vTODATE.ToString("dd/MM/yyyy"));
 
-                    loDS.AppendFormat(" select x.nfirmnumber, x.cclientboid,TBLCDSLCLMAST.cclientname,TBLCDSLCLMAST.cbranchcode,TBLCDSLCLMAST.cfamilycode,TBLCDSLCLMAST.cgroupcode,TBLCDSLCLMAST.cldclientcode, x.dholdingdate, x.ntotalvalue as nval " +
+                    loDS.AppendFormat(CultureInfo.InvariantCulture, " select x.nfirmnumber, x.cclientboid,TBLCDSLCLMAST.cclientname,TBLCDSLCLMAST.cbranchcode,TBLCDSLCLMAST.cfamilycode,TBLCDSLCLMAST.cgroupcode,TBLCDSLCLMAST.cldclientcode, x.dholdingdate, x.ntotalvalue as nval " +
                         "   from (select TBLCDSLBOHOLDINGNEW.nfirmnumber, TBLCDSLBOHOLDINGNEW.cclientboid, holdingdates.dholdingdate, " +
                         "                 sum(nvl(TBLCDSLBOHOLDINGNEW.nholdingqty, 0) * dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode, holdingdates.dholdingdate, getlastrate.cgetfacevalue, getlastrate.cgetlastclrate) " +
                         "                      .getrate()) as ntotalvalue " +

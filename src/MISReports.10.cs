@@ -9,6 +9,7 @@
  */
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 namespace TelraVio
@@ -245,11 +246,11 @@ namespace TelraVio
                    // test with minus 1100.
                    if (vOptioncode == "Ledger Credit Greater than")
                    {
-                       lcnewQuery.AppendFormat("Having Sum(TBLCDSLLEDGER.nLedgercreditamt) - Sum(TBLCDSLLEDGER.nLedgerdebitamt) > {0} ", vAmount);
+                       lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, "Having Sum(TBLCDSLLEDGER.nLedgercreditamt) - Sum(TBLCDSLLEDGER.nLedgerdebitamt) > {0} ", vAmount);
                    }
                    else
                    {
-                       lcnewQuery.AppendFormat("Having Sum(TBLCDSLLEDGER.nLedgerdebitamt) - Sum(TBLCDSLLEDGER.nLedgercreditamt) > {0} ", vAmount);
+                       lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, "Having Sum(TBLCDSLLEDGER.nLedgerdebitamt) - Sum(TBLCDSLLEDGER.nLedgercreditamt) > {0} ", vAmount);
                    }
                    // Sorts by the first selected column, the client BO id; adding a column ahead
                    // of it changes the sort key.
@@ -424,7 +425,7 @@ namespace TelraVio
                    }
                    // The count must be strictly greater than vAmount, so vAmount 1 keeps only
                    // clients with two or more rows.
-                   lcnewQuery.AppendFormat(" Having count(*) > {0} ", vAmount);
+                   lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, " Having count(*) > {0} ", vAmount);
                    lcnewQuery.AppendFormat("  Order by 1                            "); //Orderby 1
                }
                // Sums the quantity of holding rows of type 10 or 11 on vTodate per client and
@@ -515,7 +516,7 @@ namespace TelraVio
                    }
                    // Quantities of 30 and 50 give 80, which passes with vAmount 50 and fails with
                    // vAmount 80, since the test is strictly greater.
-                   lcnewQuery.AppendFormat(" Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty) > {0} ", vAmount);//Having 1
+                   lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, " Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty) > {0} ", vAmount);//Having 1
                    lcnewQuery.AppendFormat("  Order by 1  "); //Orderby 1
                }
                // Same shape as the pending-demat query, but reads only holding type 3; the
@@ -599,7 +600,7 @@ namespace TelraVio
                    }
                    // Strictly greater: vAmount 0 lists every client whose type 3 quantities on
                    // that date sum to more than zero.
-                   lcnewQuery.AppendFormat("  Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty) > {0}  ", vAmount); //Having 1
+                   lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, "  Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty) > {0}  ", vAmount); //Having 1
                    lcnewQuery.AppendFormat("  Order by 1 "); //Orderby 1
                }
                // Same shape again, reading only holding type 2 on vTodate and keeping clients
@@ -685,7 +686,7 @@ namespace TelraVio
                    }
                    // Example: quantities 10 and 15 give 25, listed with vAmount 20 and omitted
                    // with vAmount 25.
-                   lcnewQuery.AppendFormat(" Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty)   > {0}  ", vAmount);//Having 1
+                   lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, " Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty)   > {0}  ", vAmount);//Having 1
                    lcnewQuery.AppendFormat(" Order by 1 ");
                }
                // Values each client's type 1 holdings at closing rates and keeps clients whose
@@ -791,7 +792,7 @@ namespace TelraVio
                    }
                    // Repeats the selected expression; a total of 2950 passes with vAmount 2500 and
                    // fails with vAmount 2950.
-                   lcnewQuery.AppendFormat(" Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty * TBLCDSLMARKETnew.nclosingrate) > {0}  ", vAmount);   //'Having 1
+                   lcnewQuery.AppendFormat(CultureInfo.InvariantCulture, " Having sum(TBLCDSLBOHOLDINGNEW.nholdingqty * TBLCDSLMARKETnew.nclosingrate) > {0}  ", vAmount);   //'Having 1
                    lcnewQuery.AppendFormat(" Order by 1 ");//'Orderby 1
 
                }

@@ -330,7 +330,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
                         // History rows have no serial grouping: each row must exceed vHighValue on
                         // its own, in both query shapes.
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Takes history rows with nfeescode 11 or 13. It also takes nfeescode 0
                         // rows whose ctransactiontype is 17, 18, ATM or ACT, whose cdrcr is D and
                         // whose ccounterdp does not start with IN. The matching fee-code-0 rows
@@ -421,7 +421,7 @@ namespace TelraVio
                         buildcommand.AppendLine(string.Format("   And w.dexecutiondate <=TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
                         buildcommand.AppendLine("   group by w.nserialno ) a ");
                         buildcommand.AppendLine("   group by a.nserialno ");
-                        buildcommand.AppendLine(string.Format("   having sum(a.t) > {0}) ", vHighValue)); //  For display the HighValue Of Transaction
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, "   having sum(a.t) > {0}) ", vHighValue)); //  For display the HighValue Of Transaction
                         buildcommand.AppendLine(" Union all ");
                         // History rows for this section are tagged 'ON-CDSL' and padded with
                         // blanks the same way as the off-market history rows.
@@ -441,7 +441,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Takes only history rows with nfeescode 9, again without '-10'
                         // transaction types.
                         buildcommand.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 9)  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ");
@@ -514,7 +514,7 @@ namespace TelraVio
                         buildcommand.AppendLine(string.Format(" And s.dexecutiondate <=TO_DATE('{0}','dd/mm/yyyy')  ", vTodate.ToString("dd/MM/yyyy")));
                         buildcommand.AppendLine(" group by s.nserialno) a ");
                         buildcommand.AppendLine(" group by a.nserialno ");
-                        buildcommand.AppendLine(string.Format(" having sum(a.t) > {0} ) ", vHighValue)); //  For display the HighValue Of Transaction
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " having sum(a.t) > {0} ) ", vHighValue)); //  For display the HighValue Of Transaction
                         buildcommand.AppendLine(" Union all ");
                         // History rows for early pay-in follow the same shape and per-row
                         // threshold as the other history branches.
@@ -534,7 +534,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Takes only history rows with nfeescode 23, excluding ctransactiontype
                         // '-10'.
                         buildcommand.AppendLine(" And nfeescode = 23  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10'  ");
@@ -615,7 +615,7 @@ namespace TelraVio
                         buildcommand.AppendLine(string.Format(" And y.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
                         buildcommand.AppendLine("  group by y.nserialno ) a ");
                         buildcommand.AppendLine("  group by a.nserialno ");
-                        buildcommand.AppendLine(string.Format("  having sum(a.t) > {0} ) ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, "  having sum(a.t) > {0} ) ", vHighValue));
                         buildcommand.AppendLine(" union all ");
                         buildcommand.AppendLine(" Select TBLCDSLTRNHISTORYNEW.cslipno,to_char(nvl(TBLCDSLTRNHISTORYNEW.NSERIALNO, 0)) as CSERIALNO,  ");
                         buildcommand.AppendLine(" TBLCDSLTRNHISTORYNEW.CCLIENTBOID,TBLCDSLCLMAST.cclientname As CCLIENTNAME,TBLCDSLTRNHISTORYNEW.dtransactiondate as DEXECUTIONDATE, ");
@@ -634,7 +634,7 @@ namespace TelraVio
                         buildcommand.AppendLine("  And TBLCDSLTRNHISTORYNEW.cclientboid = TBLCDSLCLMAST.cclientboid ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Mirror of the off-market history rule: nfeescode 17, or fee-code-0 rows
                         // of type 17, 18, ATM or ACT flagged D whose ccounterdp starts with IN.
                         // ctransactiontype is trimmed before the '-10' comparison here.
@@ -789,7 +789,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" and TBLCDSLOFFMARKET.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Per-row threshold: this row's own rate times quantity must be above
                         // vHighValue, with a strict greater-than and no grouping by serial.
-                        buildcommand.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity >{0}", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, "  and tblclosingrate.nclosingrate * nquantity >{0}", vHighValue));
                         buildcommand.AppendLine(" And nfiletype = 5 ");
                         buildcommand.AppendLine(string.Format(" and TBLCDSLOFFMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy')  ", vFromdate.ToString("dd/MM/yyyy")));
                         buildcommand.AppendLine(string.Format(" And TBLCDSLOFFMARKET.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy')  ", vTodate.ToString("dd/MM/yyyy")));
@@ -824,7 +824,7 @@ namespace TelraVio
                         buildcommand.AppendLine("And TBLCDSLTRNHISTORYNEW.cclientboid = TBLCDSLCLMAST.cclientboid ");
                         buildcommand.AppendLine(" and  TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode  ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Same fee code and counter DP rule as the off-market history branch in
                         // the other shape, so a row lands in the same section in both report
                         // shapes.
@@ -876,7 +876,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" and TBLCDSLONMARKET.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine(" and TBLCDSLONMARKET.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Each on-market row must exceed vHighValue on its own.
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         buildcommand.AppendLine(" And NFILETYPE = 3 ");
                         buildcommand.AppendLine(string.Format(" And TBLCDSLONMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
                         buildcommand.AppendLine(string.Format(" And TBLCDSLONMARKET.dexecutiondate <= TO_DATE('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy")));
@@ -908,7 +908,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         buildcommand.AppendLine("and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine("and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate  ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity >  {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity >  {0} ", vHighValue));
                         // nfeescode 9 and the '-10' exclusion sit in one parenthesised condition
                         // here; the result is the same as ANDing them separately.
                         buildcommand.AppendLine(" and (TBLCDSLTRNHISTORYNEW.nFeescode = 9  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ) ");
@@ -950,7 +950,7 @@ namespace TelraVio
                         buildcommand.AppendLine("   and TBLCDSLONMARKET.cisincode = tblclosingrate.cisincode  ");
                         buildcommand.AppendLine("  and TBLCDSLONMARKET.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Per-row threshold for early pay-in instruction rows.
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // nfiletype 10 keeps only early pay-in rows from TBLCDSLONMARKET.
                         buildcommand.AppendLine("And NFILETYPE = 10 ");
                         buildcommand.AppendLine(string.Format(" AND TBLCDSLONMARKET.dexecutiondate >= TO_DATE('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy")));
@@ -983,7 +983,7 @@ namespace TelraVio
                         buildcommand.AppendLine("And TBLCDSLTRNHISTORYNEW.nfirmnumber = TBLCDSLCLMAST.nfirmnumber ");
                         buildcommand.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine("  and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format("  and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, "  and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Takes only history rows with nfeescode 23 that are not of
                         // ctransactiontype '-10'.
                         buildcommand.AppendLine("And nfeescode = 23  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ");
@@ -1028,7 +1028,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" and TBLCDSLINTERDEPOSITORY.cisincode = tblclosingrate.cisincode   ");
                         buildcommand.AppendLine(" and TBLCDSLINTERDEPOSITORY.DEXECUTIONDATE = tblclosingrate.dexecutiondate  ");
                         // Per-row threshold for inter-depository rows.
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity  >  {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity  >  {0} ", vHighValue));
                         // Outer joins for reason and remarks, keyed the same way as in the other
                         // shape.
                         buildcommand.AppendLine(" And TBLCDSLINTERDEPOSITORY.ntransfercode = tblcdslinsttrf.ntransfercode(+) ");
@@ -1067,7 +1067,7 @@ namespace TelraVio
                         buildcommand.AppendLine(" And TBLCDSLTRNHISTORYNEW.cclientboid = TBLCDSLCLMAST.cclientboid ");
                         buildcommand.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = tblclosingrate.cisincode ");
                         buildcommand.AppendLine("  and TBLCDSLTRNHISTORYNEW.dtransactiondate = tblclosingrate.dexecutiondate ");
-                        buildcommand.AppendLine(string.Format(" and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
+                        buildcommand.AppendLine(string.Format(CultureInfo.InvariantCulture, " and tblclosingrate.nclosingrate * nquantity > {0} ", vHighValue));
                         // Same fee code and IN-prefix rule as the inter-depository history branch
                         // in the other shape.
                         buildcommand.AppendLine(" and ((TBLCDSLTRNHISTORYNEW.nfeescode = 17) or (nfeescode = 0 and  (ctransactiontype) in ('17', '18','ATM','ACT') and cdrcr = 'D' and substr(TBLCDSLTRNHISTORYNEW.ccounterdp,1,2)='IN'))  and trim(TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10'  ");

@@ -11,6 +11,7 @@
  */
 using System;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Linq;
 using System.Text;
@@ -1747,7 +1748,7 @@ namespace TelraVio
                         // Ncurrbalance cannot be used in this HAVING.
                         if (vAmount != 0 && vAmount != null)
                         {
-                            lsSqlSmt.AppendLine(string.Format("  Sum(Case When dledgerdate < To_date('{0}','DD/MM/YYYY') Then nledgerdebitamt-nledgercreditamt Else 0.00 End) {1}{2}   ", ldRangeFrom.ToString("dd/MM/yyyy"), lsAmountOperator, vAmount));
+                            lsSqlSmt.AppendLine(string.Format(CultureInfo.InvariantCulture, "  Sum(Case When dledgerdate < To_date('{0}','DD/MM/YYYY') Then nledgerdebitamt-nledgercreditamt Else 0.00 End) {1}{2}   ", ldRangeFrom.ToString("dd/MM/yyyy"), lsAmountOperator, vAmount));
                         }
 
                         // Closes the inner query and regroups by client; the outer GROUP BY uses
@@ -1810,7 +1811,7 @@ namespace TelraVio
                         // each have one, so the clause is always well formed for them.
                         if (vAmount != 0 && vAmount != null)
                         {
-                            lsSqlSmt.AppendFormat(" and  Sum(Ncurrbalance) {0}{1} ", lsAmountOperator, vAmount);
+                            lsSqlSmt.AppendFormat(CultureInfo.InvariantCulture, " and  Sum(Ncurrbalance) {0}{1} ", lsAmountOperator, vAmount);
                         }
 
                         // Closes claging; its ORDER BY sorts by the third column, Accoutcode, and

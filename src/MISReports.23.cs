@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 namespace TelraVio
@@ -221,12 +222,12 @@ namespace TelraVio
                 // nholdpercentage is a ratio rounded to 4 places and is not multiplied by 100.
                 // Example: a total of 2,500,000 against a net worth of 10,000,000 gives 0.25. A
                 // net worth of 0 makes Oracle reject the statement with a divide-by-zero error.
-                lcQuery.AppendFormat(" round((tblall.nallval / {0} ),4) as nholdpercentage, ",vnCompanynetworth);
+                lcQuery.AppendFormat(CultureInfo.InvariantCulture, " round((tblall.nallval / {0} ),4) as nholdpercentage, ",vnCompanynetworth);
                 // nholdingvalue is the total minus bank and promoter values, with nulls treated as
                 // 0. Example: 1,000 − (200 + 300) = 500. With a net worth of 10,000,
                 // nperholdtonetworth is then 0.05.
                 lcQuery.AppendLine(" round((nvl(tblall.nallval, 0) - (nvl(TBLCDSLBANK.nbankval, 0) + nvl(tblpromoter.npromoterval, 0))),4) as nholdingvalue, ");
-                lcQuery.AppendFormat(" round((nvl(tblall.nallval, 0) - (nvl(TBLCDSLBANK.nbankval, 0) + nvl(tblpromoter.npromoterval, 0))) / {0},4) as nperholdtonetworth ",vnCompanynetworth);
+                lcQuery.AppendFormat(CultureInfo.InvariantCulture, " round((nvl(tblall.nallval, 0) - (nvl(TBLCDSLBANK.nbankval, 0) + nvl(tblpromoter.npromoterval, 0))) / {0},4) as nperholdtonetworth ",vnCompanynetworth);
                 lcQuery.AppendLine(" from tblclearmember, tblpromoter, TBLCDSLBANK, tblall ");
 
                 // This message always carries the SQL text, whatever lbReturnError says. It is set

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Oracle.ManagedDataAccess.Types;
 
@@ -381,7 +382,7 @@ namespace TelraVio
                 vAllTran1.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate>=to_date('{0}', 'dd/mm/yyyy')  ", vStartBillDate);
                 vAllTran1.AppendFormat(" and TBLCDSLTRNHISTORYNEW.dtransactiondate<=to_date('{0}', 'dd/mm/yyyy') ", vEndBillDate);
                 if (vIsFilteramt && vFormName == "BILL")
-                { vAllTran1.AppendFormat(" and TBLCDSLBILLSUMMARY.nbillamount >{0}", nFilteramt); }
+                { vAllTran1.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nbillamount >{0}", nFilteramt); }
                 vAllTran1.AppendFormat(" union all select  TBLCDSLTRNHISTORYNEW.cclientboid,TBLCDSLTRNHISTORYNEW.nfirmnumber, ");
 
                 vAllTran1.AppendFormat(" TBLCDSLTRNHISTORYNEW.dtransactiondate,TBLCDSLTRNHISTORYNEW.CCOUNTERSETTLEMENTID, ");

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Globalization;
 
 namespace TelraVio
 {
@@ -171,7 +172,7 @@ namespace TelraVio
                             vStringHold.AppendFormat(" and TBLCDSLBOHOLDINGNEW.cclientboid in ");
                             vStringHold.AppendFormat(" (select TBLCDSLBILLSUMMARY.cclientboid ");
                             vStringHold.AppendFormat(" from TBLCDSLBILLSUMMARY  where (TBLCDSLBILLSUMMARY.dbilldate >= to_date('{0}', 'dd/mm/yyyy') and TBLCDSLBILLSUMMARY.dbilldate <= to_date('{1}', 'dd/mm/yyyy') ) ", vdBillFromdate, vdBillTodate);
-                            vStringHold.AppendFormat(" and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})", vFirmNumber, vFilteramt);
+                            vStringHold.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})", vFirmNumber, vFilteramt);
                         }
                     }
                     if (!vShowPledgeeHolding)
@@ -302,7 +303,7 @@ namespace TelraVio
                                 vStringNoHold.AppendFormat(" and TBLCDSLCLMAST.cclientboid in ");
                                 vStringNoHold.AppendFormat(" (select TBLCDSLBILLSUMMARY.cclientboid ");
                                 vStringNoHold.AppendFormat(" from TBLCDSLBILLSUMMARY  where (TBLCDSLBILLSUMMARY.dbilldate >= to_date('{0}', 'dd/mm/yyyy') and TBLCDSLBILLSUMMARY.dbilldate <= to_date('{1}', 'dd/mm/yyyy') ) ", vdBillFromdate, vdBillTodate);
-                                vStringNoHold.AppendFormat(" and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1} )", vFirmNumber, vFilteramt);
+                                vStringNoHold.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1} )", vFirmNumber, vFilteramt);
                             }
                         }
                         

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Data.OleDb;
 using System.Text;
 using System.Net.Sockets;
@@ -201,7 +202,7 @@ namespace TelraVio
                                     vStringHold.AppendFormat(" (select TBLCDSLBILLSUMMARY.cclientboid ");
                                     vStringHold.AppendFormat(" from TBLCDSLBILLSUMMARY " );
                                     vStringHold.AppendFormat(" where (TBLCDSLBILLSUMMARY.dbilldate >= to_date('{0}', 'dd/mm/yyyy') and TBLCDSLBILLSUMMARY.dbilldate <= to_date('{1}', 'dd/mm/yyyy') ) ",vdBillFromdate, vdBillTodate);
-                                    vStringHold.AppendFormat(" and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})",vFirmNumber,vFilteramt);
+                                    vStringHold.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})",vFirmNumber,vFilteramt);
                                 }
                             }
                             if (vReportDestination == "Digital" && vFormName != "BILL")
@@ -563,7 +564,7 @@ namespace TelraVio
                         vStringHold.AppendFormat(" (select TBLCDSLBILLSUMMARY.cclientboid ");
                         vStringHold.AppendFormat(" from TBLCDSLBILLSUMMARY ");
                         vStringHold.AppendFormat(" where (TBLCDSLBILLSUMMARY.dbilldate >= to_date('{0}', 'dd/mm/yyyy') and TBLCDSLBILLSUMMARY.dbilldate <= to_date('{1}', 'dd/mm/yyyy') ) ", vdBillFromdate, vdBillTodate);
-                        vStringHold.AppendFormat(" and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})", vFirmNumber, vFilteramt);
+                        vStringHold.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1})", vFirmNumber, vFilteramt);
                     }
                 }
                 if (!vShowPledgeeHolding)
@@ -722,7 +723,7 @@ namespace TelraVio
                         vStringNoHold.AppendFormat(" (select TBLCDSLBILLSUMMARY.cclientboid ");
                         vStringNoHold.AppendFormat(" from TBLCDSLBILLSUMMARY " );
                         vStringNoHold.AppendFormat(" where (TBLCDSLBILLSUMMARY.dbilldate >= to_date('{0}', 'dd/mm/yyyy') and TBLCDSLBILLSUMMARY.dbilldate <= to_date('{1}', 'dd/mm/yyyy') ) ", vdBillFromdate, vdBillTodate);
-                        vStringNoHold.AppendFormat(" and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1} )", vFirmNumber, vFilteramt);
+                        vStringNoHold.AppendFormat(CultureInfo.InvariantCulture, " and TBLCDSLBILLSUMMARY.nfirmnumber = {0} and nbillamount > {1} )", vFirmNumber, vFilteramt);
                     }
                 }
                 vStringNoHold.AppendLine("and TBLCDSLCLMAST.nfirmnumber = TBLCDSLCUSTSTHOLDER.nfirmnumber (+) ");

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Globalization;
 using System.Collections.Generic;
 
 namespace TelraVio
@@ -185,7 +186,7 @@ namespace TelraVio
                 lo_Query.AppendLine(" group by TBLCDSLLEDGER.nfirmnumber,TBLCDSLLEDGER.caccountcode ");
                 if (vLedgerBal != 0)
                 {
-                    lo_Query.AppendFormat(" having sum(TBLCDSLLEDGER.nledgerdebitamt)-sum(TBLCDSLLEDGER.nledgercreditamt) >={0} ", vLedgerBal);
+                    lo_Query.AppendFormat(CultureInfo.InvariantCulture, " having sum(TBLCDSLLEDGER.nledgerdebitamt)-sum(TBLCDSLLEDGER.nledgercreditamt) >={0} ", vLedgerBal);
                 }
                 lo_Query.AppendLine(" ) tempbal ");
                 lo_Query.AppendFormat("where TBLCDSLCOMPANY.nfirmnumber = {0} ", lnFirmNumber);

@@ -110,6 +110,25 @@ namespace TelraVio.Tests
         }
 
         [Fact]
+        public void HighValueThreshold_KeepsItsDecimalPoint_UnderACommaCulture()
+        {
+            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string lcError = null;
+                new MISReports().GetDataForHighValue(4711, 0, false, 500000.5, From, To, "", false, "", "", false, "", "", false, "", "", ref lcError);
+                new MISReports().GetDataForHighValueold(4711, 0, false, 500000.5, From, To, "", false, "", "", false, "", "", false, "", "", ref lcError);
+                AssertSql("having sum(a.t) > 500000.5", "nquantity > 500000.5");
+                Assert.DoesNotContain("500000,5", Sql);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = loCulture;
+            }
+        }
+
+        [Fact]
         public void DatabaseFailure_RethrowsWithTheQuery_OrReturnsNullWithTheMessage()
         {
             StandInServer.Fail("TBLCDSLCOURIER", "ORA-01017: invalid username/password");

@@ -110,6 +110,14 @@ namespace TelraVio.Tests
         }
 
         [Fact]
+        public void LastTransactionReport_KeepsABranchLoginToItsBranches()
+        {
+            string lcError = null;
+            new MISReports().GetDataForExceptionalreport(4711, "2026-2027", From, To, "", "", "", "", To, "Last Transaction Done Report", true, false, 0, true, "OPR", ref lcError, false);
+            AssertSql("tblCdslInetuser.cOperator='OPR'", "TBLCDSLIESUBBRANCH.cOperator='OPR'");
+        }
+
+        [Fact]
         public void HighValueThreshold_KeepsItsDecimalPoint_UnderACommaCulture()
         {
             var loCulture = System.Globalization.CultureInfo.CurrentCulture;

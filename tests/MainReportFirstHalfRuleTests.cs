@@ -56,6 +56,24 @@ namespace TelraVio.Tests
             Assert.Throws<FormatException>(() => FamilyHolding("", false, "1,x", ref lcError));
             Assert.StartsWith("Error : ", lcError);
             Assert.Throws<FormatException>(() => IsinHolding("", "1,'2'", ref lcError));
+
+            StandInServer.Reset();
+            AnswerParameterRow("Y", "Y");
+            IsinHolding("", "", ref lcError);
+            FamilyHolding("", false, " ", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            Assert.DoesNotContain("nholdingtype in", Sql);
+        }
+
+        [Fact]
+        public void IsinBoundsWithABrace_StayInsideTheTransactionCheck()
+        {
+            string lcError = null;
+            new MainReport().GetClientTranStReportZoom(4711, From, To, "", "", "", "", "", "", "", "", false, false, false, false, "INE{0}A", "INE{9}Z", false, false, false, "2026-2027", 1, "Preview", ref lcError);
+            Assert.Equal("OK", lcError);
+            new MainReport().GetClientTranStReport(4711, From, To, "2026-2027", "", "", "", "", "", "", false, "", "", false, "", false, false, false, false, false, "INE{0}A", "INE{9}Z", false, false, false, false, null, null, 1, "Preview", "N", "OPR", " ", ref lcError);
+            Assert.StartsWith("OK", lcError);
+            AssertSql("cisincode>='INE{0}A'  and TBLCDSLTRNHISTORYNEW.cisincode<= 'INE{9}Z'   ) ");
         }
 
         [Fact]

@@ -131,6 +131,14 @@ namespace TelraVio.Tests
         }
 
         [Fact]
+        public void BooksNotIssuedReport_KeepsABranchLoginToItsBranches_InBothParts()
+        {
+            string lcError = null;
+            new MainReport().GetDatadorrotroII(4711, From, To, true, "2026-2027", "OPR", ref lcError);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Sql, "tblCdslInetuser.cOperator='OPR'").Count);
+        }
+
+        [Fact]
         public void PoaInterdepositoryReport_HidesClosuresUnlessAsked_AndMarketFailHasNoSerialTest()
         {
             AnswerParameterRow("Y", "Y");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The jobs of InspectionRptConnection.cs, RptLetters.cs to RptLetters.13.cs and rptletters.6.cs.</summary>
+    /// <summary>The jobs of InspectionRptConnection.cs and of the RptLetters files, each test named after its file.</summary>
     public class InspectionRptConnectionAndRptLettersTests : StandInTest
     {
         [Fact]
@@ -99,7 +99,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters2_GetRTADematRejectionDataset()
+        public void RptLettersRtaDematRejection_GetRTADematRejectionDataset()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -111,7 +111,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters2_GetRTADematRejectionFollowListSingleData()
+        public void RptLettersRtaDematRejection_GetRTADematRejectionFollowListSingleData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -122,7 +122,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters2_GetRTADematRejectionFollowListSingleDrnData()
+        public void RptLettersRtaDematRejection_GetRTADematRejectionFollowListSingleDrnData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -133,7 +133,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters3_GetRTADematRejectionFollowDataset()
+        public void RptLettersRtaDematRejectionFollowAndWelcome_GetRTADematRejectionFollowDataset()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -145,7 +145,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters3_GetReportDataForWelcomeLetterData()
+        public void RptLettersRtaDematRejectionFollowAndWelcome_GetReportDataForWelcomeLetterData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -157,7 +157,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters4_GetClientListForWelcomeLetter()
+        public void RptLettersWelcomeLetterClients_GetClientListForWelcomeLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -168,7 +168,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters5_GetReportDataForAccountOpeningLetter()
+        public void RptLettersAccountOpeningLetter_GetReportDataForAccountOpeningLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -180,7 +180,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void Rptletters6_GetClientListForAccountOpeningLetter()
+        public void RptLettersAccountOpeningAndClosingLists_GetClientListForAccountOpeningLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -191,7 +191,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void Rptletters6_GetClientListForNoticeForCLoseLetter()
+        public void RptLettersAccountOpeningAndClosingLists_GetClientListForNoticeForCLoseLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -202,7 +202,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters7_GetClientListForCommonLetter()
+        public void RptLettersCommonLetter_GetClientListForCommonLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -213,7 +213,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters7_GetDataForCommonLetterData()
+        public void RptLettersCommonLetter_GetDataForCommonLetterData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -225,7 +225,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters7_GetClientListForDISLetter()
+        public void RptLettersCommonLetter_GetClientListForDISLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -236,7 +236,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters8_GetDataForRTARematSetupLetterdata()
+        public void RptLettersRtaRematLetters_GetDataForRTARematSetupLetterdata()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -248,7 +248,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters8_GetRTAListForRTARematRejectionLetter()
+        public void RptLettersRtaRematLetters_GetRTAListForRTARematRejectionLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -259,7 +259,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters8_GetRRNForRTARematRejectionLetter()
+        public void RptLettersRtaRematLetters_GetRRNForRTARematRejectionLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -270,7 +270,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters9_GetDataForClientRematCloseLetterData()
+        public void RptLettersClientDestatRejectionAndRematClose_GetDataForClientRematCloseLetterData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -282,7 +282,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters9_GetBoSingleClientDestatRejection()
+        public void RptLettersClientDestatRejectionAndRematClose_GetBoSingleClientDestatRejection()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -293,7 +293,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters9_GetSingleDrnClientDestatRejection()
+        public void RptLettersClientDestatRejectionAndRematClose_GetSingleDrnClientDestatRejection()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -304,7 +304,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters10_GetDataClientDestatRejectionData()
+        public void RptLettersClientDestatSetup_GetDataClientDestatRejectionData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -316,7 +316,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters10_GetBoSingleClientDestatSetup()
+        public void RptLettersClientDestatSetup_GetBoSingleClientDestatSetup()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -327,7 +327,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters10_GetSingleDrnClientDestatSetup()
+        public void RptLettersClientDestatSetup_GetSingleDrnClientDestatSetup()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -338,7 +338,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters11_GetDataRTADestateRejectLetterdata()
+        public void RptLettersRtaDestatRejectionAndPending_GetDataRTADestateRejectLetterdata()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -350,7 +350,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters11_GetRTADestatPendingListSingleData()
+        public void RptLettersRtaDestatRejectionAndPending_GetRTADestatPendingListSingleData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -361,7 +361,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters11_GetRTADestatPendListSingleDrnData()
+        public void RptLettersRtaDestatRejectionAndPending_GetRTADestatPendListSingleDrnData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -372,7 +372,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters12_GetReportDestatRTAPendingdataset()
+        public void RptLettersDestatRtaPendingAndDematClientRejection_GetReportDestatRTAPendingdataset()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -384,7 +384,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters12_GetBoSingleForDematClientRejection()
+        public void RptLettersDestatRtaPendingAndDematClientRejection_GetBoSingleForDematClientRejection()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -395,7 +395,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters12_GetDRNDetailsForDematClientRejection()
+        public void RptLettersDestatRtaPendingAndDematClientRejection_GetDRNDetailsForDematClientRejection()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -406,7 +406,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters13_GetDematClientRejectionData()
+        public void RptLettersDematSetupAndClientRejection_GetDematClientRejectionData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -418,7 +418,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void RptLetters13_GetBoSingleClientDematSetupLetter()
+        public void RptLettersDematSetupAndClientRejection_GetBoSingleClientDematSetupLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The jobs of MISReports.cs to MISReports.25.cs and MISReportsClass.cs.</summary>
+    /// <summary>The jobs of the MISReports files and MISReportsClass.cs, each test named after its file.</summary>
     public class MISReportsTests : StandInTest
     {
         [Fact]
@@ -43,7 +43,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports2_GetDataForDebitCreditAging()
+        public void MISReportsDebitCreditAging_GetDataForDebitCreditAging()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -54,7 +54,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports3_GetDataForDebitCreditAgingFOR3year()
+        public void MISReportsDebitCreditAgingForThreeYears_GetDataForDebitCreditAgingFOR3year()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -65,7 +65,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports3_GetListForDematRequesttype()
+        public void MISReportsDebitCreditAgingForThreeYears_GetListForDematRequesttype()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -76,7 +76,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports4_GetDataForMainDematList()
+        public void MISReportsDematList_GetDataForMainDematList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -87,7 +87,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports4_GetDataForDRFDematDetail()
+        public void MISReportsDematList_GetDataForDRFDematDetail()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -98,7 +98,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports5_GetDataForMainDeStatList()
+        public void MISReportsDestatRematRestatLists_GetDataForMainDeStatList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -109,7 +109,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports5_GetDataForMainRematList()
+        public void MISReportsDestatRematRestatLists_GetDataForMainRematList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -120,7 +120,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports5_GetDataForMainRestatList()
+        public void MISReportsDestatRematRestatLists_GetDataForMainRestatList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -131,7 +131,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports6_GetDataForDematDestatReg()
+        public void MISReportsDematDestatRegister_GetDataForDematDestatReg()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -142,7 +142,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports6_GetCertificateImageData()
+        public void MISReportsDematDestatRegister_GetCertificateImageData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -153,7 +153,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports6_GetDataForDigitalSTATUS()
+        public void MISReportsDematDestatRegister_GetDataForDigitalSTATUS()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -164,7 +164,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports7_GetDirectCDSLData()
+        public void MISReportsDirectCdsl_GetDirectCDSLData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -175,7 +175,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports8_GetDataForDPC2()
+        public void MISReportsDpForms_GetDataForDPC2()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -186,7 +186,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports8_GetBoDPC2Single()
+        public void MISReportsDpForms_GetBoDPC2Single()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -197,7 +197,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports8_GetDataForDPF()
+        public void MISReportsDpForms_GetDataForDPF()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -208,7 +208,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports8_GetDataForDPG1()
+        public void MISReportsDpForms_GetDataForDPG1()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -219,7 +219,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports9_GetDataForDpperformenceZoom()
+        public void MISReportsDpPerformance_GetDataForDpperformenceZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -230,7 +230,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports9_GetDataForDPT1()
+        public void MISReportsDpPerformance_GetDataForDPT1()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -241,7 +241,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports10_GetDataForExceptionalreport()
+        public void MISReportsExceptionalReport_GetDataForExceptionalreport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -252,7 +252,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports11_GetDataForSuspendedIsinHoldreport()
+        public void MISReportsSuspendedIsinHolding_GetDataForSuspendedIsinHoldreport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -263,7 +263,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports12_GstTaxpayable()
+        public void MISReportsGstTaxPayable_GstTaxpayable()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -275,7 +275,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports13_GetClientListForHighValue()
+        public void MISReportsHighValueClientList_GetClientListForHighValue()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -286,7 +286,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports14_GetDataForHighValue()
+        public void MISReportsHighValue_GetDataForHighValue()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -297,7 +297,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports15_GetDataForHighValueold()
+        public void MISReportsHighValueOld_GetDataForHighValueold()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -308,7 +308,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports16_GetDataForHoldingPatterClient()
+        public void MISReportsHoldingPatternClient_GetDataForHoldingPatterClient()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -319,7 +319,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports16_GetDataForHoldingPatterClientZoom()
+        public void MISReportsHoldingPatternClient_GetDataForHoldingPatterClientZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -330,7 +330,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports17_GetDataForHoldingPatterIsinZoom()
+        public void MISReportsHoldingPatternIsinAndImportBatch_GetDataForHoldingPatterIsinZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -341,7 +341,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports17_GetDataForHoldingPatterIsin()
+        public void MISReportsHoldingPatternIsinAndImportBatch_GetDataForHoldingPatterIsin()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -352,7 +352,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports17_GetDataForImportBatch()
+        public void MISReportsHoldingPatternIsinAndImportBatch_GetDataForImportBatch()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -363,7 +363,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports17_GetListForImportExport()
+        public void MISReportsHoldingPatternIsinAndImportBatch_GetListForImportExport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -374,7 +374,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports18_GetDataForImportExport()
+        public void MISReportsImportExport_GetDataForImportExport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -385,7 +385,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports18_GetDataForImportExportErrorDet()
+        public void MISReportsImportExport_GetDataForImportExportErrorDet()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -396,7 +396,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports18_GetInstscanImageData()
+        public void MISReportsImportExport_GetInstscanImageData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -407,7 +407,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports19_GetDataForSummaryMakercheckerZoom()
+        public void MISReportsMakerCheckerSummaryZoom_GetDataForSummaryMakercheckerZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -418,7 +418,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports20_GetDataForModifyClient()
+        public void MISReportsModifiedClients_GetDataForModifyClient()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -429,7 +429,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports21_GetDataForOnLineOffLine()
+        public void MISReportsOnlineOffline_GetDataForOnLineOffLine()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -441,7 +441,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports22_GetDataForPledge()
+        public void MISReportsPledge_GetDataForPledge()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -452,7 +452,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports22_GetDataForPledgeZoom()
+        public void MISReportsPledge_GetDataForPledgeZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -463,7 +463,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetClientListForAmcRefund()
+        public void MISReportsSmsEmailAndNetworth_GetClientListForAmcRefund()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -474,7 +474,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetDataForNetworth()
+        public void MISReportsSmsEmailAndNetworth_GetDataForNetworth()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -485,7 +485,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetListForDPSMSEmailSTATUS()
+        public void MISReportsSmsEmailAndNetworth_GetListForDPSMSEmailSTATUS()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -497,7 +497,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetDataForSMSSTATUS()
+        public void MISReportsSmsEmailAndNetworth_GetDataForSMSSTATUS()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -508,7 +508,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetClientListForSMSLetter()
+        public void MISReportsSmsEmailAndNetworth_GetClientListForSMSLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -519,7 +519,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports23_GetDataForEmailTranSTATUS()
+        public void MISReportsSmsEmailAndNetworth_GetDataForEmailTranSTATUS()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -530,7 +530,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports24_GetDataForEMAILSTATUS()
+        public void MISReportsEmailStatusAndSubBrokerTracker_GetDataForEMAILSTATUS()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -541,7 +541,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports24_GetClientListForEmailLetter()
+        public void MISReportsEmailStatusAndSubBrokerTracker_GetClientListForEmailLetter()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -552,7 +552,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports24_GetDataForSubbrokertracker()
+        public void MISReportsEmailStatusAndSubBrokerTracker_GetDataForSubbrokertracker()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -563,7 +563,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports25_GetDataForSubbrokertrackerZoom()
+        public void MISReportsSubBrokerTrackerZoom_GetDataForSubbrokertrackerZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -575,7 +575,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports25_GetDataForSubbrokertrackerSubZoom()
+        public void MISReportsSubBrokerTrackerZoom_GetDataForSubbrokertrackerSubZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -586,7 +586,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MISReports25_GetDataForTranBreakupSubZoom()
+        public void MISReportsSubBrokerTrackerZoom_GetDataForTranBreakupSubZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;

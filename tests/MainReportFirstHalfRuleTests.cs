@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The rules, branches and error paths under the jobs of MainReport.cs to MainReport.26.cs and the pieces beside them.</summary>
+    /// <summary>The rules, branches and error paths under the jobs of MainReportFirstHalfTests.cs.</summary>
     public class MainReportFirstHalfRuleTests : StandInTest
     {
         private static DataSet FamilyHolding(string vFamilyUds, bool vShowValue, string vType, ref string lcError)

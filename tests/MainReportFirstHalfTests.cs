@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The jobs of MainReport.cs to MainReport.26.cs, MainReport.PledgeReport.cs, MainReporting.cs and MainReport_ClientFinancialStNew.cs.</summary>
+    /// <summary>The jobs of the first half of the MainReport files, with MainReporting.cs and MainReport_ClientFinancialStNew.cs, each test named after its file.</summary>
     public class MainReportFirstHalfTests : StandInTest
     {
         [Fact]
@@ -118,7 +118,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport2_GetDataForFeeBillSummary()
+        public void MainReportFeeBills_GetDataForFeeBillSummary()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -129,7 +129,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport2_GetDataForClientBillFeeTranDet()
+        public void MainReportFeeBills_GetDataForClientBillFeeTranDet()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -140,7 +140,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport2_GetListForBranch()
+        public void MainReportFeeBills_GetListForBranch()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -151,7 +151,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport3_GetDataForBranchClientholdingquery()
+        public void MainReportBranchHolding_GetDataForBranchClientholdingquery()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -163,7 +163,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport3_GetDataForBranchClientholdingZoomquery()
+        public void MainReportBranchHolding_GetDataForBranchClientholdingZoomquery()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -174,7 +174,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport5_ClientFreezeUnFreezeData()
+        public void MainReportClientFreeze_ClientFreezeUnFreezeData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -185,7 +185,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport6_GetClientBillFeesChgData()
+        public void MainReportFamilyHoldingAndClientRisk_GetClientBillFeesChgData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -196,7 +196,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport6_GetDataForClientRisk()
+        public void MainReportFamilyHoldingAndClientRisk_GetDataForClientRisk()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -207,7 +207,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport6_GetDataForFamilyClientholdingquery()
+        public void MainReportFamilyHoldingAndClientRisk_GetDataForFamilyClientholdingquery()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -219,7 +219,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport7_GetListForFamily()
+        public void MainReportGlobalLists_GetListForFamily()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -230,7 +230,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport7_GetBoGlobSingle()
+        public void MainReportGlobalLists_GetBoGlobSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -241,7 +241,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport7_GetGlobMarketdate()
+        public void MainReportGlobalLists_GetGlobMarketdate()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -253,7 +253,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport8_ClientTranstquery_ViaGetClientTranStReport()
+        public void MainReportClientTransactionQueryByLogin_ClientTranstquery_ViaGetClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -263,7 +263,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport9_Clientholdingquery_ViaGetClientHoldingReport()
+        public void MainReportClientHoldingQueryAtNewRate_Clientholdingquery_ViaGetClientHoldingReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -273,7 +273,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport10_ClientFinancialStquery_ViaGetClientFinancialStReport()
+        public void MainReportClientFinancialStatementQuery_ClientFinancialStquery_ViaGetClientFinancialStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -283,7 +283,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport11_GetBoHoldingSingle()
+        public void MainReportBoHolding_GetBoHoldingSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -294,7 +294,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport11_GetGlobBoHolding()
+        public void MainReportBoHolding_GetGlobBoHolding()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -305,7 +305,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport13_GetClientHoldingReport()
+        public void MainReportClientHoldingReport_GetClientHoldingReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -317,7 +317,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport14_GetClientTranStReportZoom()
+        public void MainReportClientTransactionStatementZoom_GetClientTranStReportZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -329,7 +329,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport15_GetClientFinancialStSingle()
+        public void MainReportClientFinancialStatementSingle_GetClientFinancialStSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -340,7 +340,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport16_GetBoTranSingle()
+        public void MainReportBoTransactionSingle_GetBoTranSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -351,7 +351,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport17_GetClientTranStReport()
+        public void MainReportClientTransactionStatement_GetClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -363,7 +363,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport18_GetCombBillReport()
+        public void MainReportCombinedBill_GetCombBillReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -375,7 +375,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport19_GetClientFinancialStSingle()
+        public void MainReportClientFinancialStatementForPeriod_GetClientFinancialStSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -386,7 +386,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport20_HoldingTypeWiseReportData()
+        public void MainReportHoldingTypeWise_HoldingTypeWiseReportData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -398,7 +398,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport21_GetDataForIsinClientholdingquery()
+        public void MainReportIsinHolding_GetDataForIsinClientholdingquery()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -410,7 +410,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport21_GetListForIsin()
+        public void MainReportIsinHolding_GetListForIsin()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -421,7 +421,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport22_GetListForIsinIPO()
+        public void MainReportIsinPledgeAndTransaction_GetListForIsinIPO()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -432,7 +432,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport22_GetDataForIsinPledge()
+        public void MainReportIsinPledgeAndTransaction_GetDataForIsinPledge()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -443,7 +443,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport22_GetListForIsinPledge()
+        public void MainReportIsinPledgeAndTransaction_GetListForIsinPledge()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -454,7 +454,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport22_GetListForIsinTran()
+        public void MainReportIsinPledgeAndTransaction_GetListForIsinTran()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -465,7 +465,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport22_GetDataForIsinTransaction()
+        public void MainReportIsinPledgeAndTransaction_GetDataForIsinTransaction()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -476,7 +476,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport23_IsinTranstquery_ViaGetDataForIsinTransaction()
+        public void MainReportQueryThreadsAndIsinTransactionQuery_IsinTranstquery_ViaGetDataForIsinTransaction()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -486,7 +486,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport24_GetReportDataForClientWiseBillSummary()
+        public void MainReportObligationBills_GetReportDataForClientWiseBillSummary()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -498,7 +498,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport24_GetObligationbillClList()
+        public void MainReportObligationBills_GetObligationbillClList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -509,7 +509,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport24_GetObligationbillMain()
+        public void MainReportObligationBills_GetObligationbillMain()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -520,7 +520,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport25_GetObligationBillData()
+        public void MainReportObligationBillData_GetObligationBillData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -532,7 +532,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport26_OffmktBuyersData()
+        public void MainReportOffMarketBuyersAndDpu9_OffmktBuyersData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -544,7 +544,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport26_DPU9Data()
+        public void MainReportOffMarketBuyersAndDpu9_DPU9Data()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -555,7 +555,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport26_OffmktBuyersRegData()
+        public void MainReportOffMarketBuyersAndDpu9_OffmktBuyersRegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;

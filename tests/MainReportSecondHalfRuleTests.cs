@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The rules, branches and error paths under the jobs of MainReport.27.cs to MainReport.53.cs.</summary>
+    /// <summary>The rules, branches and error paths under the jobs of MainReportSecondHalfTests.cs.</summary>
     public class MainReportSecondHalfRuleTests : StandInTest
     {
         [Fact]

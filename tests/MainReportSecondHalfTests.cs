@@ -6,11 +6,11 @@ using Xunit;
 
 namespace TelraVio.Tests
 {
-    /// <summary>The jobs of MainReport.27.cs to MainReport.53.cs.</summary>
+    /// <summary>The jobs of the second half of the MainReport files, each test named after its file.</summary>
     public class MainReportSecondHalfTests : StandInTest
     {
         [Fact]
-        public void MainReport27_PoaNormalReportData()
+        public void MainReportPoaNormalReport_PoaNormalReportData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetlastclrate", "Y", "cgetfacevalue", "Y"));
             string lcError = null;
@@ -21,7 +21,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport28_GetNomineeMinor()
+        public void MainReportMinorClients_GetNomineeMinor()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -32,7 +32,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport28_GetMinorclient()
+        public void MainReportMinorClients_GetMinorclient()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -43,7 +43,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport29_ReportBankReconcilationData()
+        public void MainReportBankReconciliation_ReportBankReconcilationData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -55,7 +55,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport30_GetBoSetup()
+        public void MainReportBoSetupAndMinorClients_GetBoSetup()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -66,7 +66,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport30_GetNomineeMinor()
+        public void MainReportBoSetupAndMinorClients_GetNomineeMinor()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -77,7 +77,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport30_GetMinorclient()
+        public void MainReportBoSetupAndMinorClients_GetMinorclient()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -88,7 +88,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport30_GetBranchData()
+        public void MainReportBoSetupAndMinorClients_GetBranchData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -99,7 +99,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport31_GetData()
+        public void MainReportInventoryMaintenance_GetData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -110,7 +110,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport31_GetRptAllInventMaintainData()
+        public void MainReportInventoryMaintenance_GetRptAllInventMaintainData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -121,7 +121,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport31_GetRptAllInventMaintainDataZoom()
+        public void MainReportInventoryMaintenance_GetRptAllInventMaintainDataZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -132,7 +132,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport32_GetRptLotWiseInventMaintainData()
+        public void MainReportChequeBooksIssuedToPoa_GetRptLotWiseInventMaintainData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -143,7 +143,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport32_GetRptChqBookIssueToPoaData()
+        public void MainReportChequeBooksIssuedToPoa_GetRptChqBookIssueToPoaData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -154,7 +154,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport32_GetPOAListData()
+        public void MainReportChequeBooksIssuedToPoa_GetPOAListData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -165,7 +165,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetPoaIssueZoomData()
+        public void MainReportChequeAndSlipBookRegisters_GetPoaIssueZoomData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -176,7 +176,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetRptChqBookStopRegData()
+        public void MainReportChequeAndSlipBookRegisters_GetRptChqBookStopRegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -187,7 +187,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetRptPoaChqBookStopRegData()
+        public void MainReportChequeAndSlipBookRegisters_GetRptPoaChqBookStopRegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -198,7 +198,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetRptSlipBookPendingSummaryData()
+        public void MainReportChequeAndSlipBookRegisters_GetRptSlipBookPendingSummaryData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -209,7 +209,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetRptChqNotAllotedData()
+        public void MainReportChequeAndSlipBookRegisters_GetRptChqNotAllotedData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -220,7 +220,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport33_GetRptSlipBookSummaryData()
+        public void MainReportChequeAndSlipBookRegisters_GetRptSlipBookSummaryData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -231,7 +231,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport34_GetRptCheqBookIssueInfo()
+        public void MainReportChequeIssueInfo_GetRptCheqBookIssueInfo()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -242,7 +242,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport34_GetChqIssueZoomData()
+        public void MainReportChequeIssueInfo_GetChqIssueZoomData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -253,7 +253,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport34_GetClientListForClientWiseNillSummary()
+        public void MainReportChequeIssueInfo_GetClientListForClientWiseNillSummary()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -264,7 +264,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport35_GetReportDataForClientWiseBillSummary()
+        public void MainReportCourier_GetReportDataForClientWiseBillSummary()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -276,7 +276,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport35_GetCourierList()
+        public void MainReportCourier_GetCourierList()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -287,7 +287,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport35_GetDataForCourierMaster()
+        public void MainReportCourier_GetDataForCourierMaster()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -298,7 +298,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport36_GetDataForDematReconSummary()
+        public void MainReportDematReconSummary_GetDataForDematReconSummary()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -309,7 +309,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport37_GetDataForDematReconDetails()
+        public void MainReportDematReconDetails_GetDataForDematReconDetails()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -320,7 +320,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport38_ReportNomineeRegData()
+        public void MainReportNomineeRegister_ReportNomineeRegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -331,7 +331,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport39_ReportPOARegData()
+        public void MainReportPoaAndUccRegisters_ReportPOARegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -342,7 +342,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport39_GetBoSingle()
+        public void MainReportPoaAndUccRegisters_GetBoSingle()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -353,7 +353,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport39_ReportUCCRegData()
+        public void MainReportPoaAndUccRegisters_ReportUCCRegData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -364,7 +364,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport39_GetSingleClientListForClPledge()
+        public void MainReportPoaAndUccRegisters_GetSingleClientListForClPledge()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -375,7 +375,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport40_GetDataForClientTranStReport()
+        public void MainReportClientTransactionStatementData_GetDataForClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -387,7 +387,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport41_ClientTranstquery_ViaGetDataForClientTranStReport()
+        public void MainReportClientTransactionQueryWithNoHolding_ClientTranstquery_ViaGetDataForClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -397,7 +397,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport42_Clientholdingquery_ViaGetDataForClientTranStReport()
+        public void MainReportClientHoldingQuery_Clientholdingquery_ViaGetDataForClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -407,7 +407,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport43_GetDataForExceptionalHoldReport()
+        public void MainReportExceptionalHolding_GetDataForExceptionalHoldReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cgetlastclrate", "Y"));
             string lcError = null;
@@ -419,7 +419,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport44_ExceptionalClientholdingquery_ViaGetDataForExceptionalHoldReport()
+        public void MainReportExceptionalHoldingQuery_ExceptionalClientholdingquery_ViaGetDataForExceptionalHoldReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cgetlastclrate", "Y"));
             string lcError = null;
@@ -429,7 +429,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport45_GetClosongACDataForLetter_ViaGetDataForClientTranStReport()
+        public void MainReportClosedAccountLetter_GetClosongACDataForLetter_ViaGetDataForClientTranStReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1", "cgetfacevalue", "Y", "cGetlastclrate", "Y"));
             string lcError = null;
@@ -439,7 +439,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport46_GetListForTranHoldReport()
+        public void MainReportTransactionType_GetListForTranHoldReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -450,7 +450,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport46_TransactionTypeData()
+        public void MainReportTransactionType_TransactionTypeData()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -462,7 +462,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport47_GetDataForProfitAndLoss()
+        public void MainReportProfitAndLoss_GetDataForProfitAndLoss()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -474,7 +474,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport48_GetCombineDataForTrialBalanceReport()
+        public void MainReportTrialBalance_GetCombineDataForTrialBalanceReport()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -485,7 +485,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport49_GetDatadorrotroI()
+        public void MainReportAccountOpening_GetDatadorrotroI()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -496,7 +496,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport49_GetDatadorrotroII()
+        public void MainReportAccountOpening_GetDatadorrotroII()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -507,7 +507,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport50_BillMainZoom()
+        public void MainReportBillMainZoom_BillMainZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -518,7 +518,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport51_BillDetZoom()
+        public void MainReportBillDetailZoom_BillDetZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
@@ -529,7 +529,7 @@ namespace TelraVio.Tests
         }
 
         [Fact]
-        public void MainReport52_JVCBMainZoom()
+        public void MainReportJournalCashBankZoom_JVCBMainZoom()
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;

@@ -10,6 +10,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Globalization;
 
 namespace TelraVio
 {
@@ -171,7 +172,7 @@ bool     vIsBranchlogin,                                            string      
                     li_query.AppendFormat(" ( select TBLCDSLHOLDINGTYPE.nholdingtype, TBLCDSLHOLDINGTYPE.choldingtypedescription ");
                     li_query.AppendFormat(" from TBLCDSLHOLDINGTYPE where TBLCDSLHOLDINGTYPE.nholdingtype in ({0})), ", vHoldTypeOption);
                     li_query.AppendFormat("  holdingvalue as     ");
-                    li_query.AppendFormat("  (select sum(isinholding.ntotalholdingqty * dpcdsl.closingrate(isinholding.cisincode,'{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy"), cGetfacevalue, cGetlastclrate);
+                    li_query.AppendFormat("  (select sum(isinholding.ntotalholdingqty * dpcdsl.closingrate(isinholding.cisincode,'{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), cGetfacevalue, cGetlastclrate);
                     li_query.AppendFormat("               .getrate()) as totalholdingvalue  ");
                     li_query.AppendFormat("     from (select TBLCDSLBOHOLDINGNEW.cisincode, sum(TBLCDSLBOHOLDINGNEW.nholdingqty) as ntotalholdingqty ");
                     li_query.AppendFormat("              from TBLCDSLBOHOLDINGNEW ");
@@ -197,7 +198,7 @@ bool     vIsBranchlogin,                                            string      
                         // together with its rate. It is not branch-filtered, but the outer branch
                         // condition limits which holdings join to it.
                         li_query.AppendFormat("          (select distinct TBLCDSLBOHOLDINGNEW.cisincode,                          ");
-                        li_query.AppendFormat("                            dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode, '{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy"), cGetfacevalue, cGetlastclrate);
+                        li_query.AppendFormat("                            dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode, '{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), cGetfacevalue, cGetlastclrate);
                         li_query.AppendFormat("                            .getrate() as clrate                               ");
                         li_query.AppendFormat("              from TBLCDSLBOHOLDINGNEW                                             ");
                         li_query.AppendFormat("             where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);

@@ -10,6 +10,7 @@
 using TelraVio;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -146,7 +147,7 @@ namespace TelraVio
                             lcQuery.AppendFormat(@"  holdingvalue as     ");
                             // The date and both parameter values go into closingrate as quoted
                             // strings in dd/MM/yyyy form, not as DATE values.
-                            lcQuery.AppendFormat(@"  (select sum(isinholding.ntotalholdingqty * dpcdsl.closingrate(isinholding.cisincode,'{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy"), lcfacevalue, lcclosingrate);
+                            lcQuery.AppendFormat(@"  (select sum(isinholding.ntotalholdingqty * dpcdsl.closingrate(isinholding.cisincode,'{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), lcfacevalue, lcclosingrate);
                             lcQuery.AppendFormat(@"               .getrate()) as totalholdingvalue  ");
                             lcQuery.AppendFormat(@"     from (select TBLCDSLBOHOLDINGNEW.cisincode, sum(TBLCDSLBOHOLDINGNEW.nholdingqty) as ntotalholdingqty ");
                             lcQuery.AppendFormat(@"              from TBLCDSLBOHOLDINGNEW ");
@@ -167,7 +168,7 @@ namespace TelraVio
                             // chosen types, and clexposure then joins each holding row to it,
                             // rather than calling the function per holding row.
                             lcQuery.AppendFormat(@"          (select distinct TBLCDSLBOHOLDINGNEW.cisincode,                          ");
-                            lcQuery.AppendFormat(@"                            dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode, '{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy"), lcfacevalue, lcclosingrate);
+                            lcQuery.AppendFormat(@"                            dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode, '{0}','{1}','{2}') ", vMrkdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), lcfacevalue, lcclosingrate);
                             lcQuery.AppendFormat(@"                            .getrate() as clrate                               ");
                             lcQuery.AppendFormat(@"              from TBLCDSLBOHOLDINGNEW                                             ");
                             lcQuery.AppendFormat(@"             where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmnumber);

@@ -3,6 +3,7 @@ namespace TelraVio
     using System;
     using Ionic.Zip;
     using System.Data;
+    using System.Globalization;
     using System.Net.Http;
 
     public partial class MainReport : ValidateConnection
@@ -17,11 +18,11 @@ namespace TelraVio
                 // Previous Balance
                 lcSqlStatement = string.Format("select distinct to_date('{0}', 'dd/mm/yyyy') as dinwarddate," +
                              "TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK as nslipbook, ", vFromDate.ToString("dd/MM/yyyy"));
-                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',11) AS nTOTINWARD, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy"));
-                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',12)  AS nTOTOUTWARD, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy"));
-                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',13)  as nTOTOUTWARDbranch, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy"));
-                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}', 14)  as nTOTOUTWARDPOA, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy"));
-                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}', 15)  as nTOTDISTROY, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy"));
+                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',11) AS nTOTINWARD, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',12)  AS nTOTOUTWARD, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}',13)  as nTOTOUTWARDbranch, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}', 14)  as nTOTOUTWARDPOA, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcSqlStatement += string.Format(" dpcdsl.pk_reportquery.fn_rptchqinwardslipbal({0},TBLCDSLCHQBOOKINWARD.NNOOFSLIPSPERBOOK,'{1}', 15)  as nTOTDISTROY, ", vFirmnumber, vFromDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
                 lcSqlStatement += string.Format(" 0 as nflag  From TBLCDSLCHQBOOKINWARD ");
                 lcSqlStatement += string.Format(" Where TBLCDSLCHQBOOKINWARD.nfirmnumber = {0} ", vFirmnumber);
                 lcSqlStatement += string.Format(" AND TBLCDSLCHQBOOKINWARD.dinwarddate < to_date('{0}', 'dd/mm/yyyy') ", vFromDate.ToString("dd/MM/yyyy"));

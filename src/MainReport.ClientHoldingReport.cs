@@ -3,6 +3,7 @@ using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Diagnostics;
 using System.Linq;
@@ -283,7 +284,7 @@ namespace TelraVio
                     lsClientQuery1st = new StringBuilder();
                     lsClientQuery2nd = new StringBuilder();
 
-                    Clientholdingquery(lsClientQuery1st, lsClientQuery2nd, vSHOWVALUATION, vDigitalje, vFirmnumber, vMARKETDATE.Date.ToString("dd/MM/yyyy"), vFROMDATE.Date.ToString("dd/MM/yyyy"), vEXCHANGEID, vREPORTOUTPUTTYPE, vShowPledgeHolding, vIsNoholding, vIsPermanentAddress,
+                    Clientholdingquery(lsClientQuery1st, lsClientQuery2nd, vSHOWVALUATION, vDigitalje, vFirmnumber, vMARKETDATE.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), vFROMDATE.Date.ToString("dd/MM/yyyy"), vEXCHANGEID, vREPORTOUTPUTTYPE, vShowPledgeHolding, vIsNoholding, vIsPermanentAddress,
                            MainWhereCondition, lsHoldingQueryOptn2, "HoldingNew", vFinancialYear, vFROMDATE.Date.ToString("dd/MM/yyyy"), false, " ", " ", false, 0.00, " ", " ", vcgetfacevalue, vcgetlastclrate, vIsnewrate);
 
 

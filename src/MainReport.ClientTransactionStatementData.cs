@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 namespace TelraVio
@@ -462,7 +463,7 @@ namespace TelraVio
                         vIsShowVal,
                         string.Empty,
                         -1,
-                        vMarketdate.Date.ToString("dd/MM/yyyy"), 
+                        vMarketdate.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), 
                         vHoldDate.Date.ToString("dd/MM/yyyy"),
                         vnExchId,
                         vcDestination, 
@@ -493,7 +494,7 @@ namespace TelraVio
                         vIsShowVal,
                         string.Empty,
                         vnFirmnumber,
-                        vMarketdate.Date.ToString("dd/MM/yyyy"), vHoldDate.Date.ToString("dd/MM/yyyy"),
+                        vMarketdate.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), vHoldDate.Date.ToString("dd/MM/yyyy"),
                        vnExchId,
                        vcDestination, 
                        lbProduct, 

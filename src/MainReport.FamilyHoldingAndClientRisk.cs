@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -236,10 +237,10 @@ namespace TelraVio
                     {
                         // The rate is computed per group by the database function, using the
                         // closing date and the two parameter flags as text arguments.
-                        lcQry.AppendFormat("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate() as nrate, ", vClosingDate.ToString("dd/MM/yyyy"), vCgetfacevalue, vCGetlastclrate);
+                        lcQry.AppendFormat("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate() as nrate, ", vClosingDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), vCgetfacevalue, vCGetlastclrate);
                         // Value is total quantity times rate. Example: quantities 100 and 50 at
                         // rate 12.5 give NHOLDINGQTY 150 and namt 1875.
-                        lcQry.AppendFormat("sum(nvl(TBLCDSLBOHOLDINGNEW.NHOLDINGQTY,0))*dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate()  as namt, ", vClosingDate.ToString("dd/MM/yyyy"), vCgetfacevalue, vCGetlastclrate);
+                        lcQry.AppendFormat("sum(nvl(TBLCDSLBOHOLDINGNEW.NHOLDINGQTY,0))*dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate()  as namt, ", vClosingDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), vCgetfacevalue, vCGetlastclrate);
                         lcQry.AppendFormat(" TO_DATE('{0}','dd/mm/yyyy') as dmrkdate, ", vClosingDate.ToString("dd/MM/yyyy"));
                     }
                     else

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Oracle.ManagedDataAccess.Client;
 namespace TelraVio
 {
@@ -101,11 +102,11 @@ namespace TelraVio
                                       "sum(a.TOTPOA) as nTOTOUTWARDPOA,sum(a.TOTDISTROY) as nTOTDISTROY,a.flag as nflag ");
                 lcQry += string.Format(" from ( ");
                 lcQry += string.Format("select to_date('{0}','dd/mm/yyyy') as dinwarddate, ", vFromDate.ToString(@"dd/MM/yyyy"));
-                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',11) AS TOTINWARD, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy"));
-                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',12) AS TOTOUTWARD, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy"));
-                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',13) as TOTOUTWARDbranch, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy"));
-                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',14) as TOTPOA, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy"));
-                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',15) as TOTDISTROY,0 as flag ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy"));
+                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',11) AS TOTINWARD, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',12) AS TOTOUTWARD, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',13) as TOTOUTWARDbranch, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',14) as TOTPOA, ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy", CultureInfo.InvariantCulture));
+                lcQry += string.Format("       dpcdsl.pk_reportquery.fn_rptchqinwardbalforsl({0},'{1}',15) as TOTDISTROY,0 as flag ", vFirmnumber, vFromDate.ToString(@"dd/MM/yyyy", CultureInfo.InvariantCulture));
                 lcQry += string.Format("  From dual ");
 
                 lcQry += string.Format(" union all ");

@@ -180,8 +180,8 @@ namespace TelraVio
                         // With vShowValue, the rate comes from dpcdsl.closingrate for each row,
                         // using the closing date and the firm's two flags. The amount is summed
                         // quantity times that rate, so 100 units at 12.5 give 1250.
-                        lcQuery.AppendFormat("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate() as nrate, ", vClosingDate.ToString("dd/MM/yyyy"), facevalue, lastclosingrate);
-                        lcQuery.AppendFormat("sum(nvl(TBLCDSLBOHOLDINGNEW.NHOLDINGQTY,0))*dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate()  as namt, ", vClosingDate.ToString("dd/MM/yyyy"), facevalue, lastclosingrate);
+                        lcQuery.AppendFormat("dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate() as nrate, ", vClosingDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), facevalue, lastclosingrate);
+                        lcQuery.AppendFormat("sum(nvl(TBLCDSLBOHOLDINGNEW.NHOLDINGQTY,0))*dpcdsl.closingrate(TBLCDSLBOHOLDINGNEW.cisincode,'{0}','{1}','{2}').getrate()  as namt, ", vClosingDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), facevalue, lastclosingrate);
                         lcQuery.AppendFormat(" TO_DATE('{0}','dd/mm/yyyy') as dmrkdate, ", vClosingDate.ToString("dd/MM/yyyy"));
                     }
                     else

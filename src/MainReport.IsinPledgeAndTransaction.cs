@@ -11,6 +11,7 @@
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Text;
 
@@ -191,7 +192,7 @@ namespace TelraVio
                     // The rate function gets the ISIN, the market date and both settings, and its
                     // result multiplies the summed quantity, with null quantities counted as zero.
                     // Example: quantities 60 and 40 at a rate of 25.5 give 100 × 25.5 = 2550.
-                    stringBuilder.AppendFormat("sum(nvl(TBLCDSLPLEDGEDTL.nQuantity,0))*dpcdsl.closingrate('{0}','{1}','{2}','{3}').getrate()  as nPledgevalue, ", EscapeSql(vIsinCode), vMarketdate.ToString("dd/MM/yyyy"), arg, arg2);
+                    stringBuilder.AppendFormat("sum(nvl(TBLCDSLPLEDGEDTL.nQuantity,0))*dpcdsl.closingrate('{0}','{1}','{2}','{3}').getrate()  as nPledgevalue, ", EscapeSql(vIsinCode), vMarketdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), arg, arg2);
                     stringBuilder.AppendLine("TBLCDSLPLEDGEDTL.cPledgeeboid,TBLCDSLPLEDGEDTL.dPledgeexpdate, ");
                     stringBuilder.AppendLine(" TBLCDSLPLSUBTYPEBACKOFF.cPledgesubtype  ");
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Globalization;
 using System.Collections.Generic;
 
 namespace TelraVio
@@ -173,8 +174,8 @@ namespace TelraVio
                 querySql.AppendLine("       AND TBLCDSLTRNHISTORYNEW.Cincludetransaction = 'Y'            ");
                 querySql.AppendLine(string.Format(" and ( trim(TBLCDSLTRNHISTORYNEW.ctransactiontype) in  ({0}) ", SqlTextList(vTran.Trim())));
                 querySql.AppendLine(string.Format(" {0} ", queryAnd));
-                querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate >= '{0}' ", string.Format("{0:ddMMMyyyy}", vFromdate)));
-                querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate <= '{0}' ), ", string.Format("{0:ddMMMyyyy}", vTodate)));
+                querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate >= '{0}' ", string.Format(CultureInfo.InvariantCulture, "{0:ddMMMyyyy}", vFromdate)));
+                querySql.AppendLine(string.Format("      and TBLCDSLTRNHISTORYNEW.dtransactiondate <= '{0}' ), ", string.Format(CultureInfo.InvariantCulture, "{0:ddMMMyyyy}", vTodate)));
                 querySql.AppendLine(" tblclosingrate as                                                 ");
                 querySql.AppendLine("  (select isindetails.nfirmnumber,                                 ");
                 querySql.AppendLine("          isindetails.cisincode,                                   ");
@@ -226,8 +227,8 @@ namespace TelraVio
                 {
                     querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.cdrcr = '{0}' ", SqlText(vCDRCR)));
                 }
-                querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.dtransactiondate >= '{0}' ", string.Format("{0:ddMMMyyyy}", vFromdate)));
-                querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.dtransactiondate <= '{0}' ", string.Format("{0:ddMMMyyyy}", vTodate)));
+                querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.dtransactiondate >= '{0}' ", string.Format(CultureInfo.InvariantCulture, "{0:ddMMMyyyy}", vFromdate)));
+                querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.dtransactiondate <= '{0}' ", string.Format(CultureInfo.InvariantCulture, "{0:ddMMMyyyy}", vTodate)));
                 if (!string.IsNullOrWhiteSpace(vCFROMCODE))
                 {
                     querySql.AppendLine(string.Format(" and TBLCDSLTRNHISTORYNEW.cisincode = '{0}' ", SqlText(vCFROMCODE)));

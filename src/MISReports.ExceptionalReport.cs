@@ -59,6 +59,7 @@ namespace TelraVio
            // earlier WHERE predicate. Every filter names TBLCDSLCLMAST, so any option that appends
            // this text must have that table in the FROM list of the same query block.
            StringBuilder lcQueryCondition = new StringBuilder();
+           StringBuilder lcBranchLoginCondition = new StringBuilder();
            try
            {
                // The option compared here writes its own WITH clause, so the shared prefix is
@@ -115,9 +116,10 @@ namespace TelraVio
                {
                    // The parenthesis opened after in is closed only at the end of the union on the
                    // next line, so these two appends must stay together and in this order.
-                   lcQueryCondition.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSqlLiteral(vFinancialyear), vFirmnumber, EscapeSqlLiteral(UserName));
-                   lcQueryCondition.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}' and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFirmnumber, EscapeSqlLiteral(UserName));
+                   lcBranchLoginCondition.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSqlLiteral(vFinancialyear), vFirmnumber, EscapeSqlLiteral(UserName));
+                   lcBranchLoginCondition.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}' and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFirmnumber, EscapeSqlLiteral(UserName));
                }
+               lcQueryCondition.Append(lcBranchLoginCondition);
                // Both ledger options share one query; they differ only in the direction of the
                // HAVING test, while the reported figure is the absolute balance.
                if (vOptioncode == "Ledger Debit Greater than" || vOptioncode == "Ledger Credit Greater than")
@@ -1491,11 +1493,7 @@ namespace TelraVio
                    {
                        lcnewQuery.AppendFormat("  and TBLCDSLDPSTATUS.cDpstatus != 'A'  ");
                    }
-                   if (IsBranchLogin == true)
-                   {
-                       lcnewQuery.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSqlLiteral(vFinancialyear), vFirmnumber, EscapeSqlLiteral(UserName));
-                       lcnewQuery.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}' and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFirmnumber, EscapeSqlLiteral(UserName));
-                   }
+                   lcnewQuery.Append(lcBranchLoginCondition);
                    // Sorted by BO id by name rather than by position.
                    lcnewQuery.AppendLine("order by tbllasttran.cclientboid ");
                }

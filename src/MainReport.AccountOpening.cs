@@ -111,6 +111,7 @@ namespace TelraVio
                                                          Boolean lbReturnError = false)
         {
             StringBuilder lcQuery = new StringBuilder();
+            StringBuilder lcBranchCondition = new StringBuilder();
             try
             {
                 // Column order here must match the second select position by position, because
@@ -191,9 +192,10 @@ namespace TelraVio
                 {
                     // Same operator branch list as in GetDatadorrotroI, with the same null
                     // handling and quote doubling.
-                    lcQuery.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}' ", (vFinancialyear ?? String.Empty).Replace("'", "''"), vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
-                    lcQuery.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y' ) ", vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
+                    lcBranchCondition.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}' ", (vFinancialyear ?? String.Empty).Replace("'", "''"), vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
+                    lcBranchCondition.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y' ) ", vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
                 }
+                lcQuery.Append(lcBranchCondition);
 
                 // The second select starts here. UNION also drops rows that are identical across
                 // both selects. In this part the flag rows are required, since they are joined
@@ -267,11 +269,7 @@ namespace TelraVio
                 lcQuery.AppendFormat("   and TBLCDSLCLMAST.cclientboid = tblcdslcuststholder.cclientboid(+)           ");
                 lcQuery.AppendFormat("   and tblcdslcldetails.cdividendbankcode = tblcdslbank.cdpbankmicrcode(+)    ");
                 lcQuery.AppendFormat("   and tblcdslcldetails.cdividendbankbranch = tblcdslbank.cdpbranch(+)        ");
-                if (vIsBranch)
-                {
-                    lcQuery.AppendFormat(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}' ", (vFinancialyear ?? String.Empty).Replace("'", "''"), vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
-                    lcQuery.AppendFormat(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y' ) ", vFirmnumber, (vUsername ?? String.Empty).Replace("'", "''"));
-                }
+                lcQuery.Append(lcBranchCondition);
 
                 // Orders the whole union result by its second column, cclientboid.
                 lcQuery.AppendFormat(" Order by 2 ");

@@ -177,6 +177,11 @@ namespace TelraVio
                     br += $" And (TBLCDSLCLMAST.Cfamilycode >= '{EscapeSql(vFamilyFrom)}' ";
                     br += $" And TBLCDSLCLMAST.Cfamilycode <= '{EscapeSql(vFamilyTo)}' )";
                 }
+                if (IsBranchLogin == "Y")
+                {
+                    br += string.Format(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSql(Financialyear), vFirmNumber, EscapeSql(UserName));
+                    br += string.Format(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y' ) ", vFirmNumber, EscapeSql(UserName));
+                }
                 if (IsShowValueation)
                 {
                     // Reads two firm-level settings that become arguments to the closing-rate

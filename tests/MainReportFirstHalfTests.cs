@@ -439,7 +439,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetDataForIsinPledge(4711, From, To, false, From, "QvBranc", "QvGroup", "QvFamil", "QvFamil", "INE002A01018", "Y", "QUserNa", "2026-2027", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvGroup", "QvFamil", "INE002A01018");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBranc", "QvGroup", "QvFamil", "INE002A01018", "tblCdslInetuser.cOperator='QUserNa'", "cfinancialyear='2026-2027'");
         }
 
         [Fact]

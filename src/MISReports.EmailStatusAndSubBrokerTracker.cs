@@ -98,7 +98,7 @@ namespace TelraVio
 
                     if (!string.IsNullOrWhiteSpace(vClientUds) && IsNone)
                     {
-                        lc_where += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", vClientUds);
+                        lc_where += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", QuoteUdsClientList(vClientUds));
                     }
 
 

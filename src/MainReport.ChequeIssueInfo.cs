@@ -48,7 +48,7 @@ namespace TelraVio
 
                 if (!string.IsNullOrWhiteSpace(vUDSClients) & vUDS)
                 {
-                    strQuery = strQuery + string.Format(" And  TBLCDSLCLMAST.cClientboid  in {0} ", vUDSClients);
+                    strQuery = strQuery + string.Format(" And  TBLCDSLCLMAST.cClientboid  in {0} ", BuildSqlTextList(vUDSClients));
                 }
                 if (vIsBranchLogin == "Y")
                 {

@@ -103,7 +103,7 @@ namespace TelraVio
                     lcWhClause += string.Format(" And TBLCDSLCLMAST.Cclientboid <= '{0}' )", EscapeSql(vcClientCodeTo));
                 }
                 if ((!string.IsNullOrWhiteSpace(vClientUds)) & vIsNone == true)
-                    lcWhClause += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", vClientUds);
+                    lcWhClause += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildSqlTextList(vClientUds));
 
                 if (vIsExcludeDigital == true && vIsDigital == false)
                 {
@@ -543,7 +543,7 @@ namespace TelraVio
                         lcpan += string.Format(" And TBLCDSLCLMAST.Cclientboid <= '{0}' )", EscapeSql(vcClientCodeTo));
                     }
                     if ((!string.IsNullOrWhiteSpace(vClientUds)) & vIsNone == true)
-                        lcpan += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", vClientUds);
+                        lcpan += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildSqlTextList(vClientUds));
                     if (vIspermenentaddr == true)
                     {
                         lcpan += " and  (nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,' ')<>' ' and nvl(TBLCDSLCLDETAILS.CPCLIENTADDRESS1,' ')<>nvl(TBLCDSLCLDETAILS.CCLIENTADDRESS1,' '))";

@@ -122,7 +122,7 @@ namespace TelraVio
                         }
                         if (!string.IsNullOrWhiteSpace(vUDSClients))
                         {
-                            loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in {0}   ", vUDSClients));
+                            loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in {0}   ", BuildSqlTextList(vUDSClients)));
                         }
                         if (vIsBranch)
                         {
@@ -182,7 +182,7 @@ namespace TelraVio
                         }
                         if (!string.IsNullOrWhiteSpace(vUDSClients))
                         {
-                            loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in  {0} ", vUDSClients));
+                            loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in  {0} ", BuildSqlTextList(vUDSClients)));
                         }
                         if (vIsBranch)
                         {
@@ -262,7 +262,7 @@ namespace TelraVio
 
                     if (!string.IsNullOrWhiteSpace(vUDSClients))
                     {
-                        loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in  {0}  ", vUDSClients));
+                        loCommand.AppendLine(string.Format(" and TBLCDSLCLMAST.cclientboid in  {0}  ", BuildSqlTextList(vUDSClients)));
                     }
 
                     if (vIsBranch)

@@ -39,7 +39,7 @@ namespace TelraVio
                 if (!string.IsNullOrWhiteSpace(vCUDSCHARGE) &
                     vBNONE)
                 {
-                    lcConditionStr += string.Format(" and TBLCDSLCLFEES.cFeesmaincode  in {0} ", vCUDSCHARGE);
+                    lcConditionStr += string.Format(" and TBLCDSLCLFEES.cFeesmaincode  in {0} ", BuildSqlTextList(vCUDSCHARGE));
                 }
 
                 lcQry = "select TBLCDSLCLFEES.cFeesmaincode,TBLCDSLCLFEES.cFeesDescription,TBLCDSLCLFEES.nFixedamount , ";

@@ -38,7 +38,7 @@ namespace TelraVio
                 //check values entered in from & to boxes respectively while selecting criteria uds BOID range!
                 if (!string.IsNullOrWhiteSpace(lcUdsClients) & lbNone)
                 {
-                    cCriteria += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", lcUdsClients);
+                    cCriteria += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildLetterClientList(lcUdsClients));
                 }
 
                 if (!string.IsNullOrWhiteSpace(lcRNNNoFrom) & !string.IsNullOrWhiteSpace(lcRNNNoTo))

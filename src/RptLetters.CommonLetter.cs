@@ -110,11 +110,11 @@ namespace TelraVio
                 }
                 if (!string.IsNullOrWhiteSpace(vEXTRAGROUPCODE))
                 {
-                    lcFilter += string.Format(" And  tblcdslextragrmast.cextragrcode = {0} ", vEXTRAGROUPCODE);
+                    lcFilter += string.Format(" And  tblcdslextragrmast.cextragrcode = '{0}' ", EscapeSqlText(vEXTRAGROUPCODE));
                 }
                 if (!string.IsNullOrWhiteSpace(vUDSClients) & vIsNONE == true)
                 {
-                    lcFilter += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", vUDSClients);
+                    lcFilter += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildLetterClientList(vUDSClients));
                 }
                 if (vIsBranchlogin)
                 {

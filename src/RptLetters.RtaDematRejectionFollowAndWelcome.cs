@@ -44,7 +44,7 @@ namespace TelraVio
                 }
                 if (!string.IsNullOrWhiteSpace(lcUdsRtas) && lbRtaNone)
                 {
-                    lcFilterCond += string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", lcUdsRtas.ToString());
+                    lcFilterCond += string.Format(" And  TBLCDSLRTAMAST.nrtaid  in {0} ", BuildRtaIdInList(lcUdsRtas.ToString()));
                 }
 
                 if (vReportoutput == "Digital")
@@ -212,7 +212,7 @@ namespace TelraVio
                 }
                 if (!string.IsNullOrWhiteSpace(lcUdsClients) & lbNone)
                 {
-                    lcFilterCond += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", lcUdsClients);
+                    lcFilterCond += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", BuildLetterClientList(lcUdsClients));
                 }
 
                 if (!string.IsNullOrWhiteSpace(vBRANCHCODE))

@@ -137,11 +137,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "QA1,QB2", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
+            var loResult = new RptLetters().GetRTADematRejectionFollowDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "1001,1002", "Alpha", "N", false, "QlcPrin", From, To, "Digital", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QlcRtaN", "1001", "1099", "QA1,QB2", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QlcRtaN", "1001", "1099", "in (1001,1002)", "01/04/2026", "30/09/2026");
         }
 
         [Fact]
@@ -153,7 +153,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "QA1,QB2", "1201090000000011", "1201090000000099");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "in ('QA1','QB2')", "1201090000000011", "1201090000000099");
         }
 
         [Fact]
@@ -221,7 +221,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "QA1,QB2", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "QvEXTRA");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "in ('QA1','QB2')", "QvBranc", "QvGroup", "QvFromF", "QvToFam", "cextragrcode = 'QvEXTRA'");
         }
 
         [Fact]
@@ -278,7 +278,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "1201090000000011", "1201090000000099", "QA1,QB2", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
+            AssertSql("4711", "1201090000000011", "1201090000000099", "in ('QA1','QB2')", "1001", "1099", "01/04/2026", "30/09/2026", "Digital");
         }
 
         [Fact]

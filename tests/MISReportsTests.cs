@@ -534,10 +534,10 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "('1201090000000011','1201090000000012')", From, To, "A", 1, false, "2026-2027", "QvUsern", ref lcError);
+            var loResult = new MISReports().GetDataForEMAILSTATUS(4711, "QvBranc", "QvFamil", "QvFamil", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "1201090000000011, 1201090000000012", From, To, "A", 1, false, "2026-2027", "QvUsern", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "1201090000000099", "'1201090000000011','1201090000000012'", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QvBranc", "QvFamil", "1201090000000011", "1201090000000099", "in ('1201090000000011','1201090000000012')", "01/04/2026", "30/09/2026");
         }
 
         [Fact]

@@ -394,7 +394,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblMain"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "QvFROMC", "1201090000000011", "QvBranc", "QvFamil", "QvGroup", "QvHOLDI", "QA1,QB2");
+            AssertSql("4711", "01/04/2026", "QvFROMC", "1201090000000011", "QvBranc", "QvFamil", "QvGroup", "QvHOLDI", "('QA1','QB2')");
         }
 
         [Fact]

@@ -106,7 +106,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetData(4711, "QvCFROM", "QvCTOCH", "QvCFROM", "QvCTOCH", true, true, "QA1,QB2", true, "CODE", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "QvCFROM", "QvCTOCH", "QA1,QB2");
+            AssertSql("4711", "QvCFROM", "QvCTOCH", "in ('QA1','QB2')");
         }
 
         [Fact]
@@ -238,7 +238,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetRptCheqBookIssueInfo(4711, From, To, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, 1, "Y", "2026-2027", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "QA1,QB2", "2026-2027", "QvLogin");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "in ('QA1','QB2')", "2026-2027", "QvLogin");
         }
 
         [Fact]
@@ -383,7 +383,7 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLREPORTNoteHold", "TBLCDSLREPORTNoteTran", "TblClientList", "TblHold", "TblMain", "TblTran" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TBLCDSLREPORTNoteHold"].Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "QA1,QB2", "QvPanId");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvcBran", "QvcGrou", "QvcFami", "1201090000000011", "1201090000000099", "in ('QA1','QB2')", "QvPanId");
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace TelraVio
 
                         lcQuery.AppendLine("  and TBLCDSLONMARKET.ddateofissue = TBLCDSLMARKET.DMARKETRATEASON(+)  ");
                         lcQuery.AppendLine("  and TBLCDSLONMARKET.cisincode = TBLCDSLMARKET.cisincode(+)           ");
-                        lcQuery.AppendLine("  and trim(TBLCDSLMARKET.cexchangeid(+)) in ('11', 'BSEEQ')                        ");
+                        lcQuery.AppendLine("  and trim(TBLCDSLMARKET.cexchangeid(+)) = '11'                        ");
 
                         lcQuery.AppendLine("  and TBLCDSLONMARKET.CINSTRUCTIONREFERENCENO is not null                        ");
 
@@ -183,7 +183,7 @@ namespace TelraVio
 
                         lcQueryOnTrn.AppendLine(" AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryOnTrn.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryOnTrn.AppendLine(" and  (TBLCDSLMARKET.Cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryOnTrn.AppendLine(" and  (TBLCDSLMARKET.Cexchangeid(+)) = '11' ");
 
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
@@ -261,7 +261,7 @@ namespace TelraVio
                         lcQueryOnTrn.AppendLine(" and  (TBLCDSLTRNHISTORYNEW.ctransactionstatuscode) =  (TBLCDSLERRORCDAS1.cerrorcode(+)) ");
                         lcQueryOnTrn.AppendLine(" AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryOnTrn.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryOnTrn.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryOnTrn.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11' ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryOnTrn.AppendLine(string.Format("{0}", vGstrn));
@@ -431,7 +431,7 @@ namespace TelraVio
                         lcQueryOff.AppendLine(" and TBLCDSLOFFMARKET.nfiletype = 5                        ");
                         lcQueryOff.AppendLine(" and TBLCDSLOFFMARKET.ddateofissue = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryOff.AppendLine(" and TBLCDSLOFFMARKET.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryOff.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryOff.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11' ");
                         lcQueryOff.AppendLine(" and TBLCDSLOFFMARKET.CINSTRUCTIONREFERENCENO is not null ");
 
                         if (!string.IsNullOrWhiteSpace(vGstrn))
@@ -505,7 +505,7 @@ namespace TelraVio
                         lcQueryOffTrn.AppendLine("  and cdrcr = 'D')))  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ");
                         lcQueryOffTrn.AppendLine("  AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryOffTrn.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryOffTrn.AppendLine("  and  (TBLCDSLMARKET.Cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryOffTrn.AppendLine("  and  (TBLCDSLMARKET.Cexchangeid(+)) = '11' ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryOffTrn.AppendLine(string.Format("{0}", vGstrn));
@@ -583,7 +583,7 @@ namespace TelraVio
                         lcQueryOffTrn.AppendLine("  And ((NFEESCODE = 10 Or NFEESCODE = 12) or (nfeescode = 0 and  (ctransactiontype) in ('17', '18','ATM','ACT') and cdrcr = 'C')))  and trim(TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ");
                         lcQueryOffTrn.AppendLine("  AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryOffTrn.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryOffTrn.AppendLine("  and  (TBLCDSLMARKET.Cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryOffTrn.AppendLine("  and  (TBLCDSLMARKET.Cexchangeid(+)) = '11' ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryOffTrn.AppendLine(string.Format("{0}", vGstrn));
@@ -748,7 +748,7 @@ namespace TelraVio
 
                         lcQueryInt.AppendLine(" and TBLCDSLINTERDEPOSITORY.ddateofissue = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryInt.AppendLine(" and TBLCDSLINTERDEPOSITORY.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryInt.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11', 'BSEEQ') ");
+                        lcQueryInt.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11' ");
 
                         lcQueryInt.AppendLine(" and TBLCDSLINTERDEPOSITORY.CINSTRUCTIONREFERENCENO is not null ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
@@ -822,7 +822,7 @@ namespace TelraVio
                         lcQueryTrnInt.AppendLine(" and  (TBLCDSLTRNHISTORYNEW.ctransactionstatuscode) =  trim(TBLCDSLERRORCDAS1.cerrorcode(+)) And (NFEESCODE = 17  and trim(TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10'  )) ");
                         lcQueryTrnInt.AppendLine(" AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+)  ");
                         lcQueryTrnInt.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+)  ");
-                        lcQueryTrnInt.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ')   ");
+                        lcQueryTrnInt.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11'   ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryTrnInt.AppendLine(string.Format("{0}", vGstrn));
@@ -898,7 +898,7 @@ namespace TelraVio
                         lcQueryTrnInt.AppendLine("  And (NFEESCODE = 16  )  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ) ");
                         lcQueryTrnInt.AppendLine("  AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+)            ");
                         lcQueryTrnInt.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+)                         ");
-                        lcQueryTrnInt.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ')                                               ");
+                        lcQueryTrnInt.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) = '11'                                               ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryTrnInt.AppendLine(string.Format("{0}", vGstrn));
@@ -1047,7 +1047,7 @@ namespace TelraVio
 
                         lcQueryEar.AppendLine(" and TBLCDSLONMARKET.ddateofissue = TBLCDSLMARKET.DMARKETRATEASON(+)   ");
                         lcQueryEar.AppendLine(" and TBLCDSLONMARKET.cisincode = TBLCDSLMARKET.cisincode(+)            ");
-                        lcQueryEar.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ')                             ");
+                        lcQueryEar.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11'                             ");
                         lcQueryEar.AppendLine(" and TBLCDSLONMARKET.CINSTRUCTIONREFERENCENO is not null ");
 
                         if (!string.IsNullOrWhiteSpace(vGstrn))
@@ -1124,7 +1124,7 @@ namespace TelraVio
                         lcQueryEarTrn.AppendLine("   and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ) ");
                         lcQueryEarTrn.AppendLine("  AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryEarTrn.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryEarTrn.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ') ");
+                        lcQueryEarTrn.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) = '11' ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryEarTrn.AppendLine(string.Format("{0}", vGstrn));
@@ -1362,7 +1362,7 @@ namespace TelraVio
                         lcQueryNsclTrn.AppendLine("  And (NFEESCODE = 19  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' )) ");
                         lcQueryNsclTrn.AppendLine("  AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryNsclTrn.AppendLine("  and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryNsclTrn.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ')  ");
+                        lcQueryNsclTrn.AppendLine("  and  (TBLCDSLMARKET.cexchangeid(+)) = '11'  ");
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {
                             lcQueryNsclTrn.AppendLine(string.Format("{0}", vGstrn));
@@ -1439,7 +1439,7 @@ namespace TelraVio
                         lcQueryNsclTrn.AppendLine("  And (NFEESCODE = 18)  and  (TBLCDSLTRNHISTORYNEW.ctransactiontype)<>'-10' ) ");
                         lcQueryNsclTrn.AppendLine(" AND TBLCDSLTRNHISTORYNEW.dtransactiondate = TBLCDSLMARKET.DMARKETRATEASON(+) ");
                         lcQueryNsclTrn.AppendLine(" and TBLCDSLTRNHISTORYNEW.cisincode = TBLCDSLMARKET.cisincode(+) ");
-                        lcQueryNsclTrn.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) in ('11','BSEEQ')  ");
+                        lcQueryNsclTrn.AppendLine(" and  (TBLCDSLMARKET.cexchangeid(+)) = '11'  ");
 
                         if (!string.IsNullOrWhiteSpace(vGstrn))
                         {

@@ -438,6 +438,7 @@ namespace TelraVio.Tests
             Assert.Equal(new[] { "EarlyPayTable", "InterdepoTable", "MainTable", "NscclTable", "OffMrkTable", "OnMrkTable" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["EarlyPayTable"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvFROMF", "QvTOFAM", "QvGROUP");
+            Assert.DoesNotContain("'BSEEQ'", Sql);
         }
 
         [Fact]

@@ -85,10 +85,10 @@ namespace TelraVio
                 strReportsql.AppendFormat("        TBLCDSLCUSTNMGUARDIAN.nsharepercent as nnmgrsharepercent,                   ");
                 strReportsql.AppendFormat("        TBLCDSLNOMINEERELATION.crelationship as cnmgrrelation                   ");
                 strReportsql.AppendFormat("        from TBLCDSLCUSTNMGUARDIAN, TBLCDSLNOMINEERELATION                                       ");
+                strReportsql.AppendFormat("   where TBLCDSLCUSTNMGUARDIAN.crelationcode  = TBLCDSLNOMINEERELATION.crelationcode (+) ");
                 if (vFirmnumber > 0)
                 {
-                    strReportsql.AppendFormat("   where TBLCDSLCUSTNMGUARDIAN.nfirmnumber  = {0} ", vFirmnumber);
-                    strReportsql.AppendFormat("   and TBLCDSLCUSTNMGUARDIAN.crelationcode  = TBLCDSLNOMINEERELATION.crelationcode (+) ");
+                    strReportsql.AppendFormat("   and TBLCDSLCUSTNMGUARDIAN.nfirmnumber  = {0} ", vFirmnumber);
                 }
                 strReportsql.AppendFormat(" ) ");
                 strReportsql.AppendFormat(" select TBLCDSLCUSTNOMINEE.nfirmnumber as nfirmnumber, TBLCDSLCUSTNOMINEE.cclientboid as cclientboid, ");

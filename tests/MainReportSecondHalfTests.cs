@@ -328,6 +328,9 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
+            StandInServer.Reset();
+            new MainReport().ReportNomineeRegData(0, From, To, "", "", false, "", "", false, "", false, false, "Y", 1, "N", "2026-2027", "QvUsern", ref lcError);
+            AssertSql("where TBLCDSLCUSTNMGUARDIAN.crelationcode  = TBLCDSLNOMINEERELATION.crelationcode (+)");
         }
 
         [Fact]

@@ -257,7 +257,15 @@ namespace TelraVio
                         vStringHold.AppendLine("   (select TBLCDSLBOHOLDINGNEW.cisincode,  TBLCDSLBOHOLDINGNEW.nfirmnumber              ");
                         vStringHold.AppendLine("   \tfrom TBLCDSLBOHOLDINGNEW                                                           ");
                         vStringHold.AppendFormat(" where TBLCDSLBOHOLDINGNEW.nfirmnumber = {0} ", vFirmNumber);
-                        vStringHold.AppendFormat(" and TBLCDSLBOHOLDINGNEW.dholdingdate = TO_DATE('{0}', 'dd/MM/yyyy') ", vHoldingdate);
+                        if (vFormName == "BILL")
+                        {
+                            vStringHold.AppendFormat(" and TBLCDSLBOHOLDINGNEW.dholdingdate=(select nvl(max(dholdingdate),to_date('{0}', 'dd/mm/yyyy')) from tblcdslclholdingdatesnew where tblcdslclholdingdatesnew.nfirmnumber= {1}   ", vHoldingdate, vFirmNumber);
+                            vStringHold.AppendFormat(" and dholdingdate<= to_date('{0}', 'dd/mm/yyyy')) ", vHoldingdate);
+                        }
+                        else
+                        {
+                            vStringHold.AppendFormat(" and TBLCDSLBOHOLDINGNEW.dholdingdate = TO_DATE('{0}', 'dd/MM/yyyy') ", vHoldingdate);
+                        }
                         if (vFormName == "HoldingNewCLINFO")
                         {
                             var vAccno = vStringCond.Substring(33, 18);
@@ -398,7 +406,7 @@ namespace TelraVio
                 {
                 vStringHold.AppendLine("select TBLCDSLBOHOLDINGNEW.nfirmnumber,TBLCDSLCLMAST.cclientboid,initcap(TBLCDSLCLMAST.cclientname) as cclientname, initcap(tblcdslbrmast.cbranchname) AS cbranchname,  ");
                 vStringHold.AppendLine(" TBLCDSLCLMAST.cfamilycode AS CFAMILYCODE, initcap(TBLCDSLFAMILY.cfamilyname) AS CFAMILYNAME, TBLCDSLCLMAST.cbranchcode AS CBRANCHCODE,TBLCDSLCLDETAILS.citpannumber, ");
-                if (vFormName == "HoldingNew" || vFormName == "HoldingNewCLINFO")
+                if (vFormName == "HoldingNew" || vFormName == "HoldingNewCLINFO" || vFormName == "BILL")
                 {
                     if (vPermAddr)
                     {

@@ -270,6 +270,14 @@ namespace TelraVio.Tests
             new MainReport().GetClientHoldingReport(4711, From, From, "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, false, false, false, false, false, null, null, "2026-2027", false, false, false, false, false, "QvUserN", "HoldingNew", false, false, 1, 1, "Digital", false, "Qvcgetl", "Qvcgetf", false, ref lcError);
             Assert.StartsWith("OK", lcError);
             AssertSql("and tblcdslcustfee.dtodate ='31dec2999'");
+            var loBill = new System.Text.StringBuilder();
+            new MainReport().Clientholdingquery(loBill, new System.Text.StringBuilder(), true, "", 4711, "30/09/2026", "01/04/2026", 1, "Print", false, false, false, "", " Order By cclientboid ", "BILL", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 0, "01/04/2026", "30/09/2026", "Y", "Y", true);
+            string lcBill = loBill.ToString();
+            int lnIsins = lcBill.IndexOf("isindetails as", StringComparison.Ordinal);
+            Assert.Contains("max(dholdingdate)", lcBill.Substring(lnIsins, lcBill.IndexOf("tblclosingrate as", StringComparison.Ordinal) - lnIsins));
+            var loBillAtOldRate = new System.Text.StringBuilder();
+            new MainReport().Clientholdingquery(loBillAtOldRate, new System.Text.StringBuilder(), true, "", 4711, "30/09/2026", "01/04/2026", 1, "Print", false, true, false, "", " Order By cclientboid ", "BILL", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 0, "01/04/2026", "30/09/2026", "Y", "Y", false);
+            Assert.Contains("AS cclientaddress1", loBillAtOldRate.ToString());
         }
 
         [Fact]

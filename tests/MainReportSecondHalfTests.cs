@@ -407,6 +407,11 @@ namespace TelraVio.Tests
             new MainReport().GetDataForClientTranStReport(4711, "Preview", From, To, "QvcBran", "QvcGrou", "QvcFami", "QvcFami", true, "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", From, false, From, 1, false, From, 1, false, false, false, false, false, false, false, "2026-2027", From, To, "QvPanId", false, "A", "PanWiseTranHolding", false, "QvUsern", ref lcError);
             Assert.StartsWith("OK", lcError);
             AssertSql("tblcdslbrmast,TBLCDSLFAMILY,tblclosingrate ,");
+            var loBill = new System.Text.StringBuilder();
+            new MainReport().Clientholdingquery(loBill, new System.Text.StringBuilder(), true, "", 4711L, "30/09/2026", "01/04/2026", 1, "Print", false, true, false, "", " Order By cclientboid ", "BILL", "2026-2027", "01/04/2026", false, "01/04/2026", "30/09/2026", false, 0, "01/04/2026", "30/09/2026", "Y", "Y");
+            string lcBill = loBill.ToString();
+            Assert.Contains("AS cclientaddress1", lcBill);
+            Assert.Contains("max(dholdingdate)", lcBill.Substring(0, lcBill.IndexOf("tblclosingrate as", StringComparison.Ordinal)));
         }
 
         [Fact]

@@ -408,6 +408,10 @@ namespace TelraVio
                 ls_sql.AppendLine(" and t.dtransactiondate = TBLCDSLSTAMPDUTYTRAN.DTRANDATE(+)");
                 ls_sql.AppendLine(" and t.NCDSLTRANSACTIONNO = TBLCDSLSTAMPDUTYTRAN.NCDSLTRANSACTIONNO(+)");
                 ls_sql.AppendLine(" and t.CISINCODE = TBLCDSLSTAMPDUTYTRAN.CISINCODE(+)");
+                if (!string.IsNullOrWhiteSpace(vBranchCode))
+                {
+                    ls_sql.AppendFormat("  and TBLCDSLCLMAST.cbranchcode = '{0}' ", EscapeSqlText(vBranchCode));
+                }
                 ls_sql.AppendLine("   order by t.nfirmnumber,t.dtransactiondate, t.cclientboid, t.ncdsltransactionno ");
 
 

@@ -114,7 +114,7 @@ namespace TelraVio.Tests
             var loResult = new MainReport().GetDataForStampDutyReg(4711, From, To, "QvBranc", 1, 1, false, ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "TBLCDSLCLMAST.cbranchcode = 'QvBranc'");
         }
 
         [Fact]

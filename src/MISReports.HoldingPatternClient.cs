@@ -138,9 +138,8 @@ bool     vIsBranchlogin,                                            string      
                         // columns.
                         li_query.AppendFormat(" select clexposure.cclientboid, cldetails.cclientname, cldetails.cbranchcode, cldetails.cbranchname,cldetails.cfamilycode, cldetails.cfamilyname,cldetails.cldclientcode, clexposure.nfreebal, clexposure.namount as nval, ");
                         // nper is namount * 100 divided by the total, rounded to four places; for
-                        // example, 2,500 out of 3,000 gives 83.3333. If the total is zero, Oracle
-                        // raises a division error, which the catch below records and rethrows.
-                        li_query.AppendFormat("        round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
+                        // example, 2,500 out of 3,000 gives 83.3333. A zero total gives 0.
+                        li_query.AppendFormat("        case when holdingvalue.totalholdingvalue=0 then 0 else round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) end as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
                         li_query.AppendFormat("   from clexposure, cldetails, holdingvalue, holdingtype ");
                         li_query.AppendFormat("  where clexposure.nfirmnumber = cldetails.nfirmnumber(+)  ");
                         li_query.AppendFormat("    and clexposure.cclientboid = cldetails.cclientboid(+)  ");
@@ -231,7 +230,7 @@ bool     vIsBranchlogin,                                            string      
                         // Same columns as the new-rate select except cfamilycode and cfamilyname,
                         // so callers must not expect those two columns on this path.
                         li_query.AppendFormat(" select clexposure.cclientboid, cldetails.cclientname, cldetails.cbranchcode, cldetails.cbranchname,cldetails.cldclientcode, clexposure.nfreebal, clexposure.namount as nval, ");
-                        li_query.AppendFormat("        round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
+                        li_query.AppendFormat("        case when holdingvalue.totalholdingvalue=0 then 0 else round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) end as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
                         li_query.AppendFormat("   from clexposure, cldetails, holdingvalue, holdingtype ");
                         li_query.AppendFormat("  where clexposure.nfirmnumber = cldetails.nfirmnumber(+)  ");
                         li_query.AppendFormat("    and clexposure.cclientboid = cldetails.cclientboid(+)  ");

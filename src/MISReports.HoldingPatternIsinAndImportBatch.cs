@@ -73,9 +73,8 @@ namespace TelraVio
                     lcQuery.AppendLine("  and TBLCDSLBOHOLDINGNEW.nholdingqty > 0 ");
                     lcQuery.AppendLine(string.Format(" and TBLCDSLBOHOLDINGNEW.nholdingtype =1 "));
                     lcQuery.AppendLine(" and TBLCDSLBOHOLDINGNEW.cisincode=tblclosingrate.cisincode ");
-                    // Because nholdingqty is in the group by, holding rows with different
-                    // quantities come back as separate result rows instead of one summed row.
-                    lcQuery.AppendLine(" group by TBLCDSLBOHOLDINGNEW.cisincode,TBLCDSLISIN.cisinshortname, TBLCDSLBOHOLDINGNEW.nholdingqty, ");
+                    // Holding rows of the ISIN are summed into one result row.
+                    lcQuery.AppendLine(" group by TBLCDSLBOHOLDINGNEW.cisincode,TBLCDSLISIN.cisinshortname, ");
                     lcQuery.AppendLine(" TBLCDSLHOLDINGTYPE.choldingtypedescription,tblclosingrate.nclosingrate ");
                     lcQuery.AppendLine(" order by TBLCDSLISIN.cisinshortname ");
 
@@ -185,8 +184,8 @@ namespace TelraVio
 
                             lcQuery.AppendFormat(@" select clexposure.cisincode, TBLCDSLISIN.cisinshortname as cisinshortname, clexposure.nfreebal, clexposure.namount as nval, ");
                             // Percentage is the row's value over the single total, rounded to 4
-                            // places, e.g. 2500 of 10000 gives 25.
-                            lcQuery.AppendFormat(@"        round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
+                            // places, e.g. 2500 of 10000 gives 25; a zero total gives 0.
+                            lcQuery.AppendFormat(@"        case when holdingvalue.totalholdingvalue=0 then 0 else round(((clexposure.namount * 100) / holdingvalue.totalholdingvalue), 4) end as nper, holdingtype.nholdingtype, holdingtype.choldingtypedescription as CHOLDINGTYPEDESCRIPTION ");
                             lcQuery.AppendFormat(@"  from clexposure, TBLCDSLISIN, holdingvalue, holdingtype ");
                             // The (+) outer join keeps a clexposure row even when TBLCDSLISIN has
                             // no entry for the ISIN; the short name is then null.

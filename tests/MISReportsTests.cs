@@ -315,7 +315,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetDataForHoldingPatterClient(4711, "QvHoldT", From, From, false, false, "2026-2027", "QvUsern", ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026");
+            AssertSql("4711", "01/04/2026", "case when holdingvalue.totalholdingvalue=0 then 0 else round(((clexposure.namount * 100)");
         }
 
         [Fact]
@@ -338,6 +338,7 @@ namespace TelraVio.Tests
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "INE002A01018", "01/04/2026");
+            Assert.DoesNotContain("cisinshortname, TBLCDSLBOHOLDINGNEW.nholdingqty", Sql);
         }
 
         [Fact]
@@ -348,7 +349,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetDataForHoldingPatterIsin(4711, "QvHoldT", From, From, false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026");
+            AssertSql("4711", "01/04/2026", "case when holdingvalue.totalholdingvalue=0 then 0 else round(((clexposure.namount * 100)");
         }
 
         [Fact]

@@ -30,36 +30,36 @@ namespace TelraVio
                 if (vFILETYPE == 3 || vFILETYPE==10)
                 {
 
-                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO))
+                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and ( TBLCDSLONMARKET.cslipno||to_char(TBLCDSLONMARKET.nserialno)>= '{0}' and TBLCDSLONMARKET.cslipno||to_char(TBLCDSLONMARKET.nserialno)<= '{1}' ) ", PoaSqlText(vSLIPFROM), PoaSqlText(vSLIPTO));
                     }
 
-                    if (!string.IsNullOrWhiteSpace(vEXCHANGEID))
+                    if (!string.IsNullOrWhiteSpace(vEXCHANGEID) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and  (TBLCDSLONMARKET.cexchangeid) = {0} ", PoaSqlNumber(vEXCHANGEID.Trim()));
                     }
 
-                    if (!string.IsNullOrWhiteSpace(vSETTLEMENTTYPE))
+                    if (!string.IsNullOrWhiteSpace(vSETTLEMENTTYPE) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and  TBLCDSLONMARKET.csettlementtype = '{0}' ", PoaSqlText(vSETTLEMENTTYPE.Trim()));
                     }
 
-                    if (!string.IsNullOrWhiteSpace(vCMID))
+                    if (!string.IsNullOrWhiteSpace(vCMID) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLONMARKET.ccmid = '{0}' ", PoaSqlText(vCMID.Trim()));
                     }
 
-                    if (vBPOALIST)
+                    if (vBPOALIST && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLONMARKET.cpoainstruction in ('Y','G') ");
                     }
-                    if (vBONLYINTREF)
+                    if (vBONLYINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLONMARKET.CINSTRUCTIONREFERENCENO is not null and TBLCDSLONMARKET.cstatusflag='E'");
                     }
 
-                    if (vBWITHOUTINTREF)
+                    if (vBWITHOUTINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLONMARKET.CINSTRUCTIONREFERENCENO is null and TBLCDSLONMARKET.cstatusflag='E'");
                     }
@@ -173,21 +173,21 @@ namespace TelraVio
                 if (vFILETYPE == 5)
                 {
 
-                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO))
+                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and ( TBLCDSLOFFMARKET.cslipno||to_char(TBLCDSLOFFMARKET.nserialno)>= '{0}' and TBLCDSLOFFMARKET.cslipno||to_char(TBLCDSLOFFMARKET.nserialno)<= '{1}' ) ", PoaSqlText(vSLIPFROM), PoaSqlText(vSLIPTO));
                     }
 
-                    if (vBPOALIST)
+                    if (vBPOALIST && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLOFFMARKET.cpoainstruction in ('Y','G') ");
                     }
-                    if (vBONLYINTREF)
+                    if (vBONLYINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLOFFMARKET.CINSTRUCTIONREFERENCENO is not null and TBLCDSLOFFMARKET.cstatusflag='E'");
                     }
 
-                    if (vBWITHOUTINTREF)
+                    if (vBWITHOUTINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLOFFMARKET.CINSTRUCTIONREFERENCENO is null and TBLCDSLOFFMARKET.cstatusflag='E'");
                     }
@@ -301,22 +301,22 @@ namespace TelraVio
 
                 if (vFILETYPE == 4)
                 {                 
-                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO))
+                    if (!string.IsNullOrWhiteSpace(vSLIPFROM) && !string.IsNullOrWhiteSpace(vSLIPTO) && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and ( TBLCDSLINTERDEPOSITORY.cslipno||to_char(TBLCDSLINTERDEPOSITORY.nserialno)>= '{0}' and TBLCDSLINTERDEPOSITORY.cslipno||to_char(TBLCDSLINTERDEPOSITORY.nserialno)<= '{1}' ) ", PoaSqlText(vSLIPFROM), PoaSqlText(vSLIPTO));
                     }
 
                     
-                    if (vBPOALIST)
+                    if (vBPOALIST && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLINTERDEPOSITORY.cpoainstruction in ('Y','G') ");
                     }
-                    if (vBONLYINTREF)
+                    if (vBONLYINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLINTERDEPOSITORY.CINSTRUCTIONREFERENCENO is not null and TBLCDSLINTERDEPOSITORY.cstatusflag='E'");
                     }
 
-                    if (vBWITHOUTINTREF)
+                    if (vBWITHOUTINTREF && vFormOption != "POA-MARKET FAIL")
                     {
                         lcwhere += string.Format(" and TBLCDSLINTERDEPOSITORY.CINSTRUCTIONREFERENCENO is null and TBLCDSLINTERDEPOSITORY.cstatusflag='E'");
                     }

@@ -18,6 +18,12 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711");
+            foreach (int lnFileType in new[] { 3, 5, 4 })
+            {
+                new MainReport().PoaNormalReportData(4711, From, To, lnFileType, "QvSLIPF", "QvSLIPT", "6", "QvSETTL", "QvCMID", true, true, false, false, false, "POA-MARKET FAIL", "QvREPOR", false, "2026-2027", "QvUsern", ref lcError);
+                Assert.DoesNotContain("MARKET.", Last.CommandText);
+                Assert.DoesNotContain("TBLCDSLINTERDEPOSITORY.", Last.CommandText);
+            }
         }
 
         [Fact]

@@ -97,9 +97,9 @@ namespace TelraVio
         /// <summary>
         /// Returns the detailed account report for clients of vFirmnumber opened between vFromdate
         /// and vTodate, sorted by client id. It is a UNION of two selects with the same columns in
-        /// the same order. The first select gives one row per instruction-slip book held by a
-        /// client. The second gives one row with placeholder book columns for each client that had
-        /// no book issued within the date range.
+        /// the same order. The first select gives one row per instruction-slip book issued to a
+        /// client within the date range. The second gives one row with placeholder book columns
+        /// for each client that had no book issued within the date range.
         /// </summary>
         public DataTable GetDatadorrotroII(long vFirmnumber,
                                                          DateTime vFromdate,
@@ -164,10 +164,13 @@ namespace TelraVio
                 lcQuery.AppendFormat("      tblcdslclientchq,                                   ");
                 lcQuery.AppendFormat("      tblcdslgrmast                                       ");
                 lcQuery.AppendFormat(" Where TBLCDSLCLMAST.nfirmnumber = {0} ", vFirmnumber);
-                // This select range-checks only the detail row's opening date; book issue dates
-                // are not checked here.
+                // Both the opening date and the book's issue date are range-checked, so this select
+                // and the second one, which takes clients with no book issued in the range, do not
+                // overlap.
                 lcQuery.AppendFormat("  and tblcdslcldetails.daccountopeningdate  >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
                 lcQuery.AppendFormat("  and tblcdslcldetails.daccountopeningdate  <= to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
+                lcQuery.AppendFormat("  and tblcdslclientchq.dissuedon  >= to_date('{0}','dd/mm/yyyy') ", vFromdate.ToString("dd/MM/yyyy"));
+                lcQuery.AppendFormat("  and tblcdslclientchq.dissuedon  <= to_date('{0}','dd/mm/yyyy') ", vTodate.ToString("dd/MM/yyyy"));
                 lcQuery.AppendFormat("  and TBLCDSLCLMAST.nfirmnumber = tblcdslcldetails.nfirmnumber(+)                ");
                 lcQuery.AppendFormat("  and TBLCDSLCLMAST.cclientboid = tblcdslcldetails.cclientboid(+)                ");
                 // The (+) marks Oracle outer joins, so a missing group, flag, holder or bank row

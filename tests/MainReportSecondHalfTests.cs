@@ -518,6 +518,8 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026");
+            string lcFirstSelect = Last.CommandText.Substring(0, Last.CommandText.IndexOf("union  select", StringComparison.Ordinal));
+            Assert.Contains("tblcdslclientchq.dissuedon  <= to_date('30/09/2026'", lcFirstSelect);
         }
 
         [Fact]

@@ -94,6 +94,11 @@ namespace TelraVio
             {
                 lcClientWhereCondition = lcClientWhereCondition + string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", ToSqlInList(vUDSClients));
             }
+            if (vBranchLogin == "Y")
+            {
+                lcClientWhereCondition = lcClientWhereCondition + string.Format(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSqlLiteral(vFinancialyear), vFirmnumber, EscapeSqlLiteral(vLoginName));
+                lcClientWhereCondition = lcClientWhereCondition + string.Format(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFirmnumber, EscapeSqlLiteral(vLoginName));
+            }
 
             System.Text.StringBuilder lcQry = null;
             string lcQry1 = string.Empty;

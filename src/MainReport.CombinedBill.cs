@@ -165,6 +165,11 @@ namespace TelraVio
                 {
                     lcSqlStatement += string.Format(" And  TBLCDSLCLMAST.Cclientboid in {0} ", ToSqlStringList(vUDSClients));
                 }
+                if (vBranchLogin == "Y")
+                {
+                    lcSqlStatement += string.Format(" and TBLCDSLCLMAST.cbranchcode in  (select cbranchcode from tblCdslInetuser where tblCdslInetuser.cfinancialyear='{0}' and tblCdslInetuser.nfirmnumber={1} and tblCdslInetuser.cOperator='{2}'    ", EscapeSql(vFINANCIALYEAR), vFIRMNUMBER, EscapeSql(vLoginName));
+                    lcSqlStatement += string.Format(" union  select cbranchcode from TBLCDSLIESUBBRANCH where TBLCDSLIESUBBRANCH.nfirmnumber={0}  and TBLCDSLIESUBBRANCH.cOperator='{1}'  and TBLCDSLIESUBBRANCH.Callowdplogin='Y'  ) ", vFIRMNUMBER, EscapeSql(vLoginName));
+                }
                 #endregion Selection end
 
                 // Client header query: one row per client billed in the range, with address lines,

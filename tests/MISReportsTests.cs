@@ -182,7 +182,7 @@ namespace TelraVio.Tests
             var loResult = new MISReports().GetDataForDPC2(4711, From, To, "2026-2027", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBoSta", 1, "Screen", "Y", "QvLogin", ref lcError);
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
-            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'");
+            AssertSql("4711", "01/04/2026", "30/09/2026", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "tblCdslInetuser.cOperator='QvLogin'");
         }
 
         [Fact]

@@ -375,11 +375,11 @@ namespace TelraVio.Tests
         {
             StandInServer.Answer("", Row("ANSWERCOL", "ROW1"));
             string lcError = null;
-            var loResult = new MainReport().GetCombBillReport(4711, "QvSortO", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "QvBranc", "2026-2027", "QvLogin", "Preview", "QvFormn", From, To, From, To, From, To, To, false, ref lcError);
+            var loResult = new MainReport().GetCombBillReport(4711, "QvSortO", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", true, "1201090000000011", "1201090000000099", true, "QA1,QB2", true, "Y", "2026-2027", "QvLogin", "Preview", "QvFormn", From, To, From, To, From, To, To, false, ref lcError);
             Assert.StartsWith("OK", lcError);
             Assert.Equal(new[] { "TBLCDSLLEDGER", "TBLCDSLREPORTNote", "TblBillFirst", "TblClient", "TblHold" }, TableNames(loResult));
             Assert.Contains(StandInServer.Commands, c => c.CommandText == "dpcdsl.pk_executequeryutils.sp_getclientholdingquery");
-            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "01/04/2026", "30/09/2026");
+            AssertSql("4711", "QvBRANC", "QvGROUP", "QvFROMF", "QvTOFAM", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "01/04/2026", "30/09/2026", "tblCdslInetuser.cOperator='QvLogin'");
         }
 
         [Fact]

@@ -96,10 +96,10 @@ namespace TelraVio
                         strAppend += string.Format(" order by TBLCDSLCLMAST.cclientboid ");
                         break;
                     case 2:
-                        strAppend += string.Format(" order by DACCOUNTOPENINGDATE, TBLCDSLCLMAST.cclientname,TBLCDSLCLMAST.cclientboid ");
+                        strAppend += string.Format(" order by TBLCDSLCLDETAILS.DACCOUNTOPENINGDATE, TBLCDSLCLMAST.cclientname,TBLCDSLCLMAST.cclientboid ");
                         break;
                     case 3:
-                        strAppend += string.Format(" order by DACCOUNTOPENINGDATE, TBLCDSLCLMAST.cclientboid ");
+                        strAppend += string.Format(" order by TBLCDSLCLDETAILS.DACCOUNTOPENINGDATE, TBLCDSLCLMAST.cclientboid ");
                         break;
                 }
 

@@ -69,6 +69,11 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "01/04/2026", "30/09/2026", "QvCBRAN", "1201090000000011", "1201090000000099", "'QA1','QB2'", "2026-2027", "QvUsern");
+
+            // By opening date: the date column, not its dd/MM/yyyy text.
+            StandInServer.Reset();
+            new MainReport().GetBoSetup(4711, From, To, "", "", "", false, "", "", false, "", false, "N", 2, "N", "2026-2027", "QvUsern", ref lcError);
+            AssertSql("order by TBLCDSLCLDETAILS.DACCOUNTOPENINGDATE, TBLCDSLCLMAST.cclientname");
         }
 
         [Fact]

@@ -32,9 +32,7 @@ namespace TelraVio
                     loSb.AppendLine("  select tblcdslcldetails.cclientboid, tblcdslclmast.cclientname, tblcdslcldetails.daccountopeningdate,  ");
                     loSb.AppendLine("        tblcdslcldetails.daccountclosingdate,                                                            ");
                     loSb.AppendLine("        trunc(trunc(tblcdslcldetails.daccountclosingdate) -                                              ");
-                    loSb.AppendLine("               add_months(tblcdslcldetails.daccountopeningdate,                                          ");
-                    loSb.AppendLine("                          trunc(months_between(trunc(tblcdslcldetails.daccountopeningdate),              ");
-                    loSb.AppendLine("                                                tblcdslcldetails.daccountclosingdate)))) as ndays,        ");
+                    loSb.AppendLine("               tblcdslcldetails.daccountopeningdate) as ndays,                                           ");
                     loSb.AppendLine("        tblcdslclmast.cbranchcode, tblcdslclmast.cfamilycode, tblcdslclmast.cldclientcode                ");
                     loSb.AppendLine("   from tblcdslcldetails, tblcdslclmast                                                                  ");
                     loSb.AppendLine("  where                                                                ");
@@ -47,9 +45,7 @@ namespace TelraVio
                     loSb.AppendLine("    and nvl(dpcdsl.valnum(TBLCDSLTRNHISTORYNEW.ctransactiontype),0)  >= 0 and substr(tblcdsltrnhistorynew.ctransactiontype, 1, 1) != '-' )          ");
                     loSb.AppendLine("    and tblcdslcldetails.daccountclosingdate is not null                                                 ");
                     loSb.AppendLine("    and trunc(trunc(tblcdslcldetails.daccountclosingdate) -                                              ");
-                    loSb.AppendLine("              add_months(tblcdslcldetails.daccountopeningdate,                                           ");
-                    loSb.AppendLine("                         trunc(months_between(trunc(tblcdslcldetails.daccountopeningdate),               ");
-                    loSb.AppendFormat(CultureInfo.InvariantCulture, "                                               tblcdslcldetails.daccountclosingdate)))) <= {0}  ", lnperiod);
+                    loSb.AppendFormat(CultureInfo.InvariantCulture, "              tblcdslcldetails.daccountopeningdate) <= {0}  ", lnperiod);
                     loSb.AppendFormat("  And tblcdslcldetails.daccountopeningdate >= to_date('{0}','dd/mm/yyyy')  ", ldFromdate.ToString("dd/MM/yyyy"));
                     loSb.AppendFormat("  And tblcdslcldetails.daccountopeningdate <= to_date('{0}','dd/mm/yyyy')  ", ldTodate.ToString("dd/MM/yyyy"));
                     loSb.AppendFormat("  And tblcdslcldetails.daccountclosingdate >= to_date('{0}','dd/mm/yyyy')  ", ldFromdate.ToString("dd/MM/yyyy"));

@@ -18,6 +18,11 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("ROW1", loResult.Rows[0]["ANSWERCOL"]);
             AssertSql("4711");
+
+            // Accounts closed within 90 days: the days from opening to closing, with no month count added.
+            StandInServer.Reset();
+            new InspectionRptConnection().GetFIUAlertData(4711, From, To, "FIU_2374", 90m, ref lcError);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Sql, @"trunc\(trunc\(tblcdslcldetails.daccountclosingdate\) -\s+tblcdslcldetails.daccountopeningdate\) (as ndays|<= 90)").Count);
         }
 
         [Fact]

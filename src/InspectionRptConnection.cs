@@ -837,16 +837,23 @@ namespace TelraVio
         private void ExecuteQueryUsingThread(List<lcQueryList> lcList)
         {
             int liStepsleft = lcList.Count;
+            Exception loThreadError = null;
+            loDataSet = new DataSet();
             foreach (lcQueryList lcItemList in lcList)
             {
                 string lcNewQuery = lcItemList.lcQuery;
                 string lcTableName = lcItemList.lcTableName;
-                Thread Process = new Thread(() => { ExecuteQuery(lcNewQuery, false, lcTableName); });
+                Thread Process = new Thread(() =>
+                {
+                    try { ExecuteQuery(lcNewQuery, false, lcTableName); }
+                    catch (Exception ex) { Interlocked.CompareExchange(ref loThreadError, ex, null); }
+                });
                 Process.Start();
             }
-            while (loDataSet.Tables.Count != liStepsleft)
+            while (loDataSet.Tables.Count != liStepsleft && Volatile.Read(ref loThreadError) == null)
             {
             }
+            if (loThreadError != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(loThreadError).Throw();
         }
         private void ExecuteQuery(string lcQuery, bool lbReturnError, string lcTableName = null)
         {

@@ -335,13 +335,14 @@ namespace TelraVio
 
         /// <summary>
         /// Starts one thread per query item, then waits until loDataSet holds as many tables as
-        /// there were items. Because the wait compares the total table count, loDataSet must hold
-        /// no tables on entry for the count to mean that every query has finished.
+        /// there were items. loDataSet is taken new on entry, so tables of an earlier call do not
+        /// count, and the count means that every query of this call has finished.
         /// </summary>
         private void ExecuteQueryUsingThread(List<lcQueryList> lcList)
         {
             int ltTables = lcList.Count;
             Exception loThreadError = null;
+            loDataSet = new DataSet();
             foreach (lcQueryList lcObj in lcList)
             {
                 // The query and table name are copied into locals so each thread's lambda keeps

@@ -275,8 +275,8 @@ namespace TelraVio
                     lcErrorMessage = "OK" + Environment.NewLine + "Query 1 : " + lcQuery.ToString();
                 }
                 ExecuteQueryUsingThread(loQueryList);
-                // The method returns the shared loDataSet field, not a value produced inside this
-                // call.
+                // The method returns the loDataSet field, which ExecuteQueryUsingThread took new
+                // and filled in this call.
                 return loDataSet;
             }
             catch (Exception ex)

@@ -116,8 +116,8 @@ namespace TelraVio
 
 
 
-                // loDataSet is not a local, so it belongs to the instance rather than to this
-                // call.
+                // loDataSet is not a local: it is the instance field, which ExecuteQueryUsingThread
+                // took new for this call.
                 return loDataSet;
             }
             catch (Exception ex)

@@ -154,6 +154,7 @@ namespace TelraVio
             {
                 int lireturnCount = lcList.Count;
                 Exception loThreadError = null;
+                loDataSet = new DataSet();
                 foreach (var item in lcList)
                 {
                     var lcNewQuery = item.lcQuery;

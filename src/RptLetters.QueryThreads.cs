@@ -20,6 +20,7 @@ namespace TelraVio
         {
             int liStepsleft = lcList.Count;
             Exception loThreadError = null;
+            loDataSet = new DataSet();
             foreach (lcQueryList lcItemList in lcList)
             {
                 string lcNewQuery = lcItemList.lcQuery;

@@ -79,6 +79,13 @@ namespace TelraVio.Tests
             Assert.Equal(new[] { "TblAuthSign", "TblMain" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "QlcRtaN", "1001", "1099", "1,2", "01/04/2026", "30/09/2026");
+
+            // The same object asked again hands back this call's rows, not the earlier call's.
+            var loLetters = new RptLetters();
+            loLetters.GetRTADematSetupDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError);
+            StandInServer.Reset();
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW2"));
+            Assert.Equal("ROW2", loLetters.GetRTADematSetupDataset(4711, true, 1001L, 1001L, true, "QlcRtaN", "QlcRtaN", "1001", "1099", true, "(1,2)", "Alpha", "N", false, "Y", From, To, "Digital", ref lcError).Tables["TblAuthSign"].Rows[0]["ANSWERCOL"]);
         }
 
         [Fact]

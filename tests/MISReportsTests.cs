@@ -574,6 +574,13 @@ namespace TelraVio.Tests
             Assert.Equal(new[] { "CreditTable", "DebitTable" }, TableNames(loResult));
             Assert.Equal("ROW1", loResult.Tables["CreditTable"].Rows[0]["ANSWERCOL"]);
             AssertSql("4711", "1201090000000011", "01/04/2026", "30/09/2026");
+
+            // The same object asked again hands back this call's rows, not the earlier call's.
+            var loReports = new MISReports();
+            loReports.GetDataForSubbrokertrackerZoom(4711, "1201090000000011", From, To, ref lcError);
+            StandInServer.Reset();
+            StandInServer.Answer("", Row("ANSWERCOL", "ROW2"));
+            Assert.Equal("ROW2", loReports.GetDataForSubbrokertrackerZoom(4711, "1201090000000011", From, To, ref lcError).Tables["CreditTable"].Rows[0]["ANSWERCOL"]);
         }
 
         [Fact]

@@ -48,6 +48,13 @@ namespace TelraVio.Tests
             Assert.Equal("OK", lcError);
             Assert.Equal("INE002A01018", loData.Tables["TBLCDSLISIN"].Rows[0]["CISINCODE"]);
             Assert.Contains("where cisincode = 'INE002A01018'", Last.CommandText);
+
+            // The same object asked again hands back this call's rows, not the earlier call's.
+            var loReport = new MainReport();
+            loReport.GetISIN("INE002A01018", ref lcError);
+            StandInServer.Reset();
+            StandInServer.Answer("from TBLCDSLISIN", Row("CISINCODE", "INE009A01021"));
+            Assert.Equal("INE009A01021", loReport.GetISIN("INE009A01021", ref lcError).Tables["TBLCDSLISIN"].Rows[0]["CISINCODE"]);
         }
 
         [Fact]
